@@ -1,0 +1,24 @@
+using Xamarin.Forms;
+
+namespace Talreren.App.Forms.ToolbarItems
+{
+    /// <summary>
+    /// This item binds by name to ShowEditCommand, the same command EditItem uses, so add and edit
+    /// open the same editor.
+    /// </summary>
+    public class AddItem : ToolbarItem
+    {
+        public AddItem()
+        {
+            Text = string.Empty;
+            // When glyphs are off, the string converts to a file image source, so add_form.png
+            // must ship with each platform's resources.
+            IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "+" } : (ImageSource)"add_form.png";
+            Order = ToolbarItemOrder.Primary;
+            Priority = 69;
+            // The path is resolved against the page's binding context, so a view model without
+            // ShowEditCommand leaves the button with no command.
+            SetBinding(MenuItem.CommandProperty, "ShowEditCommand");
+        }
+    }
+}

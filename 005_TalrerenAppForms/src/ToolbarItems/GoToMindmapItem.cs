@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+
+namespace Talreren.App.Forms.ToolbarItems
+{
+    public class GoToMindmapItem : ToolbarItem
+    {
+        public GoToMindmapItem()
+        {
+            Text = string.Empty;
+            // This glyph is an emoji, so how it looks depends on the fonts the device has.
+            IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "🌳" } : (ImageSource)"load_mindmap.png";
+            Order = ToolbarItemOrder.Primary;
+            Priority = 69;
+            SetBinding(MenuItem.CommandProperty, "LoadMindmapCommand");
+        }
+    }
+}
