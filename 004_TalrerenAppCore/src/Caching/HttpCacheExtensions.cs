@@ -48,7 +48,7 @@ namespace Talreren.App.Core.Caching
             if (queryItem.IsShortcut())
             {
                 @this.DataType = CacheDataInfoType.Shortcut;
-                @this.Uid = queryItem.Get("filter");
+                @this.Uid = queryItem.Get("fId");
             }
             else if (queryItem.IsMindmap())
             {

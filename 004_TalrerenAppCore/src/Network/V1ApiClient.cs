@@ -114,7 +114,7 @@ namespace Talreren.App.Core.Network
                 new FirebaseRegistrationTokenRequest
                 {
                     Value = value
-                }, null, isAuthenticated: true), cancellation);
+                }, null, true), cancellation);
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace Talreren.App.Core.Network
 
         public override Task<TalrerenResult<EmptyResponse>> PurchaseAsync(PurchaseRequest request, CancellationToken cancellation)
         {
-            return this.PostAsync<EmptyResponse>(new TalrerenPostRequest(TalrerenRoutes.PurchaseRoute, request, null, isAuthenticated: true), cancellation);
+            return this.PostAsync<EmptyResponse>(new TalrerenPostRequest(TalrerenRoutes.PurchaseRoute, request, null, true), cancellation);
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace Talreren.App.Core.Network
 
         public override Task<TalrerenResult<EmptyResponse>> SaveLayoutAsync(SaveLayoutRootRequest request, CancellationToken cancellation)
         {
-            return this.PostAsync<EmptyResponse>(new TalrerenPostRequest(TalrerenRoutes.LayoutRoute, request, isAuthenticated: true), cancellation);
+            return this.PostAsync<EmptyResponse>(new TalrerenPostRequest(TalrerenRoutes.LayoutRoute, request, null, true), cancellation);
         }
 
         public override Task<TalrerenResult<TalrerenFile>> GetDocumentAsync(string uid, CacheStrategy cache, CancellationToken cancellation = default)

@@ -158,7 +158,7 @@ namespace Talreren.App.Core.ViewModels
                     TalrerenResult = res;
                     if (res.HasResult)
                         ProgressColor = Xamarin.Forms.Color.Green;
-                    WarningVisible = res.ErrorType != TalrerenErrorType.None;
+                    WarningVisible = res.ErrorType != ErrorType.SUCCESS;
                 }
             }
             IsLoading = false;
