@@ -1,0 +1,29 @@
+// Stand-in for the app's remote web API (not here): the V1 routes (text/xml) of server-api.md §2.2 on 127.0.0.1, answered from seed.xml and the state kept while it runs.
+using System;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Logging;
+using TalrerenServer;
+
+var builder = WebApplication.CreateBuilder(args);
+var urls = builder.Configuration["urls"];
+if (string.IsNullOrWhiteSpace(urls))
+{
+    urls = "http://127.0.0.1:5080";
+}
+if (urls.Split(';').Any(u => !Uri.TryCreate(u.Trim(), UriKind.Absolute, out var uri) || uri.Host != "127.0.0.1"))
+{
+    Console.Error.WriteLine("TalrerenServer listens on 127.0.0.1 only, e.g. --urls http://127.0.0.1:5080 (given: " + urls + ")");
+    return 2;
+}
+builder.WebHost.UseUrls(urls);
+builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+var app = builder.Build();
+Routes.Map(app, new Store(AppContext.BaseDirectory));
+app.Run();
+return 0;
+
+public partial class Program
+{
+}
