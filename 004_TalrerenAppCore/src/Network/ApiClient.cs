@@ -11,7 +11,7 @@ namespace Talreren.App.Core.Network
     {
         public abstract Task<TalrerenResult<TalrerenFile>> GetDocumentAsync(string uid, CacheStrategy cache, CancellationToken cancellation);
 
-        public abstract Task<TalrerenResult<TalrerenFile>> GetPdfAsync(string template, string uid, CancellationToken cancellation);
+        public abstract Task<TalrerenResult<TalrerenFile>> GetPdfAsync(string template, string uid, string format, CancellationToken cancellation);
 
         public abstract Task<TalrerenResult<TalrerenFile>> GetImageAsync(string uid, CacheStrategy cache, CancellationToken cancellation);
 

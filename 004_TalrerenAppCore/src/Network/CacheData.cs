@@ -1,3 +1,4 @@
+using Talreren.App.Core.Caching;
 using Talreren.App.Core.PlatformSpecific;
 using Talreren.App.Core.WsModel;
 using System;
@@ -11,18 +12,6 @@ using System.Xml.Serialization;
 
 namespace Talreren.App.Core.Network
 {
-    /// <summary>
-    /// Tracks one row of a cached response. Uid identifies the row and RemoteId is its remote
-    /// version. A row counts as new until it is seen, and again whenever it is modified.
-    /// </summary>
-    public class CacheDataRowInfo
-    {
-        public string Uid { get; set; }
-        public string RemoteId { get; set; }
-        public bool IsModified { get; set; }
-        public bool IsSeen { get; set; }
-    }
-
     /// <summary>
     /// Index entry for one cached request. Request holds the URL string, and Filename is the file
     /// that holds the response body.

@@ -290,14 +290,15 @@ namespace Talreren.App.Core.Network
         }
 
         /// <summary>
-        /// The PDF is rendered from a template for one record and is never cached.
+        /// The document is rendered from a template for one record, in the format asked ("pdf" or
+        /// "docx"). It is always fetched again; the copy kept is the one the viewer opens.
         /// </summary>
-        public override Task<TalrerenResult<TalrerenFile>> GetPdfAsync(string template, string uid, CancellationToken cancellation = default)
+        public override Task<TalrerenResult<TalrerenFile>> GetPdfAsync(string template, string uid, string format, CancellationToken cancellation = default)
         {
             return this.GetAsync<TalrerenFile>(new TalrerenGetRequest(TalrerenRoutes.PdfRoute)
             {
-                Parameters = new { template, uid },
-                Cache = CacheStrategy.NoCache
+                Parameters = new { template, uid, format },
+                Cache = CacheStrategy.ForceRefreshOnline
             }, cancellation);
         }
 

@@ -308,7 +308,7 @@ namespace Talreren.App.Core.ViewModels
             {
                 uid = null;
                 LocalSettings.LastUid = null;
-                await AllServices.MainService.RemoveFromFavorites(null, entity?.Uid);
+                await AllServices.MainService.RemoveFromFavorites(entity?.Uid);
             }
             await PopModalAsync();
             Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new

@@ -1,7 +1,0 @@
-// Stand-in for Plugin.DeviceInfo (not served): the app only imports its namespace and calls none of its members.
-namespace Plugin.DeviceInfo
-{
-    internal static class NamespacePlaceholder
-    {
-    }
-}
