@@ -23,7 +23,3 @@ var app = builder.Build();
 Routes.Map(app, new Store(AppContext.BaseDirectory));
 app.Run();
 return 0;
-
-public partial class Program
-{
-}

@@ -257,9 +257,16 @@ namespace TalrerenServer
                     var template = store.Structure.Element("PdfEntities").Elements("PdfEntity")
                         .FirstOrDefault(p => (string)p.Attribute("entityId") == subject.Entity && (string)p.Attribute("template") == Q("template"))
                         ?? throw new ApiException(404, "TEMPLATE_UNKNOWN", "No template " + Q("template") + " for " + subject.Uid + ".");
-                    var lines = store.Fields(subject.Entity).Where(f => (string)f.Attribute("visible") == "true" && (string)f.Attribute("type") != "image")
-                        .Where(f => !string.IsNullOrEmpty(subject.Get((string)f.Attribute("id")))).Select(f => (string)f.Attribute("name") + ": " + subject.Get((string)f.Attribute("id")));
-                    return (Writers.Pdf((string)template.Attribute("label") + " " + subject.Uid, lines), "application/pdf");
+                    var lines = store.Sheet(subject).ToList();
+                    var title = (string)template.Attribute("label") + " " + subject.Uid;
+                    switch (Q("format")?.ToLowerInvariant() ?? "pdf")
+                    {
+                        case "pdf":
+                            return (Writers.Pdf(title, lines), "application/pdf");
+                        case "docx":
+                            return (Writers.Docx(title, lines), "application/vnd.openxmlformats-officedocument.wordprocessingml.document");
+                    }
+                    throw new ApiException(400, "FORMAT_UNKNOWN", "No format " + Q("format") + " (pdf or docx).");
                 default:
                     throw new ApiException(404, "ROUTE_UNKNOWN", "No route " + service + ".");
             }

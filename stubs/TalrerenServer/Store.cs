@@ -79,6 +79,7 @@ namespace TalrerenServer
         public readonly Dictionary<string, string> NotificationTokens = new Dictionary<string, string>();
         readonly Dictionary<string, string> savedForms = new Dictionary<string, string>();
         readonly List<XElement> groups, shortcuts, splits;
+        int nextId;
 
         public Store(string folder)
         {
@@ -117,6 +118,7 @@ namespace TalrerenServer
                 Document = r.Element("Document"),
                 Values = r.Elements("I").ToDictionary(i => (string)i.Attribute("id"), i => i.Value, StringComparer.OrdinalIgnoreCase)
             }).ToList();
+            nextId = Records.Select(r => int.TryParse(r.Id, out var n) ? n : 0).DefaultIfEmpty().Max() + 1;
         }
 
         public User Session(string id)
@@ -137,6 +139,21 @@ namespace TalrerenServer
         public string FieldType(string entity, string field)
         {
             return (string)Fields(entity).FirstOrDefault(f => string.Equals((string)f.Attribute("id"), field, StringComparison.OrdinalIgnoreCase))?.Attribute("type");
+        }
+
+        /// <summary>
+        /// The record's visible fields (images left out) as "Name: value" lines, an enumeration by its label.
+        /// </summary>
+        public IEnumerable<string> Sheet(Record r)
+        {
+            foreach (var f in Fields(r.Entity).Where(f => (string)f.Attribute("visible") == "true" && (string)f.Attribute("type") != "image"))
+            {
+                var value = r.Get((string)f.Attribute("id"));
+                if (!string.IsNullOrEmpty(value))
+                {
+                    yield return (string)f.Attribute("name") + ": " + (f.Descendants("Enumeration").FirstOrDefault(e => (string)e.Attribute("id") == value)?.Value ?? value);
+                }
+            }
         }
 
         /// <summary>
@@ -229,14 +246,15 @@ namespace TalrerenServer
 
         /// <summary>
         /// Every word of the query must be found in one of the record's values (image fields
-        /// excepted), ignoring case and accents; entity and the comma-separated countries narrow it.
+        /// excepted), ignoring case and accents; entity narrows it, and so do the comma-separated
+        /// countries for the entities that have a country field.
         /// </summary>
         public List<Record> Search(string query, string entity, string country)
         {
             var words = Fold(query).Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var countries = country?.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             return Records.Where(r => (string.IsNullOrEmpty(entity) || string.Equals(r.Entity, entity, StringComparison.OrdinalIgnoreCase))
-                && (countries == null || countries.Contains(r.Get("country") ?? "", StringComparer.OrdinalIgnoreCase))
+                && (countries == null || FieldType(r.Entity, "country") == null || countries.Contains(r.Get("country") ?? "", StringComparer.OrdinalIgnoreCase))
                 && words.All(w => r.Values.Any(v => FieldType(r.Entity, v.Key) != "image" && Fold(v.Value).Contains(w)))).ToList();
         }
 
@@ -265,19 +283,19 @@ namespace TalrerenServer
 
         /// <summary>
         /// POST Formular: creation adds a record, edition changes its mapped fields, deletion
-        /// removes it (and its favourites). A replay of the same body by the same user changes
-        /// nothing and gets the first answer again.
+        /// removes it (and its favourites). A creation or deletion sent again with the same body by
+        /// the same user (a replay of the app's queue) changes nothing and gets the first answer.
         /// </summary>
         public string SaveForm(User u, SaveFormContentRequest content, string body)
         {
-            var key = u.Id + "\n" + Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(body)));
-            if (savedForms.TryGetValue(key, out var done))
-            {
-                return done;
-            }
             var form = Structure.Element("Formulars").Elements("Formular").FirstOrDefault(f => (string)f.Attribute("id") == content?.MetaEntityId && (string)f.Attribute("name") == content.FormName)
                 ?? throw new ApiException(404, "FORM_UNKNOWN", "No form " + content?.MetaEntityId + "." + content?.FormName + ".");
             var type = ((string)form.Attribute("type"))?.ToLowerInvariant();
+            var key = u.Id + "\n" + Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(body)));
+            if (type != "edition" && savedForms.TryGetValue(key, out var done))
+            {
+                return done;
+            }
             var cells = new Dictionary<string, string[]>();
             foreach (var c in content.Cells ?? new SaveFormCellContentRequest[0])
             {
@@ -286,7 +304,7 @@ namespace TalrerenServer
             Record record;
             if (type == "creation")
             {
-                record = new Record { Entity = content.MetaEntityId, Id = (Records.Select(r => int.TryParse(r.Id, out var n) ? n : 0).DefaultIfEmpty().Max() + 1).ToString() };
+                record = new Record { Entity = content.MetaEntityId, Id = (nextId++).ToString() };
             }
             else
             {

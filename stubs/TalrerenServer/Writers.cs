@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -219,6 +220,34 @@ namespace TalrerenServer
             offsets.ForEach(o => pdf.Append(o.ToString("D10")).Append(" 00000 n \n"));
             pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
             return Encoding.Latin1.GetBytes(pdf.ToString());
+        }
+
+        /// <summary>
+        /// A minimal Word document (the three parts Word needs) showing a title and lines of text.
+        /// </summary>
+        public static byte[] Docx(string title, IEnumerable<string> lines)
+        {
+            XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+            var parts = new Dictionary<string, XElement>
+            {
+                ["[Content_Types].xml"] = XElement.Parse("<Types xmlns='http://schemas.openxmlformats.org/package/2006/content-types'><Default Extension='rels' ContentType='application/vnd.openxmlformats-package.relationships+xml'/><Default Extension='xml' ContentType='application/xml'/><Override PartName='/word/document.xml' ContentType='application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml'/></Types>"),
+                ["_rels/.rels"] = XElement.Parse("<Relationships xmlns='http://schemas.openxmlformats.org/package/2006/relationships'><Relationship Id='rId1' Type='http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument' Target='word/document.xml'/></Relationships>"),
+                ["word/document.xml"] = new XElement(w + "document", new XElement(w + "body", new[] { title }.Concat(lines).Select(l => new XElement(w + "p", new XElement(w + "r", new XElement(w + "t", l))))))
+            };
+            var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                foreach (var part in parts)
+                {
+                    var entry = zip.CreateEntry(part.Key);
+                    entry.LastWriteTime = new DateTimeOffset(2026, 1, 1, 0, 0, 0, TimeSpan.Zero);
+                    using (var writer = entry.Open())
+                    {
+                        writer.Write(Element(part.Value));
+                    }
+                }
+            }
+            return stream.ToArray();
         }
 
         static string Escape(string s)
