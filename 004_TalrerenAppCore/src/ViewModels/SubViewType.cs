@@ -12,5 +12,8 @@ namespace Talreren.App.Core.ViewModels
         Column = 1 << 3,
         Line = 1 << 4,
         Pie = 1 << 5,
+        Bar = Column,
+        Curve = Line,
+        Diagram = Pie,
     }
 }
