@@ -9,7 +9,6 @@ using Xamarin.Forms.Internals;
 
 namespace Talreren.App.Forms
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : Xamarin.Forms.Application
     {
         public App()

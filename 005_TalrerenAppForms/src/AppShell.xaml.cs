@@ -1,8 +1,7 @@
 using Newtonsoft.Json;
 using Talreren.App.Core;
-using Talreren.App.Core.PlatformSpecific.AllServices;
+using static Talreren.App.Core.PlatformSpecific.AllServices;
 using Talreren.App.Core.Resx;
-using Talreren.App.Core.RestApiModels;
 using Talreren.App.Core.ViewModels;
 using Talreren.App.Forms.Common;
 using Talreren.App.Forms.Tabs;

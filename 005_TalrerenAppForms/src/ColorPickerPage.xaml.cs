@@ -92,7 +92,7 @@ namespace Talreren.App.Forms
                                                     Content = new Image()
                                                     .Margin(10)
                                                     .CenterHorizontal()
-                                                    .CenterVertical().Bind(ImageButton.SourceProperty, ".")
+                                                    .CenterVertical().Bind(Image.SourceProperty, ".")
                                             };
 
                                             stackLayout.Children.Add(sourceFrame);

@@ -1,5 +1,5 @@
 using Xamarin.Forms;
-using Talreren.App.Core.Models;
+using Talreren.App.Core.Model;
 using Talreren.App.Core.ViewModels;
 
 using Rg.Plugins.Popup.Animations;

@@ -85,8 +85,8 @@ namespace Talreren.App.Forms
 			};
 			extendedSearchBar.SetBinding(SearchBar.TextProperty, "FilterQuery");
 
-			SetBinding(EntityListPage.DisplayScheduleProperty, "DisplaySchedule");
-			SetBinding(EntityListPage.SelectedViewProperty, "SelectedView");
+			this.SetBinding(EntityListPage.DisplayScheduleProperty, "DisplaySchedule");
+			this.SetBinding(EntityListPage.SelectedViewProperty, "SelectedView");
 
 			if (Device.RuntimePlatform == Device.Android ||
 				Device.RuntimePlatform == Device.iOS)

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.NavService))]
 namespace Talreren.App.Forms
 {
 	public class NavService : INavService

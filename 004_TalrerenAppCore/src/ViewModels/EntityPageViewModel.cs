@@ -166,7 +166,7 @@ namespace Talreren.App.Core.ViewModels
                 var product = await Purchase(rootUid);
                 if (product.IsSuccess)
                 {
-                    Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new { rootUid, open = true }));
+                    Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new { uid = rootUid, refresh = true }));
                 }
             }
             else
@@ -271,15 +271,15 @@ namespace Talreren.App.Core.ViewModels
         public ICommand OpenFormCommand => new Command<MetaForm>((l) =>
         {
             // Not awaited, so the command returns while the modal opens.
-            _ = PushModalAsync<FormPageViewModel>(new LoadStateEventArgs(new { rootUid, nIdx = nodeIndex, fuid = l.UniqueId }));
+            _ = PushModalAsync<FormPageViewModel>(new LoadStateEventArgs(new { rootUid, nIdx = nodeIndex, form = l.UniqueId }));
         });
         public ICommand LoadMindmapCommand => new Command(() =>
         {
-            Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new { open = gNode.Entity.MapUid }));
+            Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new { uid = gNode.Entity.MapUid }));
         });
         public ICommand ShowReorderCommand => new Command(() =>
         {
-            _ = PushModalAsync<FieldReorderPageViewModel>(new LoadStateEventArgs(new { rootUid, gNodeIndex = gNode.Index }));
+            _ = PushModalAsync<FieldReorderPageViewModel>(new LoadStateEventArgs(new { rootUid, nIdx = gNode.Index }));
         });
         public ICommand ShowColorPickerCommand => new Command(() =>
         {

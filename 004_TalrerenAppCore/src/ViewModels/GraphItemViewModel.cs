@@ -192,7 +192,7 @@ namespace Talreren.App.Core.ViewModels
                     Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new
                     {
                         uid = RootUid,
-                        force = true,
+                        refresh = true,
                     }));
                 }
             }
@@ -204,8 +204,8 @@ namespace Talreren.App.Core.ViewModels
                 {
                     await this.PushAsync<EntityListPageViewModel>(new LoadStateEventArgs(new
                     {
-                        uid = RootUid,
-                        index = Model.Node.Index,
+                        rootUid = RootUid,
+                        gnIdx = Model.Node.Index,
                     }));
                 }
                 else
@@ -213,7 +213,7 @@ namespace Talreren.App.Core.ViewModels
                     await this.PushAsync<VerticalPageViewModel>(new LoadStateEventArgs(new
                     {
                         uid = RootUid,
-                        index = Model.Node.Index,
+                        nid = Model.Node.Index,
                     }));
                 }
             }
@@ -221,16 +221,16 @@ namespace Talreren.App.Core.ViewModels
             {
                 await this.PushAsync<EntityListPageViewModel>(new LoadStateEventArgs(new
                 {
-                    uid = RootUid,
-                    index = Model.Node.Index,
+                    rootUid = RootUid,
+                    gnIdx = Model.Node.Index,
                 }));
             }
             else
             {
                 await this.PushAsync<EntityPageViewModel>(new LoadStateEventArgs(new
                 {
-                    uid = RootUid,
-                    index = Model.Node.Index,
+                    rootUid = RootUid,
+                    nIdx = Model.Node.Index,
                 }));
             }
         });

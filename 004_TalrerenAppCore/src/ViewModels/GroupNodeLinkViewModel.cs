@@ -46,7 +46,7 @@ namespace Talreren.App.Core.ViewModels
                     Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new
                     {
                         uid = rootUid,
-                        force = true,
+                        refresh = true,
                     }));
                 }
             }
@@ -55,16 +55,16 @@ namespace Talreren.App.Core.ViewModels
                 var node = model.DirectAndIndirectEntityNodes.Single();
                 await this.PushAsync<EntityPageViewModel>(new LoadStateEventArgs(new
                 {
-                    uid = rootUid,
-                    index = node.Index,
+                    rootUid,
+                    nIdx = node.Index,
                 }));
             }
             else
             {
                 await this.PushAsync<EntityListPageViewModel>(new LoadStateEventArgs(new
                 {
-                    uid = rootUid,
-                    index = model.Index,
+                    rootUid,
+                    gnIdx = model.Index,
                 }));
             }
         });

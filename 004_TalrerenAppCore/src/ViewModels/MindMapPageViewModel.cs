@@ -251,7 +251,7 @@ namespace Talreren.App.Core.ViewModels
                 browseToUid = null;
 
                 if (node != null)
-                    await PushAsync<EntityPageViewModel>(new LoadStateEventArgs(new { uid = Uid, index = node.Index }));
+                    await PushAsync<EntityPageViewModel>(new LoadStateEventArgs(new { rootUid = Uid, nIdx = node.Index }));
             }
 
             this.RaisePropertyChanged(() => HasPdf);

@@ -196,9 +196,9 @@ namespace Talreren.App.Core.ViewModels
 
             await this.PushAsync<EntityListPageViewModel>(new LoadStateEventArgs(new
             {
-                type = "shortcut",
-                uid = model.Uid,
-                talrerenUserMessage = GetMessage(TalrerenResult)
+                source = "shortcut",
+                fId = model.Uid,
+                error = GetMessage(TalrerenResult)
             }));
 
             // Opening the list counts as seeing the new items, so the badge resets locally after

@@ -6,7 +6,6 @@ using System.Linq;
 using Talreren.App.Core.Model;
 using Talreren.App.Core.Resx;
 using Talreren.App.Core.ViewModels;
-using Talreren.App.Forms.Pages;
 using Xamarin.Forms;
 
 namespace Talreren.App.Forms.PortfolioViews { 

@@ -51,7 +51,7 @@ namespace Talreren.App.Forms.PortfolioViews
             InitializeComponent();
             // Two-way binding to the same-named property on the binding context. The toggle
             // buttons call ToggleScheduleView directly and leave SelectedSubView unchanged.
-            SetBinding(SelectedSubViewProperty, nameof(SelectedSubView));
+            this.SetBinding(SelectedSubViewProperty, nameof(SelectedSubView));
 
             #region WORK-AROUND
             //Workaround to implement Selection Changed event in UWP platform.

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Talreren.App.Core.Resx;
 using Talreren.App.Core.ViewModels;
-using Talreren.App.Forms.Common.Tabs;
 using Talreren.App.Forms.CustomViews;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;

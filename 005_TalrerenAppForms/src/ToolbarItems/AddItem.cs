@@ -3,8 +3,7 @@ using Xamarin.Forms;
 namespace Talreren.App.Forms.ToolbarItems
 {
     /// <summary>
-    /// This item binds by name to ShowEditCommand, the same command EditItem uses, so add and edit
-    /// open the same editor.
+    /// This item binds by name to ShowAddCommand, which opens a creation form.
     /// </summary>
     public class AddItem : ToolbarItem
     {
@@ -17,8 +16,8 @@ namespace Talreren.App.Forms.ToolbarItems
             Order = ToolbarItemOrder.Primary;
             Priority = 69;
             // The path is resolved against the page's binding context, so a view model without
-            // ShowEditCommand leaves the button with no command.
-            SetBinding(MenuItem.CommandProperty, "ShowEditCommand");
+            // ShowAddCommand leaves the button with no command.
+            this.SetBinding(MenuItem.CommandProperty, "ShowAddCommand");
         }
     }
 }

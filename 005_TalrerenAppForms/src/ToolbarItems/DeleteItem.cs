@@ -14,7 +14,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "x" } : (ImageSource)"cancel.png";
             Order = ToolbarItemOrder.Primary;
             Priority = 69;
-            SetBinding(MenuItem.CommandProperty, "ShowDeleteCommand");
+            this.SetBinding(MenuItem.CommandProperty, "ShowDeleteCommand");
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Talreren.App.Forms.ToolbarItems
             Order = ToolbarItemOrder.Primary;
             // No priority is set here, so this item keeps the default of zero and sorts ahead of
             // the items set to 68–70.
-            SetBinding(MenuItem.CommandProperty, "DiscardCommand");
+            this.SetBinding(MenuItem.CommandProperty, "DiscardCommand");
         }
     }
 }

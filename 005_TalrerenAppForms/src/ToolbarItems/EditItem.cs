@@ -13,7 +13,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "✎" } : (ImageSource)"edit.png";
             Order = ToolbarItemOrder.Primary;
             Priority = 69;
-            SetBinding(MenuItem.CommandProperty, "ShowEditCommand");
+            this.SetBinding(MenuItem.CommandProperty, "ShowEditCommand");
         }
     }
 }

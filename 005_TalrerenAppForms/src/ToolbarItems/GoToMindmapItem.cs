@@ -11,7 +11,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "🌳" } : (ImageSource)"load_mindmap.png";
             Order = ToolbarItemOrder.Primary;
             Priority = 69;
-            SetBinding(MenuItem.CommandProperty, "LoadMindmapCommand");
+            this.SetBinding(MenuItem.CommandProperty, "LoadMindmapCommand");
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "⎙" } : (ImageSource)"print.png";
             Order = ToolbarItemOrder.Primary;
             Priority = 69;
-            SetBinding(MenuItem.CommandProperty, "ShowPdfCommand");
+            this.SetBinding(MenuItem.CommandProperty, "ShowPdfCommand");
         }
     }
 }

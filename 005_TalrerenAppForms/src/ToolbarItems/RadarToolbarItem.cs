@@ -13,7 +13,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "📡" } : (ImageSource)"radar.png";
             Order = ToolbarItemOrder.Primary;
             Priority = 70;
-            SetBinding(MenuItem.CommandProperty, "CycleRadarCommand");
+            this.SetBinding(MenuItem.CommandProperty, "CycleRadarCommand");
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Talreren.App.Forms.ToolbarItems
             Order = ToolbarItemOrder.Primary;
             // Priority 68 is the lowest value among these items, so refresh sorts ahead of them.
             Priority = 68;
-            SetBinding(MenuItem.CommandProperty, "RefreshCommand");
+            this.SetBinding(MenuItem.CommandProperty, "RefreshCommand");
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "≡" } : (ImageSource)"reorder.png";
             Order = ToolbarItemOrder.Primary;
             Priority = 70;
-            SetBinding(MenuItem.CommandProperty, "ShowReorderCommand");
+            this.SetBinding(MenuItem.CommandProperty, "ShowReorderCommand");
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "🔎" } : (ImageSource)"search.png";
             Order = ToolbarItemOrder.Primary;
             Priority = 70;
-            SetBinding(MenuItem.CommandProperty, "SearchCommand");
+            this.SetBinding(MenuItem.CommandProperty, "SearchCommand");
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Talreren.App.Forms.ToolbarItems
             IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "✓" } : (ImageSource)"validate.png";
             Order = ToolbarItemOrder.Primary;
             // Like DiscardItem, this item leaves Priority at its default of zero.
-            SetBinding(MenuItem.CommandProperty, "ValidateCommand");
+            this.SetBinding(MenuItem.CommandProperty, "ValidateCommand");
         }
     }
 }

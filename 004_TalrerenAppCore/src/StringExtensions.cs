@@ -2,7 +2,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 
-namespace Talreren.App.Core.Services
+namespace Talreren.App.Core
 {
     public static class StringExtensions
     {
