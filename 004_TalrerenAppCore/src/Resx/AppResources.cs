@@ -56,6 +56,7 @@ namespace Talreren.App.Core.Resx
         public static string AndMoreElements => GetString(nameof(AndMoreElements));
         public static string Cancel => GetString(nameof(Cancel));
         public static string ChangeUser => GetString(nameof(ChangeUser));
+        public static string ChoosePhoto => GetString(nameof(ChoosePhoto));
         public static string Clear => GetString(nameof(Clear));
         public static string Close => GetString(nameof(Close));
         public static string ConfirmDiscard => GetString(nameof(ConfirmDiscard));
@@ -75,6 +76,14 @@ namespace Talreren.App.Core.Resx
         public static string EulaUri => GetString(nameof(EulaUri));
         public static string FavoritesButtonText => GetString(nameof(FavoritesButtonText));
         public static string FeatureComingSoon => GetString(nameof(FeatureComingSoon));
+        public static string FieldMaximum => GetString(nameof(FieldMaximum));
+        public static string FieldMaximumChoices => GetString(nameof(FieldMaximumChoices));
+        public static string FieldMaximumLength => GetString(nameof(FieldMaximumLength));
+        public static string FieldMinimum => GetString(nameof(FieldMinimum));
+        public static string FieldMinimumChoices => GetString(nameof(FieldMinimumChoices));
+        public static string FieldMinimumLength => GetString(nameof(FieldMinimumLength));
+        public static string FieldNotANumber => GetString(nameof(FieldNotANumber));
+        public static string FieldRequired => GetString(nameof(FieldRequired));
         public static string Fields => GetString(nameof(Fields));
         public static string FindButtonLabel => GetString(nameof(FindButtonLabel));
         public static string Forms => GetString(nameof(Forms));
@@ -114,6 +123,7 @@ namespace Talreren.App.Core.Resx
         public static string SignInWithAnotherMethod => GetString(nameof(SignInWithAnotherMethod));
         public static string SignoutButtonLabel => GetString(nameof(SignoutButtonLabel));
         public static string SkipThisVersion => GetString(nameof(SkipThisVersion));
+        public static string TakePhoto => GetString(nameof(TakePhoto));
         public static string Templates => GetString(nameof(Templates));
         public static string ThereIsAnUpdate => GetString(nameof(ThereIsAnUpdate));
         public static string TypeYourSearchHere => GetString(nameof(TypeYourSearchHere));

@@ -405,7 +405,7 @@ namespace Talreren.App.Core.ViewModels
                 await SaveAsync(true);
             }
             // Ask confirmation
-            else if (await DisplayAlert(AppResources.Warning, AppResources.ConfirmDiscard, AppResources.Yes, AppResources.No))
+            else if (!await DisplayAlert(AppResources.Warning, AppResources.ConfirmDiscard, AppResources.Yes, AppResources.No))
             {
                 return;
             }

@@ -45,11 +45,11 @@ namespace Talreren.App.Forms.Tabs
         {
             var entityListPage = new EntityListPage();
 
-            // The geo filter is the members' Uids joined by ';'. For example, Uids 7 and 9 give
-            // "7;9".
+            // The list shows the cluster's records of the last map search, by their Uids.
             entityListPage.ViewModel.LoadState(new LoadStateEventArgs(new
             {
-                geo = string.Join(";", e.Pins.Select(p => p.BindingContext).Cast<EntityViewModel>().Select(i => i.Model.Uid)),
+                source = "geo",
+                uids = e.Pins.Select(p => p.BindingContext).Cast<EntityViewModel>().Select(i => i.Model.Uid).ToArray(),
             }));
 
             await Navigation.PushAsync(entityListPage);
@@ -108,7 +108,8 @@ namespace Talreren.App.Forms.Tabs
 
                 entityListPage.ViewModel.LoadState(new LoadStateEventArgs(new
                 {
-                    geo = cvm.Items.Cast<EntityViewModel>().Select(i => i.Model.Uid).ToArray(),
+                    source = "geo",
+                    uids = cvm.Items.Cast<EntityViewModel>().Select(i => i.Model.Uid).ToArray(),
                 }));
 
                 Navigation.PushAsync(entityListPage);
