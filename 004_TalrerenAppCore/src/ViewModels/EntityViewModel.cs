@@ -223,5 +223,11 @@ namespace Talreren.App.Core.ViewModels
         public Position Location => new Position(Model?.Geolocation?.Lat ?? 0, Model?.Geolocation?.Lng ?? 0);
 
         public string PinTitle => Title;
+
+        public bool IsOpen { get; set; }
+
+        public double Lat => Model?.Geolocation?.Lat ?? 0;
+
+        public double Lon => Model?.Geolocation?.Lng ?? 0;
     }
 }

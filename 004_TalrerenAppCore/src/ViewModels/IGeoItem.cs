@@ -12,5 +12,8 @@ namespace Talreren.App.Core.ViewModels
         Position Location { get; }
 
         string PinTitle { get; }
+        bool IsOpen { get; set; }
+        double Lat { get; }
+        double Lon { get; }
     }
 }
