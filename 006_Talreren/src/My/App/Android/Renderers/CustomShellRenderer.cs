@@ -2,6 +2,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Talreren.App.Forms.AppShell), typeof(My.App.Android.Renderers.CustomShellRenderer))]
 namespace My.App.Android.Renderers
 {
     public class CustomShellRenderer : ShellRenderer

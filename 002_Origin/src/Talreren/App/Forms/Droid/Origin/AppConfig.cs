@@ -1,5 +1,6 @@
 using Talreren.App.Core;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.Origin.AppConfig))]
 namespace Talreren.App.Forms.Droid.Origin
 {
     public class AppConfig : ITalrerenAppConfig
@@ -21,5 +22,7 @@ namespace Talreren.App.Forms.Droid.Origin
         public bool EnableDemoMode { get; } = true;
         public bool CanEditLayout { get; } = true;
         public bool AnonymousLogin { get; } = false;
+        public bool UseGlyphs { get; } = false;
+        public bool HasDalvarexAuthentication { get; } = false;
     }
 }

@@ -3,7 +3,6 @@
 namespace Talreren.App.Forms.Droid.Origin {
 	
 	
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.1.0.11")]
 	public partial class Resource {
 		public partial class Style {
 			static Style() {

@@ -1,14 +1,13 @@
 using System.Collections.Generic;
-using Talreren.Droid;
-using Talreren.Forms.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.Nortara.AppConfig))]
 namespace Talreren.App.Forms.Droid.Nortara
 {
     /// <summary>
     /// Fixed settings for this app build; every value is constant, so changing behaviour means
     /// editing this class.
     /// </summary>
-    public class AppConfig : Talreren.Forms.Interfaces.ITalrerenAppConfig
+    public class AppConfig : ITalrerenAppConfig
     {
         public string ProductId
         {
@@ -64,5 +63,6 @@ namespace Talreren.App.Forms.Droid.Nortara
         public bool AnonymousLogin => false;
 
         public bool UseGlyphs => false;
+        public bool HasDalvarexAuthentication => false;
     }
 }

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Views;
 using Talreren.App.Forms.Droid.PlatformSpecific;
 using Talreren.App.Core.Services;
-using Talreren.App.Services;
 using Rg.Plugins.Popup;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -17,7 +16,7 @@ namespace Talreren.App.Forms.Droid.Lib
     /// SingleTop means a launch while this activity is on top goes to OnNewIntent instead of
     /// creating a second instance.
     /// </summary>
-    [Activity(Label = "Talreren", Icon = "@mipmap/icon", Theme = "@style/MainTheme", MainLauncher = false, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, LaunchMode = LaunchMode.SingleTop)]
+    [Activity(Label = "Talreren", Icon = "@mipmap/icon", Theme = "@style/MainTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, LaunchMode = LaunchMode.SingleTop)]
     public class MainActivity : FormsAppCompatActivity
     {
         App app;

@@ -12,6 +12,7 @@ using Firebase.Messaging;
 using Talreren.App.Core.PlatformSpecific;
 using Talreren.App.Forms.Droid.Lib;
 
+[assembly: Dependency(typeof(Talreren.App.Forms.Droid.PlatformSpecific.CommonUtils))]
 namespace Talreren.App.Forms.Droid.PlatformSpecific
 {
     public class CommonUtils : ICommonUtils

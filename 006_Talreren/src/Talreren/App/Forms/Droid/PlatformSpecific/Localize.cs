@@ -1,5 +1,6 @@
 using Talreren.App.Core.PlatformSpecific;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.PlatformSpecific.Localize))]
 namespace Talreren.App.Forms.Droid.PlatformSpecific
 {
     public class Localize : ILocalize

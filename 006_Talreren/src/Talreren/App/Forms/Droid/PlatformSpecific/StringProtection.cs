@@ -6,6 +6,7 @@ using Xamarin.Essentials;
 
 #endregion
 
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.PlatformSpecific.StringProtection))]
 namespace Talreren.App.Forms.Droid.PlatformSpecific
 {
     public class StringProtection : IStringProtection

@@ -2,6 +2,7 @@ using System;
 using Talreren.App.Core.Network;
 using Talreren.App.Core.PlatformSpecific;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.PlatformSpecific.WindowsLoggerFactory))]
 namespace Talreren.App.Forms.Droid.PlatformSpecific
 {
     public class WindowsLoggerFactory : ICrossPlatformLoggerFactory

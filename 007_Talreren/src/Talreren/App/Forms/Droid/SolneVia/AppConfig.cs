@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Talreren.App.Forms.Droid.Lib;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.SolneVia.AppConfig))]
 namespace Talreren.App.Forms.Droid.SolneVia
 {
     /// <summary>

@@ -4,7 +4,6 @@ namespace Talreren.App.Forms.Droid.SolneVia {
 	///  aapt tool from the resource data it found.  It
 	///  should not be modified by hand.
 	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.3.3.31")]
 	public partial class Resource {
 		public partial class Attribute {
 			
