@@ -51,6 +51,7 @@ namespace Java.Util
         // The process's current UI culture stands for the device's language setting.
         public static Locale Default => new Locale(CultureInfo.CurrentUICulture);
 
-        public string ISO3Language => culture.ThreeLetterISOLanguageName;
+        // A device always has a language: without one set (the invariant culture), Android's default, English.
+        public string ISO3Language => string.IsNullOrEmpty(culture.Name) ? "eng" : culture.ThreeLetterISOLanguageName;
     }
 }

@@ -93,11 +93,3 @@ namespace Android.Util
     {
     }
 }
-
-namespace Android.Widget
-{
-    // Only named by a using directive; the namespace must exist.
-    internal static class NamespacePlaceholder
-    {
-    }
-}

@@ -371,9 +371,16 @@ namespace Talreren.Host
                 var dialog = dialogs[0];
                 return Answer(dialog is AlertArguments alert ? alert.Cancel ?? alert.Accept : ((ActionSheetArguments)dialog).Cancel, true);
             }
+            // An open menu (the drawer) closes first.
             if (App?.MainPage is Shell shell && shell.FlyoutIsPresented)
             {
                 shell.FlyoutIsPresented = false;
+                return null;
+            }
+            var flyout = screen?.Chain.OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented);
+            if (flyout != null)
+            {
+                flyout.IsPresented = false;
                 return null;
             }
             activity.OnBackPressed();
@@ -504,6 +511,11 @@ namespace Talreren.Host
 
         private void Show(bool always)
         {
+            lock (Android.Widget.Toast.Shown)
+            {
+                Android.Widget.Toast.Shown.ForEach(t => output.WriteLine("toast: " + t));
+                Android.Widget.Toast.Shown.Clear();
+            }
             screen = Screen.Read(App, shellRenderer, openPin);
             var lines = screen.Render().ToList();
             foreach (var dialog in dialogs.Take(1))
