@@ -24,7 +24,7 @@ namespace Talreren.Host
     {
         public const string Commands = "tap N | type N text | enter N | back | tab N | menu | tool N | answer <button text> | intent uid=.. message=.. | broadcast uid=.. message=.. | scan <code> | sleep | resume | wait [seconds] | show | quit";
 
-        // The head assembly of each brand.
+        // The head assembly of each brand (the host project references the head projects, so they sit beside it).
         public static readonly Dictionary<string, string> Heads = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             ["Origin"] = "Talreren.App.Forms.Droid.Origin",
@@ -75,7 +75,14 @@ namespace Talreren.Host
         {
             if (Heads.TryGetValue(brandOrPath, out var name))
             {
-                return Assembly.Load(name);
+                try
+                {
+                    return Assembly.Load(name);
+                }
+                catch (FileNotFoundException)
+                {
+                    throw new ArgumentException(name + " is not beside the host: the host project references each head project");
+                }
             }
             if (File.Exists(brandOrPath))
             {

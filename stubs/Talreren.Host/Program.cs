@@ -14,9 +14,17 @@ namespace Talreren.Host
                 Console.Error.WriteLine("commands: " + ConsoleHost.Commands);
                 return 2;
             }
-            ConsoleHost.Configure(args[1], args[2]);
-            var head = ConsoleHost.LoadHead(args[0]);
-            return new ConsoleHost(Console.In, Console.Out, Console.IsInputRedirected).Run(head);
+            try
+            {
+                ConsoleHost.Configure(args[1], args[2]);
+                var head = ConsoleHost.LoadHead(args[0]);
+                return new ConsoleHost(Console.In, Console.Out, Console.IsInputRedirected).Run(head);
+            }
+            catch (ArgumentException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 2;
+            }
         }
     }
 }
