@@ -1,5 +1,6 @@
 using System;
 using Talreren.App.Core.PlatformSpecific;
+using Talreren.App.Core.Services;
 using Talreren.App.Core.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -80,6 +81,8 @@ namespace Talreren.App.Forms
             // gets sign-in: a login page prefilled with the username, or an OAuth page.
             if (AllServices.MainService.HasSession == true)
             {
+                // A sign-in starts tracking its session; at launch the loading page has started it.
+                SessionManager.Instance.StartTrackSessionAsync();
                 if (TalrerenInfo.MainPageLayout == MainPageLayout.Shell)
                     MainPage = new AppShell();
                 else if (TalrerenInfo.MainPageLayout == MainPageLayout.Tabs)

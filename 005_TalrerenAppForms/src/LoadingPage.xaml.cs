@@ -110,9 +110,9 @@ namespace Talreren.App.Forms
                     if (diff > LocalSettings.SessionExpiration)
                     {
                         LocalSettings.SessionId = null;
-                        // Runs after the session id is cleared, so later requests go out without
+                        // The client's own copy is cleared too, so later requests go out without
                         // the old session.
-                        AllServices.MainService.UpdateDefaultRequestHeaders();
+                        AllServices.MainService.ClearSessionAsync();
                     }
                 }
                 App.Current.SetMainPage();

@@ -9,8 +9,8 @@ namespace Talreren.App.Core.Services
         #region Fields
         private static readonly Lazy<SessionManager> lazy = new Lazy<SessionManager>(() => new SessionManager());
 
-        private TimeSpan sessionDuration;
         private DateTime sessionExpirationTime;
+        private bool tracking;
         #endregion
 
         #region Properties
@@ -20,15 +20,19 @@ namespace Talreren.App.Core.Services
         #region Constructors
         SessionManager()
         {
-            // A missing setting gives minus one minute, so every deadline lands in the past.
-            sessionDuration = TimeSpan.FromMinutes(LocalSettings.SessionExpiration ?? -1);
             sessionExpirationTime = DateTime.FromFileTimeUtc(0);
         }
         #endregion
 
         #region Tasks
+        /// <summary>
+        /// Tracks the session until it expires; a call while it already tracks does nothing.
+        /// </summary>
         public async Task StartTrackSessionAsync()
         {
+            if (tracking)
+                return;
+            tracking = true;
             ExtendSession();
             // Polled each second, so ExtendSession or EndTrackSession take effect within about a
             // second.
@@ -37,6 +41,7 @@ namespace Talreren.App.Core.Services
                 await Task.Delay(1000);
             }
 
+            tracking = false;
             OnSessionExpired();
         }
         #endregion
@@ -48,9 +53,13 @@ namespace Talreren.App.Core.Services
             sessionExpirationTime = DateTime.FromFileTimeUtc(0);
         }
 
+        /// <summary>
+        /// The duration is the one the last sign-in gave; a missing setting gives minus one
+        /// minute, so the deadline lands in the past.
+        /// </summary>
         public void ExtendSession()
         {
-            sessionExpirationTime = DateTime.Now.Add(sessionDuration);
+            sessionExpirationTime = DateTime.Now.AddMinutes(LocalSettings.SessionExpiration ?? -1);
         }
 
         void OnSessionExpired()
@@ -60,7 +69,7 @@ namespace Talreren.App.Core.Services
             {
                 LocalSettings.SessionId = null;
 
-                AllServices.MainService.UpdateDefaultRequestHeaders();
+                AllServices.MainService.ClearSessionAsync();
                 Talreren.App.Forms.App.Current.SetMainPage(null);
             }
         }
