@@ -110,7 +110,7 @@ namespace Talreren.Host
                 return 1;
             }
             Settle();
-            Show(true);
+            Show(false);
             new Thread(ReadInput) { IsBackground = true }.Start();
             while (!activity.IsFinishing)
             {
@@ -175,9 +175,25 @@ namespace Talreren.Host
             activity.PerformResume();
         }
 
+        // The app's assemblies, loaded as an installed app's are: the head, every assembly beside it but the other
+        // brands' heads (the compiler keeps only the references a head's own code uses), and their references.
         private static List<Assembly> Closure(Assembly head)
         {
             var found = new List<Assembly> { head };
+            foreach (var path in Directory.GetFiles(Path.GetDirectoryName(head.Location), "*.dll"))
+            {
+                try
+                {
+                    var name = AssemblyName.GetAssemblyName(path).Name;
+                    if (name != head.GetName().Name && !Heads.ContainsValue(name) && !name.StartsWith("System") && !name.StartsWith("Microsoft"))
+                    {
+                        found.Add(Assembly.LoadFrom(path));
+                    }
+                }
+                catch (Exception e) when (e is BadImageFormatException || e is FileLoadException)
+                {
+                }
+            }
             for (var i = 0; i < found.Count; i++)
             {
                 foreach (var name in found[i].GetReferencedAssemblies().Where(n => !n.Name.StartsWith("System") && !n.Name.StartsWith("Microsoft") && n.Name != "netstandard" && n.Name != "mscorlib"))
@@ -460,7 +476,7 @@ namespace Talreren.Host
         // platform does when it shows them.
         private void Settle()
         {
-            for (var round = 0; round < 10; round++)
+            for (var round = 0; round < 20; round++)
             {
                 looper.RunUntilIdle(Quiet, TimeSpan.FromSeconds(10));
                 if (!SyncPages())
@@ -488,6 +504,11 @@ namespace Talreren.Host
             try
             {
                 gone.ForEach(p => p.SendDisappearing());
+                if (come.Count > 0)
+                {
+                    // The page is on the screen when it hears that it appears.
+                    Show(false);
+                }
                 come.ForEach(p => p.SendAppearing());
             }
             catch (Exception e)
