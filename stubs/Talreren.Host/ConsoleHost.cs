@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
@@ -86,6 +87,13 @@ namespace Talreren.Host
             }
             if (File.Exists(brandOrPath))
             {
+                // The head's own folder holds the assemblies it needs that are not beside the host.
+                var folder = Path.GetDirectoryName(Path.GetFullPath(brandOrPath));
+                AssemblyLoadContext.Default.Resolving += (context, assemblyName) =>
+                {
+                    var candidate = Path.Combine(folder, assemblyName.Name + ".dll");
+                    return File.Exists(candidate) ? context.LoadFromAssemblyPath(candidate) : null;
+                };
                 return Assembly.LoadFrom(Path.GetFullPath(brandOrPath));
             }
             throw new ArgumentException("unknown brand " + brandOrPath + " (brands: " + string.Join(", ", Heads.Keys) + ")");
@@ -494,9 +502,19 @@ namespace Talreren.Host
                 shellRenderer = CreateShellRenderer(shell);
             }
             var now = Screen.ShownPages(app);
-            foreach (var page in now.Concat(app?.MainPage?.Navigation.ModalStack ?? new List<Page>()).Where(p => !p.IsPlatformEnabled))
+            // The platform makes a native view for every page and view it shows.
+            foreach (var page in now.Concat(app?.MainPage?.Navigation.ModalStack ?? new List<Page>()).ToList())
             {
-                page.IsPlatformEnabled = true;
+                foreach (var visual in new[] { page }.Concat(page.Descendants()).OfType<VisualElement>().Where(v => !v.IsPlatformEnabled))
+                {
+                    visual.IsPlatformEnabled = true;
+                }
+            }
+            // Each shown page fills the screen, so its views (a map, for one) get their sizes.
+            var size = Device.Info.ScaledScreenSize;
+            foreach (var page in now.Where(p => p.Width != size.Width || p.Height != size.Height))
+            {
+                page.Layout(new Rectangle(0, 0, size.Width, size.Height));
             }
             var gone = shown.Except(now).Reverse().ToList();
             var come = now.Except(shown).ToList();

@@ -297,6 +297,7 @@ namespace Talreren.Host
                     }
                     break;
                 case Map map:
+                    Add(indent + "map: " + map.Pins.Count + " pins" + (map.CameraPosition == null ? "" : " around " + map.CameraPosition.Target), map);
                     foreach (var pin in map.Pins)
                     {
                         var target = pin;
@@ -568,7 +569,8 @@ namespace Talreren.Host
             }
             for (var i = 0; i < Lines.Count; i++)
             {
-                yield return (i + 1).ToString().PadLeft(3) + " " + Lines[i].Text;
+                // One line each: a text's line breaks are shown as " / ".
+                yield return (i + 1).ToString().PadLeft(3) + " " + Lines[i].Text.Replace("\r", "").Replace("\n", " / ");
             }
         }
     }
