@@ -28,12 +28,18 @@ namespace Talreren.Tests
             builder.WebHost.UseUrls("http://127.0.0.1:0");
             builder.Logging.ClearProviders();
             server = builder.Build();
-            server::TalrerenServer.Routes.Map(server, new server::TalrerenServer.Store(AppContext.BaseDirectory));
+            Store = new server::TalrerenServer.Store(AppContext.BaseDirectory);
+            server::TalrerenServer.Routes.Map(server, Store);
             server.StartAsync().GetAwaiter().GetResult();
             Address = server.Urls.First() + "/";
         }
 
         public string Address { get; }
+
+        /// <summary>
+        /// The server's state, for a test to look at what reached it.
+        /// </summary>
+        public server::TalrerenServer.Store Store { get; }
 
         public string Device { get; set; } = Path.Combine(Path.GetTempPath(), "talreren-device-" + Guid.NewGuid().ToString("N"));
 
@@ -52,16 +58,23 @@ namespace Talreren.Tests
 
         /// <summary>
         /// Starts the brand, types the script and returns what the host printed once the app ends.
+        /// The brand "Test" is the test head, with the sign-in options given.
         /// </summary>
-        public string Run(string brand, string script)
+        public string Run(string brand, string script, string testOptions = null)
         {
-            var host = Path.Combine(Root, "stubs", "Talreren.Host", "bin", "Debug", "net10.0", "Talreren.Host.dll");
+            var bin = Path.Combine("bin", "Debug", "net10.0");
+            var host = Path.Combine(Root, "stubs", "Talreren.Host", bin, "Talreren.Host.dll");
+            if (brand == "Test")
+            {
+                brand = "\"" + Path.Combine(Root, "tests", "Talreren.TestHead", bin, "Talreren.TestHead.dll") + "\"";
+            }
             var start = new ProcessStartInfo("dotnet", $"\"{host}\" {brand} \"{Device}\" {Address}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            start.Environment["TALREREN_TEST_OPTIONS"] = testOptions ?? "";
             using var process = Process.Start(start);
             var output = process.StandardOutput.ReadToEndAsync();
             var error = process.StandardError.ReadToEndAsync();

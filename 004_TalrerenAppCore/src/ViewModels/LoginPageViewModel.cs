@@ -111,12 +111,12 @@ namespace Talreren.App.Core.ViewModels
             {
                 if (string.IsNullOrWhiteSpace(Login))
                 {
-                    await DisplayAlert(AppResources.Warning, AppResources.LoginTextBlockText, AppResources.Ok);
+                    await DisplayAlert(AppResources.Warning, string.Format(AppResources.FieldRequired, AppResources.LoginTextBlockText), AppResources.Ok);
                     return;
                 }
                 if (string.IsNullOrEmpty(Password))
                 {
-                    await DisplayAlert(AppResources.Warning, AppResources.Password, AppResources.Ok);
+                    await DisplayAlert(AppResources.Warning, string.Format(AppResources.FieldRequired, AppResources.Password), AppResources.Ok);
                     return;
                 }
             }

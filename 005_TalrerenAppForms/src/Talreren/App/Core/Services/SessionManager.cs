@@ -26,14 +26,14 @@ namespace Talreren.App.Core.Services
 
         #region Tasks
         /// <summary>
-        /// Tracks the session until it expires; a call while it already tracks does nothing.
+        /// Tracks the session until it expires; a call while it already tracks only extends it.
         /// </summary>
         public async Task StartTrackSessionAsync()
         {
+            ExtendSession();
             if (tracking)
                 return;
             tracking = true;
-            ExtendSession();
             // Polled each second, so ExtendSession or EndTrackSession take effect within about a
             // second.
             while (DateTime.Now < sessionExpirationTime)
@@ -54,12 +54,13 @@ namespace Talreren.App.Core.Services
         }
 
         /// <summary>
-        /// The duration is the one the last sign-in gave; a missing setting gives minus one
-        /// minute, so the deadline lands in the past.
+        /// The duration is the one the last sign-in gave; without one there is no session to
+        /// extend, and a session without one never expires.
         /// </summary>
         public void ExtendSession()
         {
-            sessionExpirationTime = DateTime.Now.AddMinutes(LocalSettings.SessionExpiration ?? -1);
+            if (LocalSettings.SessionExpiration is int minutes)
+                sessionExpirationTime = DateTime.Now.AddMinutes(minutes);
         }
 
         void OnSessionExpired()
