@@ -65,9 +65,10 @@ namespace Android.OS
         public void RunFor(TimeSpan time)
         {
             var clock = Stopwatch.StartNew();
-            while (clock.Elapsed < time)
+            TimeSpan left;
+            while ((left = time - clock.Elapsed) > TimeSpan.Zero)
             {
-                if (queue.TryTake(out var action, time - clock.Elapsed))
+                if (queue.TryTake(out var action, left))
                 {
                     Run(action);
                 }

@@ -279,7 +279,9 @@ namespace Talreren.Host
                     Add(indent + "image:" + Image(image.Source), image);
                     break;
                 case WebView web:
-                    Add(indent + "web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? "html, " + html.Html?.Length + " characters" : ""), web);
+                    // Typing an address is the page going there, as a link or a redirect takes it.
+                    Add(indent + "web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? "html, " + html.Html?.Length + " characters" : ""), web)
+                        .Type = address => ((IWebViewController)web).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, address));
                     break;
                 case ListView list:
                     WalkListView(list, depth);

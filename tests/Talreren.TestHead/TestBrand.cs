@@ -16,7 +16,11 @@ namespace Talreren.TestHead
         public string ProductId => "N";
         public bool HasHomePage => true;
         public bool HasCartography => true;
-        public OAuthConfig OAuthConfig => On("oauth") ? new OAuthConfig() : null;
+        public OAuthConfig OAuthConfig => On("oauth") ? new OAuthConfig
+        {
+            AuthorizeUrl = Talreren.App.Core.PlatformSpecific.LocalSettings.WsServiceUriBase + "authorize",
+            RedirectUrl = "talreren://signed-in",
+        } : null;
         public MainPageLayout MainPageLayout => MainPageLayout.Tabs;
         public bool SendCredentials => false;
         public bool EnableRegistration => On("registration");

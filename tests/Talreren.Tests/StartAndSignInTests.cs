@@ -104,6 +104,44 @@ namespace Talreren.Tests
             Assert.Contains("[MainPage", After(output, "> tap 7"));
         }
 
+        [Fact]
+        public void OAuthSignsInWithTheProvidersTokenAndRefusesAWrongOne()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Test", "wait 2\ntype 1 talreren://signed-in#access_token=wrong\nwait 2\nanswer OK\ntype 1 talreren://signed-in#access_token=token-alice\nwait 3\n", "oauth");
+
+            Assert.Contains("web: " + app.Address + "authorize?response_type=token", output);
+            Assert.Contains("alert: Network error: Invalid login or password. [OK]", output);
+            Assert.Contains("[MainPage", After(output, "access_token=token-alice"));
+        }
+
+        [Fact]
+        public void OtherSignInMethodsRunTheirSignIn()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Test", "wait 2\ntap 6\nanswer Google\nanswer Cancel\ntap 6\nanswer Dalvarex\nwait 3\n", "dalvarex");
+
+            Assert.Contains("action sheet:  [Apple] [Google] [Facebook] [Dalvarex] [Cancel]", output);
+            Assert.Contains("alert: : This feature is coming soon. [Cancel]", output);
+            // The MSAL sign-in runs, and refuses the placeholder client id that the brand still names.
+            Assert.Contains("alert: Warning: Invalid RedirectURI was received (msalYOUR_CLIENT_ID://auth)", output);
+        }
+
+        [Fact]
+        public void IntentAndBroadcastOfferTheRecordsMindMap()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + "intent uid=client.1 message=Look at ACME\nwait 1\nanswer Yes\nwait 2\ntab 1\nbroadcast uid=client.2 message=And Globex\nwait 1\nanswer No\nwait 1\n");
+
+            Assert.Contains("alert: : Look at ACME [Yes] [No]", output);
+            Assert.Contains("2 Mind map*", After(output, "> answer Yes"));
+            Assert.Contains("alert: : And Globex [Yes] [No]", output);
+            Assert.Contains("1 Home*", After(output, "> answer No"));
+        }
+
         static string After(string output, string marker) => output.Substring(output.IndexOf(marker));
     }
 }
