@@ -2,7 +2,13 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using System.Linq;
+using System.Threading;
+using Talreren.App.Core.Caching;
+using Talreren.App.Core.Network;
 using Talreren.App.Core.PlatformSpecific;
+using Talreren.App.Core.WsModel;
+using Xamarin.Essentials;
 using Talreren.App.Core.Resx;
 using Talreren.App.Core.ViewModels;
 using Xunit;
@@ -45,6 +51,32 @@ namespace Talreren.Tests
             AppResources.SetIso("en");
             Assert.Equal("No", AppResources.No);
         }
+
+        [Fact]
+        public async Task AnswersAreCachedRevalidatedAndPostsWaitForTheNetwork()
+        {
+            using var app = new AppRun();
+            var service = await TestDevice.SignInAsync(app.Address);
+
+            Assert.Equal(SourceResult.Server, (await service.GetStructureAsync(CacheStrategy.ForceRefreshOnline, CancellationToken.None)).Source);
+            var revalidated = await service.GetStructureAsync(CacheStrategy.ForceRefreshOnline, CancellationToken.None);
+            Assert.Equal(SourceResult.ServerSameHash, revalidated.Source);
+            Assert.NotNull(revalidated.Result.GetMetaEntityById("client"));
+            Assert.Equal(SourceResult.Disk, (await service.GetStructureAsync(CacheStrategy.Default, CancellationToken.None)).Source);
+
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            var edit = new SaveFormRequest { Content = new SaveFormContentRequest { MetaEntityId = "client", FormName = "edit", Uid = "client.1", Cells = new[] { new SaveFormCellContentRequest { Id = "city", Type = "TEXTBOX", Choices = new[] { "Lille" } } } } };
+            Assert.True((await service.SaveFormAsync(edit, new SaveFormRequestAppContext())).IsPostponed);
+            Assert.Single(await CacheDataService.GetNotDraftItems());
+
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            for (var i = 0; i < 50 && (await CacheDataService.GetNotDraftItems()).Any(); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Empty(await CacheDataService.GetNotDraftItems());
+            Assert.Equal("Lille", app.Store.Find("client.1").Get("city"));
+        }
     }
 
     [CollectionDefinition("Device", DisableParallelization = true)]
@@ -62,6 +94,35 @@ namespace Talreren.Tests
         public static void Init()
         {
             Environment.SetEnvironmentVariable("TALREREN_DEVICE_DIR", Folder);
+        }
+
+        static bool platform;
+
+        /// <summary>
+        /// The platform as MainActivity starts it (Forms.Init on the main looper, which registers
+        /// the shared library's services), then the app's service signed in to the given server.
+        /// </summary>
+        public static async Task<Talreren.App.Core.Services.MainService> SignInAsync(string address)
+        {
+            Init();
+            LocalSettings.WsServiceUriBase = address;
+            if (!platform)
+            {
+                platform = true;
+                GC.KeepAlive(typeof(Talreren.App.Forms.Droid.PlatformSpecific.StringProtection));
+                GC.KeepAlive(typeof(Talreren.TestHead.AppConfig));
+                var main = new Thread(() =>
+                {
+                    Android.OS.Looper.PrepareMainLooper();
+                    Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
+                });
+                main.Start();
+                main.Join();
+                await AllServices.NetCache.InitAsync();
+                await AllServices.MainService.InitAsync();
+            }
+            Assert.True((await AllServices.MainService.LoginAsync("alice", "alice123", null, null)).IsSuccess);
+            return AllServices.MainService;
         }
     }
 }

@@ -29,9 +29,15 @@ namespace Talreren.App.Core.Serialization
                 {
                     result.Result = content as T;
                 }
+                else if (typeof(T) == typeof(EmptyResponse))
+                {
+                    // Nothing is read from the answer of a call that expects no data (a pending
+                    // post resent gets the save's answer, say).
+                    result.Result = (T)(object)new EmptyResponse();
+                }
                 else if (string.IsNullOrWhiteSpace(content))
                 {
-                    result.Result = typeof(T) == typeof(EmptyResponse) ? (T)(object)new EmptyResponse() : null;
+                    result.Result = null;
                 }
                 else if (acceptHeader != "text/xml")
                 {
