@@ -92,6 +92,8 @@ namespace Talreren.App.Forms
             }
             else
             {
+                // A sign-out ends the tracking of the session it closed.
+                SessionManager.Instance.EndTrackSession();
                 if (TalrerenInfo.UseOAuth == false)
                     MainPage = new NavigationPage(new LoginPage(new LoginPageViewModelArgs()
                     {

@@ -153,10 +153,14 @@ namespace Talreren.App.Forms
             // "//favorites?args=%7B...%7D".
             ShellNavigationState state = new ShellNavigationState("//" + tab.ToString().ToLower() + "?args=" + Uri.EscapeUriString(JsonConvert.SerializeObject(args)));
 
+            var left = myTabbar.CurrentItem;
             await GoToAsync(state, false);
 
-            // Target tab is reset to its root after the route change.
+            // Target tab is reset to its root after the route change, and so is the tab left: a
+            // pop asked while the route changes does not hold.
             await PopToRootAsync();
+            if (left != myTabbar.CurrentItem)
+                await left.Navigation.PopToRootAsync();
 
             // Navigating to the tab already shown does not show its page again, so OnShow is
             // called here. Only TabPageBase pages get it.

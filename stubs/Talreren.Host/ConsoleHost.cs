@@ -508,6 +508,10 @@ namespace Talreren.Host
                 foreach (var visual in new[] { page }.Concat(page.Descendants()).OfType<VisualElement>().Where(v => !v.IsPlatformEnabled))
                 {
                     visual.IsPlatformEnabled = true;
+                    if (visual is ScrollView scroll)
+                    {
+                        ((IScrollViewController)scroll).ScrollToRequested += OnScrollToRequested;
+                    }
                 }
             }
             // Each shown page fills the screen, so its views (a map, for one) get their sizes.
@@ -543,7 +547,7 @@ namespace Talreren.Host
                 .Where(a => !a.IsDynamic)
                 .SelectMany(a => a.GetCustomAttributesData())
                 .Where(a => a.AttributeType == typeof(ExportRendererAttribute))
-                .Select(a => new { Handler = (Type)a.ConstructorArguments[0].Value, Target = (Type)a.ConstructorArguments[1].Value })
+                .Select(a => new { Target = (Type)a.ConstructorArguments[0].Value, Handler = (Type)a.ConstructorArguments[1].Value })
                 .Where(a => a.Target.IsInstanceOfType(shell) && typeof(ShellRenderer).IsAssignableFrom(a.Handler))
                 .OrderByDescending(a => Depth(a.Target))
                 .Select(a => a.Handler)
@@ -551,6 +555,16 @@ namespace Talreren.Host
             var renderer = exported == null ? new ShellRenderer(activity) : (ShellRenderer)Activator.CreateInstance(exported, (Context)activity);
             renderer.SetElement(shell);
             return renderer;
+        }
+
+        // A scroll view's native view scrolls as asked, within its content, and tells that it is done.
+        private static void OnScrollToRequested(object sender, ScrollToRequestedEventArgs e)
+        {
+            var scroll = (ScrollView)sender;
+            var controller = (IScrollViewController)scroll;
+            var point = e.Mode == ScrollToMode.Element ? controller.GetScrollPositionForElement((VisualElement)e.Element, e.Position) : new Point(e.ScrollX, e.ScrollY);
+            controller.SetScrolledPosition(Math.Max(0, Math.Min(point.X, scroll.ContentSize.Width - scroll.Width)), Math.Max(0, Math.Min(point.Y, scroll.ContentSize.Height - scroll.Height)));
+            controller.SendScrollFinished();
         }
 
         private static int Depth(Type type) => type.BaseType == null ? 0 : 1 + Depth(type.BaseType);

@@ -163,6 +163,8 @@ namespace Talreren.App.Core.ViewModels
         {
             if (Uid == null)
                 return;
+            // The uid may have come from the saved last uid, which LoadState does not announce.
+            RaisePropertyChanged(nameof(NoData));
 
             LoaderVisibility = true;
             // A pending "refresh" request is consumed here, so it forces the server only once.
