@@ -55,9 +55,22 @@ namespace Syncfusion.SfChart.XForms
             set => SetValue(EnableSeriesSelectionProperty, value);
         }
 
-        // The platform reports a tap on a data point through this; it selects the point when selection is enabled.
+        // The tooltip that the last tap on a point showed: its series' TooltipTemplate over the point's item.
+        public View Tooltip { get; private set; }
+
+        // The platform reports a tap on a data point through this: it shows the point's tooltip when the series
+        // has one and the chart a tooltip behavior, and selects the point when selection is enabled.
         public void SendSelection(ChartSeries series, int dataPointIndex)
         {
+            if (series.EnableTooltip && series.TooltipTemplate != null && ChartBehaviors.OfType<ChartTooltipBehavior>().Any())
+            {
+                Tooltip = series.TooltipTemplate.CreateContent() as View;
+                if (Tooltip != null)
+                {
+                    Tooltip.BindingContext = (series.ItemsSource ?? Array.Empty<object>()).Cast<object>().ElementAtOrDefault(dataPointIndex);
+                    Tooltip.Parent = this;
+                }
+            }
             if (!EnableSeriesSelection)
             {
                 return;

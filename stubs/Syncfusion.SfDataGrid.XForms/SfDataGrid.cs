@@ -10,7 +10,7 @@ namespace Syncfusion.SfDataGrid.XForms
     {
         public static readonly BindableProperty ItemsSourceProperty =
             BindableProperty.Create(nameof(ItemsSource), typeof(object), typeof(SfDataGrid), null,
-                propertyChanged: (b, o, n) => ((SfDataGrid)b).ItemsSourceChanged?.Invoke(b, new GridItemsSourceChangedEventArgs()));
+                propertyChanged: (b, o, n) => ((SfDataGrid)b).LoadItemsSource());
 
         public static readonly BindableProperty SelectedItemProperty =
             BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfDataGrid), null, BindingMode.TwoWay,
@@ -54,6 +54,28 @@ namespace Syncfusion.SfDataGrid.XForms
         public bool AllowDiagonalScrolling { get; set; }
 
         public ColumnSizer ColumnSizer { get; set; }
+
+        bool itemsSourcePending;
+
+        // A grid loads its items source (and raises ItemsSourceChanged) once it is shown: one that
+        // is hidden keeps the change until it becomes visible.
+        private void LoadItemsSource()
+        {
+            itemsSourcePending = !IsVisible;
+            if (IsVisible)
+            {
+                ItemsSourceChanged?.Invoke(this, new GridItemsSourceChangedEventArgs());
+            }
+        }
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(IsVisible) && IsVisible && itemsSourcePending)
+            {
+                LoadItemsSource();
+            }
+        }
 
         private void OnSelectedItemChanged(object oldValue, object newValue)
         {

@@ -576,6 +576,11 @@ namespace Talreren.Host
                 Android.Widget.Toast.Shown.ForEach(t => output.WriteLine("toast: " + t));
                 Android.Widget.Toast.Shown.Clear();
             }
+            lock (Xamarin.Essentials.Launcher.Opened)
+            {
+                Xamarin.Essentials.Launcher.Opened.ForEach(f => output.WriteLine("-> outside the app: a viewer opens " + System.IO.Path.GetFileName(f)));
+                Xamarin.Essentials.Launcher.Opened.Clear();
+            }
             screen = Screen.Read(App, shellRenderer, openPin);
             var lines = screen.Render().ToList();
             foreach (var dialog in dialogs.Take(1))

@@ -151,6 +151,11 @@ namespace Talreren.Host
                 screen.ReadShellFlyout(flyoutShell);
                 return screen;
             }
+            var titleView = Shell.GetTitleView(leaf) ?? NavigationPage.GetTitleView(leaf);
+            if (titleView != null)
+            {
+                screen.Walk(titleView, 0, null, null);
+            }
             screen.Walk(leaf, 0, null, null);
             return screen;
         }
@@ -317,6 +322,14 @@ namespace Talreren.Host
                         });
                     }
                     break;
+                case Syncfusion.SfDataGrid.XForms.SfDataGrid grid:
+                    Add(indent + "grid: " + string.Join(" | ", grid.Columns.Select(c => c.HeaderText)), grid);
+                    foreach (var row in (grid.ItemsSource as System.Collections.IEnumerable)?.Cast<object>().ToList() ?? new List<object>())
+                    {
+                        var cells = grid.Columns.Select(c => c is Syncfusion.SfDataGrid.XForms.GridTemplateColumn t && t.CellTemplate?.CreateContent() is View cell ? CellText(cell, row) : "");
+                        Add(indent + "row: " + string.Join(" | ", cells), grid, () => grid.SelectedItem = row);
+                    }
+                    break;
                 case SfChart chart:
                     foreach (var series in chart.Series)
                     {
@@ -327,6 +340,11 @@ namespace Talreren.Host
                             var seriesTarget = series;
                             Add(indent + "point: " + point.XValue + " = " + point.YValue, chart, () => chart.SendSelection(seriesTarget, target));
                         }
+                    }
+                    if (chart.Tooltip != null)
+                    {
+                        Add(indent + "tooltip:", chart);
+                        Walk(chart.Tooltip, depth + 1, null, null);
                     }
                     break;
                 default:
@@ -534,6 +552,14 @@ namespace Talreren.Host
                 throw new ArgumentException("no choice \"" + value + "\"");
             }
             return index;
+        }
+
+        // The texts a grid cell shows for its row: its visible labels.
+        private static string CellText(View cell, object row)
+        {
+            cell.BindingContext = row;
+            var labels = cell is Layout<View> layout ? layout.Children.OfType<Label>() : new[] { cell as Label };
+            return string.Join(" ", labels.Where(l => l != null && l.IsVisible && !string.IsNullOrEmpty(l.Text)).Select(l => l.Text));
         }
 
         private static string Quote(string text) => string.IsNullOrEmpty(text) ? "" : " \"" + text + "\"";

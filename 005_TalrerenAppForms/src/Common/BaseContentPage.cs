@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Talreren.App.Core.ViewModels;
 using Xamarin.Forms;
@@ -37,9 +38,12 @@ namespace Talreren.App.Forms.Common
             BindingContext = ViewModel;
         }
 
-        protected override void OnAppearing()
+        /// <summary>
+        /// The page's OnShow runs once its view model has loaded, so that it sees what was loaded.
+        /// </summary>
+        protected override async void OnAppearing()
         {
-            _ = ViewModel.OnShow();
+            await Task.WhenAny(ViewModel.OnShow());
             base.OnAppearing();
         }
 

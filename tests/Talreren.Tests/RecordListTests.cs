@@ -1,0 +1,93 @@
+using Xunit;
+
+namespace Talreren.Tests
+{
+    /// <summary>
+    /// Record lists reached from the home shortcuts: list, grid, chart and calendar, as a user runs them.
+    /// </summary>
+    public class RecordListTests
+    {
+        static string After(string output, string command)
+        {
+            var at = output.LastIndexOf("> " + command);
+            Assert.True(at >= 0, output);
+            return output.Substring(at);
+        }
+
+        [Fact]
+        public void AShortcutListsItsRecordsAndTheFilterIgnoresAccents()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("SolneVia", AppRun.SignIn + "tap 4\nwait 3\ntype 1 geneve\nwait 1\n");
+
+            Assert.Contains("== All clients  [AppShell > EntityListPage]", output);
+            Assert.Contains("text: Stark Industries", After(output, "tap 4"));
+            var filtered = After(output, "type 1 geneve");
+            Assert.Contains("text: Umbrella", filtered);
+            Assert.DoesNotContain("ACME", filtered);
+        }
+
+        [Fact]
+        public void TheDefaultViewOfContactsIsTheGridAndTheListButtonSwitchesToTheList()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + "tap 10\nwait 3\ntap 8\nwait 1\n");
+
+            Assert.Contains("grid: # | Name | Role | E-mail | Mobile | Client", After(output, "tap 10"));
+            var list = After(output, "tap 8");
+            Assert.DoesNotContain("grid:", list);
+            Assert.Contains("text: Marie Curie", list);
+        }
+
+        [Fact]
+        public void AGridRowOpensItsRecord()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("SolneVia", AppRun.SignIn + "tap 10\nwait 3\ntap 5\nwait 2\n");
+
+            Assert.Contains("row: 3 | Marie Curie | Research |  | +33600000013 | Globex", output);
+            Assert.Contains("MindMapPage]", After(output, "tap 5"));
+        }
+
+        [Fact]
+        public void TheChartShowsAPointsTooltipWhoseButtonOpensItsRecord()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Origin", AppRun.SignIn + "tap 20\nwait 3\ntap 6\ntap 9\nwait 2\n");
+
+            Assert.Contains("point: Globex = 4300", After(output, "tap 20"));
+            Assert.Contains("button: Globex", After(output, "tap 6"));
+            Assert.Contains("MindMapPage]", After(output, "tap 9"));
+        }
+
+        [Fact]
+        public void TheCalendarFiltersByResourceAndAnAppointmentOpensItsRecord()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("SolneVia", AppRun.SignIn + "tap 15\nwait 3\ntap 10\nwait 1\ntap 11\nwait 2\n");
+
+            Assert.Contains("text: Send the renewal offer", After(output, "tap 15"));
+            var alice = After(output, "tap 10");
+            Assert.DoesNotContain("Send the renewal offer", alice.Substring(0, alice.IndexOf("> tap 11")));
+            Assert.Contains("MindMapPage]", After(output, "tap 11"));
+        }
+
+        [Fact]
+        public void RefreshingAShortcutListReloadsItUnfiltered()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + "tap 4\nwait 3\ntype 1 geneve\nwait 1\ntool 1\nwait 3\n");
+
+            Assert.Contains("toolbar: 1  [refresh.png]", After(output, "tap 4"));
+            var refreshed = After(output, "tool 1");
+            Assert.Contains("search \"Search in this list\": \n", refreshed);
+            Assert.Contains("text: ACME", refreshed);
+        }
+    }
+}
