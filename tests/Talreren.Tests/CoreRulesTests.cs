@@ -77,6 +77,32 @@ namespace Talreren.Tests
             Assert.Empty(await CacheDataService.GetNotDraftItems());
             Assert.Equal("Lille", app.Store.Find("client.1").Get("city"));
         }
+
+        [Fact]
+        public async Task ColourPickerCommandOpensThePickerWhoseIconIsSavedToTheServer()
+        {
+            using var app = new AppRun();
+            await TestDevice.SignInAsync(app.Address);
+            var page = new Talreren.App.Forms.Common.BaseContentPage();
+            var root = new Xamarin.Forms.NavigationPage(page);
+            var record = new EntityPageViewModel { Page = page };
+            record.LoadState(new LoadStateEventArgs(new { rootUid = "client.1", nIdx = 0 }));
+            await record.OnShow();
+
+            record.ShowColorPickerCommand.Execute(null);
+            var picker = (Talreren.App.Forms.ColorPickerPage)root.Navigation.NavigationStack.Last();
+            await picker.ViewModel.OnShow();
+            picker.ViewModel.Icon = "picto_fac.png";
+            ((ColorPickerPageViewModel)picker.ViewModel).ValidateCommand.Execute(null);
+            for (var i = 0; i < 50 && root.Navigation.NavigationStack.Count > 1; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            // ACME's split gets the icon.
+            Assert.Contains(app.Store.Layouts["alice"]["client"].Descendants(), x => (string)x.Attribute("icon") == "picto_fac");
+            Assert.Single(root.Navigation.NavigationStack);
+        }
     }
 
     [CollectionDefinition("Device", DisableParallelization = true)]
@@ -111,6 +137,7 @@ namespace Talreren.Tests
                 platform = true;
                 GC.KeepAlive(typeof(Talreren.App.Forms.Droid.PlatformSpecific.StringProtection));
                 GC.KeepAlive(typeof(Talreren.TestHead.AppConfig));
+                GC.KeepAlive(typeof(Talreren.App.Forms.NavService));
                 var main = new Thread(() =>
                 {
                     Android.OS.Looper.PrepareMainLooper();
