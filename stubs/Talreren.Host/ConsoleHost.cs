@@ -23,7 +23,7 @@ namespace Talreren.Host
 {
     public sealed class ConsoleHost
     {
-        public const string Commands = "tap N | type N text | enter N | back | tab N | menu | tool N | answer <button text> | intent uid=.. message=.. | broadcast uid=.. message=.. | scan <code> | sleep | resume | wait [seconds] | show | quit";
+        public const string Commands = "tap N | type N text | enter N | back | tab N | menu | tool N | answer <button text> | intent uid=.. message=.. | broadcast uid=.. message=.. | scan <code> | photo <path> | sign | network on|off | sleep | resume | wait [seconds] | show | quit";
 
         // The head assembly of each brand (the host project references the head projects, so they sit beside it).
         public static readonly Dictionary<string, string> Heads = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -320,6 +320,21 @@ namespace Talreren.Host
                     case "scan":
                         ZXing.Mobile.MobileBarcodeScanner.NextCode = rest;
                         return;
+                    case "photo":
+                        Xamarin.Essentials.MediaPicker.NextPhotoPath = Path.GetFullPath(rest);
+                        return;
+                    case "sign":
+                        // A stroke across the signature pad on the screen.
+                        var pad = screen.Chain.Last().Descendants().OfType<SignaturePad.Forms.SignaturePadView>().FirstOrDefault();
+                        if (pad == null)
+                        {
+                            throw new UsageException("no signature pad on the screen");
+                        }
+                        pad.Strokes.Add(new[] { new Point(10, 40), new Point(60, 10), new Point(110, 40) });
+                        break;
+                    case "network":
+                        Xamarin.Essentials.Connectivity.NetworkAccess = rest == "off" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet;
+                        break;
                     case "sleep":
                         if (!paused)
                         {

@@ -27,7 +27,7 @@ namespace Talreren.App.Core.ViewModels
                     // dynamic identifiers shown as Value0, otherwise choice ids shown as choice
                     // text. For example "a|b" with a → "Red" gives ["Red", "Red"-style texts per
                     // id].
-                    _SelectedChoices = new ObservableRangeCollection<string>(this.ForcePickList ? value?.Split('|').Select(s => DynamicChoices?.FirstOrDefault(c => c.DynamicIdentifier == s.Trim())).Select(x => x?.Value0) : value?.Trim('|',' ').Split('|').Select(s => item.Choices?.FirstOrDefault(c => c.Id == s.Trim())?.Value));
+                    _SelectedChoices = new ObservableRangeCollection<string>((this.ForcePickList ? value?.Split('|').Select(s => DynamicChoices?.FirstOrDefault(c => c.DynamicIdentifier == s.Trim())).Select(x => x?.Value0) : value?.Trim('|',' ').Split('|').Select(s => item.Choices?.FirstOrDefault(c => c.Id == s.Trim())?.Value)) ?? Enumerable.Empty<string>());
                     // Parts with no matching choice come out null and are dropped, so unknown ids
                     // silently vanish from the selection.
                     foreach (var v in _SelectedChoices.ToList()) { if (v == null) { _SelectedChoices.Remove(v); } }
@@ -61,7 +61,7 @@ namespace Talreren.App.Core.ViewModels
             }
         }
 
-        public ObservableRangeCollection<EntityViewModel> Entities { get; private set; } = new ObservableRangeCollection<EntityViewModel>();
+        public ObservableRangeCollection<EntityViewModel> Entities { get; set; } = new ObservableRangeCollection<EntityViewModel>();
         public IEnumerable<EntityViewModel> DynamicChoices { get; private set; }
 
         public ObservableRangeCollection<EntityViewModel> _SelectedDynamicChoices;

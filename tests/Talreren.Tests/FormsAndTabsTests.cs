@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using System.IO;
+using Talreren.App.Core.ViewModels;
+using Xunit;
+
+namespace Talreren.Tests
+{
+    /// <summary>
+    /// Forms (J44-J47), favourites (J48-J49), search (J50), the map (J52), settings and about (J53-J54)
+    /// and the text viewer (J56), run as a user runs them.
+    /// </summary>
+    public class FormsAndTabsTests
+    {
+        // From the search to ACME's mind map, then its record page.
+        const string ToAcme = AppRun.SignIn + "tab 5\ntype 1 acme\nenter 1\nwait 2\ntap 10\nwait 3\ntap 1\nwait 3\n";
+        const string NewContact = "tool 3\nanswer New contact\nwait 3\n";
+
+        [Fact]
+        public void AFormChecksItsRequiredCellsSavesToTheServerAndKeepsAnOfflinePostUntilTheNetworkIsBack()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", ToAcme + NewContact + "type 7 Analyst\ntool 1\nwait 1\nanswer OK\n"
+                + "type 3 Ada Lovelace\ntype 11 ada@acme.example\ntype 15 0600000000\ntool 1\nwait 3\n"
+                + "tap 1\nwait 3\n" + NewContact + "type 3 Grace Hopper\ntype 7 Admiral\ntype 11 grace@acme.example\ntype 15 0611111111\n"
+                + "network off\ntool 1\nwait 2\nanswer OK\nwait 2\nnetwork on\nwait 5\ntab 5\ntype 1 hopper\nenter 1\nwait 3\n");
+
+            Assert.Contains("alert: Warning: Name is required.", output);
+            Assert.Contains("text: Ada Lovelace", output);
+            var postponed = output.IndexOf("alert: Warning: An error occurred while saving.");
+            Assert.True(postponed > 0, output);
+            Assert.Contains("text: Grace Hopper", output.Substring(output.LastIndexOf("> enter 1")));
+        }
+
+        [Fact]
+        public void LeavingAFormSavesADraftThatIsOfferedAgainOrQuitsWithoutSaving()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", ToAcme + NewContact + "type 3 Alan Turing\ntool 2\nanswer Save as draft\nwait 2\n"
+                + NewContact + "answer Use the draft\nwait 3\ntype 7 Mathematician\ntool 2\nanswer Quit without saving\nwait 2\n");
+
+            Assert.Contains("toast: Draft saved", output);
+            var offered = output.IndexOf("A draft of this form already exists");
+            Assert.True(offered > 0, output);
+            Assert.Contains("entry: Alan Turing", output.Substring(offered));
+            Assert.EndsWith("EntityPage]", output.Substring(0, output.LastIndexOf("> quit")).Split('\n').Last(l => l.StartsWith("==")).Trim());
+        }
+        [Fact]
+        public void AnEditFormOpensPrefilledAndItsEditorsChangeTheRecordWhoseImageOpensInTheViewer()
+        {
+            using var app = new AppRun();
+            var photo = Path.Combine(Path.GetTempPath(), "talreren-photo-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(photo, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
+
+            var output = app.Run("Nortara", ToAcme + "tap 42\nwait 2\nback\ntool 1\nwait 3\nshow\ntype 7 Lyon\ntap 35\nphoto " + photo + "\ntap 40\nanswer Choose a photo\nwait 2\n"
+                + "tap 30\nwait 1\ntap 7\ntap 9\nwait 1\nshow\ntool 1\nwait 4\ntap 1\nwait 3\n");
+            File.Delete(photo);
+
+            Assert.Contains("[ImagePage] (popup)", output);
+            var form = output.Substring(output.IndexOf("> show"));
+            Assert.Contains("entry: Paris", form);
+            Assert.Contains("editor: Historic customer. / Renewal in spring.", form);
+            Assert.Contains("check box: on", form);
+            Assert.Contains("button: VIP | Partner | Prospect", form.Substring(form.IndexOf("> tap 9")));
+            var saved = output.Substring(output.LastIndexOf("> tap 1"));
+            Assert.Contains("text: Lyon", saved);
+            Assert.Contains("text: vip|partner|prospect", saved);
+        }
+
+        [Fact]
+        public void ATasksEditorsTakeADateTimeATimeARatingAClientFoundBySearchAndASignature()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", ToAcme + "tool 3\nanswer New task\nwait 3\ntap 7\ntype 2 2026-12-20\ntype 3 10:30\ntap 4\n"
+                + "tap 15\ntype 2 08:15\ntap 3\ntap 41\nwait 1\nsign\ntap 1\nwait 1\ntap 30\nshow\ntap 19\nwait 1\ntype 2 glob\nwait 1\nshow\n");
+
+            var shown = output.IndexOf("> show", output.IndexOf("> sign"));
+            var form = output.Substring(shown, output.IndexOf("> tap 19") - shown);
+            Assert.Contains("button: 12/20/2026 10:30", form);
+            Assert.Contains("button: 08:15:00", form);
+            Assert.Equal(3, form.Split("text: ★").Length - 1);
+            Assert.Contains("image: [StreamImageSource]", form);
+            var search = output.Substring(output.LastIndexOf("> show"));
+            Assert.Contains("text: Globex", search);
+            Assert.DoesNotContain("text: ACME", search);
+        }
+
+        [Fact]
+        public void FavouritesAreFilteredAndARemovalIsSavedToTheServer()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + "tab 4\nwait 3\ntype 1 init\nwait 1\nshow\ntype 1 \ntool 1\nwait 2\ntap 14\ntool 1\nwait 3\ntab 1\ntab 4\nwait 3\nshow\n");
+
+            var filtered = output.Substring(output.IndexOf("> show"));
+            Assert.Contains("text: Initech", filtered);
+            Assert.DoesNotContain("text: ACME", filtered.Substring(0, filtered.IndexOf("> type 1")));
+            Assert.Contains("FavoritesReorderPage", output);
+            var after = output.Substring(output.LastIndexOf("> show"));
+            Assert.Contains("text: ACME", after);
+            Assert.DoesNotContain("Call back ACME", after);
+        }
+
+        [Fact]
+        public void SearchFiltersByTypeAndSaysWhenNothingIsFound()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + "tab 5\ntype 1 zzzz\nenter 1\nwait 2\ntype 1 acme\nenter 1\nwait 2\ntap 4\nwait 1\n");
+
+            Assert.Contains("text: No results for \"zzzz\"", output);
+            var contacts = output.Substring(output.LastIndexOf("> tap 4"));
+            Assert.Contains("text: Jane Doe", contacts);
+            Assert.DoesNotContain("Call back ACME", contacts);
+        }
+
+        [Fact]
+        public void TheMapShowsTheAreasRecordsFilteredByTypeAndAPinOpensItsRecord()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + "tab 3\nwait 3\ntap 10\nwait 2\ntap 2\ntap 2\nwait 3\n");
+
+            Assert.Contains("map: 6 pins", output);
+            var inactive = output.Substring(output.IndexOf("> tap 10"));
+            Assert.Contains("map: 2 pins", inactive);
+            Assert.Contains("pin: Umbrella", inactive);
+            Assert.Contains("text: Genève", output.Substring(output.LastIndexOf("> tap 2")));
+        }
+
+        [Fact]
+        public void SettingsKeepTheImageCompressionAndAboutShowsTheVersion()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Origin", AppRun.SignIn + "menu\ntap 4\nwait 1\nanswer Image compression\nwait 1\ntype 3 60\ntool 1\nwait 1\n"
+                + "menu\ntap 4\nwait 1\nanswer Image compression\nwait 1\nback\nmenu\ntap 5\nwait 2\nshow\n");
+
+            Assert.Contains("text: 60%", output.Substring(output.LastIndexOf("answer Image compression")));
+            Assert.Contains("text: Version 1.0.0", output.Substring(output.LastIndexOf("> show")));
+        }
+
+        [Fact]
+        public void TheTextViewerShowsTheValueSetBeforeItLoads()
+        {
+            WebPageViewModel._Value = "Terms";
+            var viewer = new WebPageViewModel();
+            viewer.LoadState(new LoadStateEventArgs());
+            WebPageViewModel._Value = "Later";
+
+            Assert.Equal("Terms", viewer.Value);
+        }
+    }
+}
