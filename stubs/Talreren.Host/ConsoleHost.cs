@@ -23,7 +23,7 @@ namespace Talreren.Host
 {
     public sealed class ConsoleHost
     {
-        public const string Commands = "tap N | type N text | enter N | back | tab N | menu | tool N | answer <button text> | intent uid=.. message=.. | broadcast uid=.. message=.. | scan <code> | photo <path> | sign | network on|off | sleep | resume | wait [seconds] | show | quit";
+        public const string Commands = "tap N | type N text | enter N | back | tab N | menu | tool N | answer <button text> | intent uid=.. message=.. | broadcast uid=.. message=.. | scan <code> | photo <path> | sign | location <lat> <lon> | network on|off | sleep | resume | wait [seconds] | show | quit";
 
         // The head assembly of each brand (the host project references the head projects, so they sit beside it).
         public static readonly Dictionary<string, string> Heads = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -332,6 +332,10 @@ namespace Talreren.Host
                         }
                         pad.Strokes.Add(new[] { new Point(10, 40), new Point(60, 10), new Point(110, 40) });
                         break;
+                    case "location":
+                        var fix = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                        Xamarin.Essentials.Geolocation.DeviceLocation = new Xamarin.Essentials.Location(fix[0], fix[1]);
+                        return;
                     case "network":
                         Xamarin.Essentials.Connectivity.NetworkAccess = rest == "off" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet;
                         break;

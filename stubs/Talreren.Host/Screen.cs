@@ -305,7 +305,13 @@ namespace Talreren.Host
                     break;
                 case Map map:
                     Add(indent + "map: " + map.Pins.Count + " pins" + (map.CameraPosition == null ? "" : " around " + map.CameraPosition.Target), map);
-                    foreach (var pin in map.Pins)
+                    var groups = map is Xamarin.Forms.GoogleMaps.Clustering.ClusteredMap clustered ? clustered.Clusters() : map.Pins.Select(p => new List<Pin> { p }).ToList();
+                    foreach (var cluster in groups.Where(c => c.Count > 1))
+                    {
+                        Add(indent + "cluster: " + cluster.Count + " pins (" + string.Join(", ", cluster.Select(p => p.Label)) + ")", map,
+                            () => ((Xamarin.Forms.GoogleMaps.Clustering.ClusteredMap)map).SendClusterClicked(cluster));
+                    }
+                    foreach (var pin in groups.Where(c => c.Count == 1).Select(c => c[0]))
                     {
                         var target = pin;
                         Add(indent + "pin: " + pin.Label + " (" + pin.Position.Latitude.ToString("0.#####") + ", " + pin.Position.Longitude.ToString("0.#####") + ")" + (pin == OpenPin ? " [info window open]" : ""), map, () =>

@@ -118,17 +118,21 @@ namespace Talreren.Tests
         }
 
         [Fact]
-        public void TheMapShowsTheAreasRecordsFilteredByTypeAndAPinOpensItsRecord()
+        public void TheMapClustersTheWorldLocatesTheUserSearchesTheAreaFilteredByTypeAndAPinOpensItsRecord()
         {
             using var app = new AppRun();
 
-            var output = app.Run("Nortara", AppRun.SignIn + "tab 3\nwait 3\ntap 10\nwait 2\ntap 2\ntap 2\nwait 3\n");
+            var output = app.Run("Nortara", AppRun.SignIn + "tab 3\nwait 3\ntap 2\nwait 2\nback\nlocation 48.8566 2.3522\ntap 8\nwait 2\ntap 12\nwait 3\ntap 6\nwait 2\ntap 2\ntap 2\nwait 3\n");
 
-            Assert.Contains("map: 6 pins", output);
-            var inactive = output.Substring(output.IndexOf("> tap 10"));
-            Assert.Contains("map: 2 pins", inactive);
-            Assert.Contains("pin: Umbrella", inactive);
-            Assert.Contains("text: Genève", output.Substring(output.LastIndexOf("> tap 2")));
+            Assert.Contains("cluster: 6 pins", output);
+            Assert.Contains("text: Wayne Trading", output.Substring(output.IndexOf("> tap 2")));
+            var paris = output.Substring(output.IndexOf("> tap 12"));
+            Assert.Contains("map: 2 pins around 48.8566, 2.3522", paris);
+            Assert.DoesNotContain("Globex", paris);
+            var inactive = output.Substring(output.IndexOf("> tap 6"));
+            Assert.Contains("map: 1 pins", inactive);
+            Assert.Contains("pin: Stark Industries", inactive);
+            Assert.Contains("text: Stark Industries", output.Substring(output.LastIndexOf("> tap 2")));
         }
 
         [Fact]
