@@ -112,5 +112,19 @@ namespace Talreren.Tests
             // Left, then Right, then hidden: the choice is kept on the device.
             Assert.Contains("\"RadarPosition\": \"Hidden\"", File.ReadAllText(Path.Combine(app.Device, "settings.json")));
         }
+
+        [Fact]
+        public void ADraftIsCountedOnTheMindMapAndReopensItsForm()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + OpenAcmeMap + "tap 1\nwait 3\ntool 3\nanswer New contact\nwait 3\ntype 3 Alan Turing\ntool 2\nanswer Save as draft\nwait 2\nback\nwait 3\ntap 23\nwait 2\ntap 1\nwait 3\n");
+
+            Assert.Contains("23 button: 1", After(output, "back"));
+            Assert.Contains("text: New contact", After(output, "tap 23"));
+            var form = After(output, "tap 1");
+            Assert.Contains("FormPage]", form);
+            Assert.Contains("entry: Alan Turing", form);
+        }
     }
 }
