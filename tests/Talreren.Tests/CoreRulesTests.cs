@@ -103,6 +103,25 @@ namespace Talreren.Tests
             Assert.Contains(app.Store.Layouts["alice"]["client"].Descendants(), x => (string)x.Attribute("icon") == "picto_fac");
             Assert.Single(root.Navigation.NavigationStack);
         }
+
+        [Fact]
+        public async Task FavouritesStopAtTheStructuresMaximumUntilOneIsRemoved()
+        {
+            using var app = new AppRun();
+            var service = await TestDevice.SignInAsync(app.Address);
+            await service.GetStructureAsync(true);
+            await service.GetFavoriteIDListAsync(true);
+
+            // Alice has 3 of the 8 allowed.
+            foreach (var uid in new[] { "client.2", "client.4", "client.5", "client.6", "contact.11" })
+            {
+                Assert.True((await service.AddToFavorites(uid)).IsSuccess);
+            }
+            Assert.False((await service.AddToFavorites("contact.12")).IsSuccess);
+            Assert.True((await service.RemoveFromFavorites("client.2")).IsSuccess);
+            Assert.True((await service.AddToFavorites("contact.12")).IsSuccess);
+            Assert.Equal(8, app.Store.Favorites["alice"].Count);
+        }
     }
 
     [CollectionDefinition("Device", DisableParallelization = true)]

@@ -89,5 +89,19 @@ namespace Talreren.Tests
             Assert.Contains("search \"Search in this list\": \n", refreshed);
             Assert.Contains("text: ACME", refreshed);
         }
+
+        [Fact]
+        public void ARecordNewSinceTheLastSyncIsBadgedOnHomeAndMarkedInItsListWhichReadsIt()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", AppRun.SignIn + "tap 10\nwait 3\nback\nintent uid=client.1 message=Open\nanswer Yes\nwait 3\ntap 1\nwait 3\n"
+                + "tool 3\nanswer New contact\nwait 3\ntype 3 Ada Lovelace\ntype 7 Analyst\ntype 11 ada@acme.example\ntype 15 0600000000\ntool 1\nwait 3\n"
+                + "tab 1\nwait 1\ntool 1\nwait 4\ntap 10\nwait 3\nback\nwait 2\n");
+
+            Assert.Contains(" 10   text: 5\n 11   text: 1\n 12   text: Contacts", After(output, "tool 1"));
+            Assert.Contains("row: 5 N | Ada Lovelace", After(output, "tap 10"));
+            Assert.Contains("  9   text: 5\n 10   text: Contacts", After(output, "back"));
+        }
     }
 }
