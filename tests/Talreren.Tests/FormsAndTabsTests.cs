@@ -17,14 +17,13 @@ namespace Talreren.Tests
         const string NewContact = "tool 3\nanswer New contact\nwait 3\n";
 
         [Fact]
-        public void AFormChecksItsRequiredCellsSavesToTheServerAndKeepsAnOfflinePostUntilTheNetworkIsBack()
+        public void AFormChecksItsRequiredCellsSavesToTheServerAndKeepsAPostMadeOfflineUntilTheNetworkIsBack()
         {
             using var app = new AppRun();
 
-            var output = app.Run("Nortara", ToAcme + NewContact + "type 7 Analyst\ntool 1\nwait 1\nanswer OK\n"
-                + "type 3 Ada Lovelace\ntype 11 ada@acme.example\ntype 15 0600000000\ntool 1\nwait 3\n"
-                + "tap 1\nwait 3\n" + NewContact + "type 3 Grace Hopper\ntype 7 Admiral\ntype 11 grace@acme.example\ntype 15 0611111111\n"
-                + "network off\ntool 1\nwait 2\nanswer OK\nwait 2\nnetwork on\nwait 5\ntab 5\ntype 1 hopper\nenter 1\nwait 3\n");
+            var output = app.Run("Nortara", ToAcme + "network off\n" + NewContact + "type 3 Grace Hopper\ntype 7 Admiral\ntype 11 grace@acme.example\ntype 15 0611111111\n"
+                + "tool 1\nwait 2\nanswer OK\nwait 2\nnetwork on\nwait 5\ntap 1\nwait 3\n" + NewContact + "type 7 Analyst\ntool 1\nwait 1\nanswer OK\n"
+                + "type 3 Ada Lovelace\ntype 11 ada@acme.example\ntype 15 0600000000\ntool 1\nwait 3\ntab 5\ntype 1 hopper\nenter 1\nwait 3\n");
 
             Assert.Contains("alert: Warning: Name is required.", output);
             Assert.Contains("text: Ada Lovelace", output);

@@ -160,7 +160,7 @@ namespace Talreren.App.Core.ViewModels
                 DynamicChoices = (
                     await AllServices.MainService.GetDynamicsAsync(item.Dyn_entity)
                 ).Result?.Entities?.Select(f => EntityViewModel.CreateDynamic(f, metadata, null, item.Dyn_name, item.Dyn_identifier)).ToArray();
-                this.Entities.ReplaceRange(DynamicChoices);
+                this.Entities.ReplaceRange(DynamicChoices ?? Enumerable.Empty<EntityViewModel>());
                 TryForcePickList();
                 if (this.ForcePickList)
                 {
