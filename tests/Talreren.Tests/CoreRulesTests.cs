@@ -122,6 +122,21 @@ namespace Talreren.Tests
             Assert.True((await service.AddToFavorites("contact.12")).IsSuccess);
             Assert.Equal(8, app.Store.Favorites["alice"].Count);
         }
+
+        [Fact]
+        public async Task ListedRecordsSyncOrangeThenGreenOrRedWhenTheirMindMapFails()
+        {
+            using var app = new AppRun();
+            var service = await TestDevice.SignInAsync(app.Address);
+            var colours = new System.Collections.Generic.List<(string, Xamarin.Forms.Color)>();
+            EventHandler<Talreren.App.Core.Services.SyncCompletedEventArgs> seen = (s, e) => colours.Add((e.Uid, e.ProgressColor));
+            service.DataChanged += seen;
+
+            await service.SyncMindmapsAsync(new[] { "client.1", "client.99" });
+
+            service.DataChanged -= seen;
+            Assert.Equal(new[] { ("client.1", Xamarin.Forms.Color.Orange), ("client.1", Xamarin.Forms.Color.Green), ("client.99", Xamarin.Forms.Color.Orange), ("client.99", Xamarin.Forms.Color.Red) }, colours);
+        }
     }
 
     [CollectionDefinition("Device", DisableParallelization = true)]
