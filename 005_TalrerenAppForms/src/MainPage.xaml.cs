@@ -35,13 +35,6 @@ namespace Talreren.App.Forms
 			{
 				BarTextColor = Color.Black; // Apparently works but have to do it for each page developer windows 10.0.17763.0
 			}
-			foreach (var page in Children)
-			{
-				((CustomNavigationPage)page).Command = new Command(async () =>
-				{
-					await CurrentPage.Navigation.PopToRootAsync();
-				});
-			}
 
 			// A missing config counts as false, so the tab is skipped and HomeNavPage stays null.
 			if (DependencyService.Get<ITalrerenAppConfig>()?.HasHomePage ?? false)
@@ -75,6 +68,13 @@ namespace Talreren.App.Forms
 				Title = Core.Resx.AppResources.FindButtonLabel,
 				IconImageSource = TalrerenInfo.UseGlyphs ? new FontImageSource() { Glyph = "🔎" } : (ImageSource)"search.png"
 			});
+			foreach (var page in Children)
+			{
+				((CustomNavigationPage)page).Command = new Command(async () =>
+				{
+					await CurrentPage.Navigation.PopToRootAsync();
+				});
+			}
 			viewModel = new MainPageViewModel() { Page = this };
 			BindingContext = viewModel;
 			// The first child added is the current page, so this shows the home tab when present,

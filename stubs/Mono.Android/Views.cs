@@ -62,6 +62,11 @@ namespace Android.Graphics
 
 namespace Android.Views
 {
+    public interface IMenuItem
+    {
+        int ItemId { get; }
+    }
+
     [Flags]
     public enum SoftInput
     {

@@ -18,6 +18,7 @@ using Xamarin.Forms.Platform.Android;
 using Activity = Android.App.Activity;
 using AndroidApplication = Android.App.Application;
 using Pin = Xamarin.Forms.GoogleMaps.Pin;
+using TabbedPageRenderer = Xamarin.Forms.Platform.Android.AppCompat.TabbedPageRenderer;
 
 namespace Talreren.Host
 {
@@ -45,6 +46,7 @@ namespace Talreren.Host
         private AndroidApplication application;
         private Activity activity;
         private ShellRenderer shellRenderer;
+        private readonly Dictionary<TabbedPage, TabbedPageRenderer> tabbedRenderers = new Dictionary<TabbedPage, TabbedPageRenderer>();
         private Screen screen;
         private Pin openPin;
         private string lastShown;
@@ -562,18 +564,33 @@ namespace Talreren.Host
         // The renderer the app exports for its shell ([assembly: ExportRenderer]), else the plain one.
         private ShellRenderer CreateShellRenderer(Shell shell)
         {
-            var exported = AppDomain.CurrentDomain.GetAssemblies()
+            var renderer = (ShellRenderer)Activator.CreateInstance(Exported(shell, typeof(ShellRenderer)), (Context)activity);
+            renderer.SetElement(shell);
+            return renderer;
+        }
+
+        // A tabbed page's renderer, made once: the one the app exports for it, else the plain one.
+        private TabbedPageRenderer TabbedRenderer(TabbedPage page)
+        {
+            if (!tabbedRenderers.TryGetValue(page, out var renderer))
+            {
+                renderer = tabbedRenderers[page] = (TabbedPageRenderer)Activator.CreateInstance(Exported(page, typeof(TabbedPageRenderer)), (Context)activity);
+                renderer.SetElement(page);
+            }
+            return renderer;
+        }
+
+        private static Type Exported(Element element, Type renderer)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => !a.IsDynamic)
                 .SelectMany(a => a.GetCustomAttributesData())
                 .Where(a => a.AttributeType == typeof(ExportRendererAttribute))
                 .Select(a => new { Target = (Type)a.ConstructorArguments[0].Value, Handler = (Type)a.ConstructorArguments[1].Value })
-                .Where(a => a.Target.IsInstanceOfType(shell) && typeof(ShellRenderer).IsAssignableFrom(a.Handler))
+                .Where(a => a.Target.IsInstanceOfType(element) && renderer.IsAssignableFrom(a.Handler))
                 .OrderByDescending(a => Depth(a.Target))
                 .Select(a => a.Handler)
-                .FirstOrDefault();
-            var renderer = exported == null ? new ShellRenderer(activity) : (ShellRenderer)Activator.CreateInstance(exported, (Context)activity);
-            renderer.SetElement(shell);
-            return renderer;
+                .FirstOrDefault() ?? renderer;
         }
 
         // A scroll view's native view scrolls as asked, within its content, and tells that it is done.
@@ -600,7 +617,7 @@ namespace Talreren.Host
                 Xamarin.Essentials.Launcher.Opened.ForEach(f => output.WriteLine("-> outside the app: a viewer opens " + System.IO.Path.GetFileName(f)));
                 Xamarin.Essentials.Launcher.Opened.Clear();
             }
-            screen = Screen.Read(App, shellRenderer, openPin);
+            screen = Screen.Read(App, shellRenderer, TabbedRenderer, openPin);
             var lines = screen.Render().ToList();
             foreach (var dialog in dialogs.Take(1))
             {

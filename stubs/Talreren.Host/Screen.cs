@@ -103,7 +103,7 @@ namespace Talreren.Host
             return section.CurrentItem == null ? null : ((IShellContentController)section.CurrentItem).GetOrCreateContent();
         }
 
-        public static Screen Read(Application app, ShellRenderer shellRenderer, Pin openPin)
+        public static Screen Read(Application app, ShellRenderer shellRenderer, Func<TabbedPage, Xamarin.Forms.Platform.Android.AppCompat.TabbedPageRenderer> tabbedRenderer, Pin openPin)
         {
             var screen = new Screen { OpenPin = openPin };
             screen.Chain.AddRange(ShownPages(app));
@@ -129,7 +129,7 @@ namespace Talreren.Host
                     foreach (var child in tabbed.Children)
                     {
                         var target = child;
-                        screen.Tabs.Add(new KeyValuePair<string, Action>(child.Title + (child == tabbed.CurrentPage ? "*" : ""), () => tabbed.CurrentPage = target));
+                        screen.Tabs.Add(new KeyValuePair<string, Action>(child.Title + (child == tabbed.CurrentPage ? "*" : ""), () => tabbedRenderer(tabbed).SelectTab(target)));
                     }
                 }
                 if (page is Shell shell)

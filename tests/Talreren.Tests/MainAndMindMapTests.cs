@@ -32,12 +32,9 @@ namespace Talreren.Tests
             Assert.Contains("text: ACME", map);
             Assert.DoesNotContain("No mind map available.", map);
             Assert.Contains("ShortcutListPage]", After(output, "tab 1", 1));
-            if (brand == "SolneVia")
-            {
-                // A re-tapped tab returns to its root.
-                var retapped = After(output, "tab 1", 2);
-                Assert.True(retapped.LastIndexOf("ShortcutListPage]") > retapped.LastIndexOf("EntityListPage]"), retapped);
-            }
+            // A re-tapped tab returns to its root.
+            var retapped = After(output, "tab 1", 2);
+            Assert.True(retapped.LastIndexOf("ShortcutListPage]") > retapped.LastIndexOf("EntityListPage]"), retapped);
         }
 
         [Theory]
