@@ -81,11 +81,14 @@ namespace Talreren.Tests
         {
             using var app = new AppRun();
 
-            var output = app.Run("SolneVia", OpenAcme + "tool 4\nwait 3\n");
+            var output = app.Run("SolneVia", AppRun.SignIn + "intent uid=client.1 message=Open\nanswer Yes\nwait 3\ntap 1\nwait 3\ntool 4\nwait 3\n");
 
             var map = After(output, "tool 4");
             Assert.Contains("MindMapPage]", map);
-            Assert.Contains("text: ACME", map);
+            // Each bubble once, though the map is rebuilt while it is drawn.
+            var shown = map.Substring(map.LastIndexOf("=="));
+            Assert.Equal(1, shown.Split("text: ACME").Length - 1);
+            Assert.Equal(1, shown.Split("text: Jane Doe").Length - 1);
         }
 
         [Fact]

@@ -30,6 +30,8 @@ namespace Talreren.App.Forms.CustomViews
         /// to the computed canvas size.
         /// </summary>
         private const int MindMapOffset = 75;
+
+        private int builds;
         public IEnumerable<object> ItemsSource
         {
             get => (IEnumerable<object>)GetValue(ItemsSourceProperty);
@@ -100,6 +102,8 @@ namespace Talreren.App.Forms.CustomViews
         /// </summary>
         public async Task BuildFirstLevelMap(IEnumerable<object> items)
         {
+            // A rebuild asked while this one waits takes over: this one adds nothing more.
+            var build = ++builds;
             Children.Clear();
 
             if (MiniLayout != null)
@@ -128,6 +132,10 @@ namespace Talreren.App.Forms.CustomViews
             {
                 await CenterOnRoot(CenterRequest.Value);
             }
+            if (build != builds)
+            {
+                return;
+            }
 
             // The first two items are added at once so something shows before the batched load
             // starts.
@@ -144,6 +152,10 @@ namespace Talreren.App.Forms.CustomViews
             foreach (var group in items.Skip(2).GroupBy(s => ++count / 20))
             {
                 await Task.Delay(20);
+                if (build != builds)
+                {
+                    return;
+                }
                 foreach (var item in group)
                 {
                     AddNode(item);
