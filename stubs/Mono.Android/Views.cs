@@ -67,6 +67,38 @@ namespace Android.Views
         int ItemId { get; }
     }
 
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2
+    }
+
+    // A touch on a view, at a point in pixels from the view's top left corner.
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        private readonly float x;
+        private readonly float y;
+
+        public MotionEvent(MotionEventActions action, float x, float y)
+        {
+            Action = action;
+            this.x = x;
+            this.y = y;
+        }
+
+        public MotionEventActions Action { get; }
+
+        public float GetX() => x;
+
+        public float GetY() => y;
+    }
+
+    public class View : Java.Lang.Object
+    {
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+    }
+
     [Flags]
     public enum SoftInput
     {

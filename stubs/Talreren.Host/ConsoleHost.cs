@@ -24,7 +24,7 @@ namespace Talreren.Host
 {
     public sealed class ConsoleHost
     {
-        public const string Commands = "tap N | type N text | enter N | back | tab N | menu | tool N | answer <button text> | intent uid=.. message=.. | broadcast uid=.. message=.. | scan <code> | photo <path> | sign | location <lat> <lon> | network on|off | sleep | resume | wait [seconds] | show | quit";
+        public const string Commands = "tap N | type N text | enter N | back | tab N | menu | tool N | answer <button text> | intent uid=.. message=.. | broadcast uid=.. message=.. | scan <code> | photo <path> | sign | drag N x y [x y ...] | location <lat> <lon> | network on|off | sleep | resume | wait [seconds] | show | quit";
 
         // The head assembly of each brand (the host project references the head projects, so they sit beside it).
         public static readonly Dictionary<string, string> Heads = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -334,6 +334,23 @@ namespace Talreren.Host
                         }
                         pad.Strokes.Add(new[] { new Point(10, 40), new Point(60, 10), new Point(110, 40) });
                         break;
+                    case "drag":
+                        // A finger put down on line N's view at the first point, moved through the others and lifted (device-independent pixels from the view's corner).
+                        var touched = (VisualElement)Line(parts).Element;
+                        var handler = Exported(touched, typeof(IVisualElementRenderer));
+                        var renderer = handler == null ? new Android.Views.View() : (Android.Views.View)Activator.CreateInstance(handler, (Context)activity);
+                        (renderer as IVisualElementRenderer)?.SetElement(touched);
+                        var path = (parts.Length > 2 ? parts[2] : "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => (float)(double.Parse(x, System.Globalization.CultureInfo.InvariantCulture) * Device.Info.ScalingFactor)).ToArray();
+                        Touch(() =>
+                        {
+                            for (var i = 0; i + 1 < path.Length; i += 2)
+                            {
+                                renderer.OnTouchEvent(new Android.Views.MotionEvent(i == 0 ? Android.Views.MotionEventActions.Down : Android.Views.MotionEventActions.Move, path[i], path[i + 1]));
+                            }
+                            renderer.OnTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Up, path[path.Length - 2], path[path.Length - 1]));
+                            return null;
+                        });
+                        break;
                     case "location":
                         var fix = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
                         Xamarin.Essentials.Geolocation.DeviceLocation = new Xamarin.Essentials.Location(fix[0], fix[1]);
@@ -590,7 +607,7 @@ namespace Talreren.Host
                 .Where(a => a.Target.IsInstanceOfType(element) && renderer.IsAssignableFrom(a.Handler))
                 .OrderByDescending(a => Depth(a.Target))
                 .Select(a => a.Handler)
-                .FirstOrDefault() ?? renderer;
+                .FirstOrDefault() ?? (renderer.IsInterface ? null : renderer);
         }
 
         // A scroll view's native view scrolls as asked, within its content, and tells that it is done.

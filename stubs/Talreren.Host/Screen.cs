@@ -353,7 +353,16 @@ namespace Talreren.Host
                         Walk(chart.Tooltip, depth + 1, null, null);
                     }
                     break;
+                case Layout layout when layout.GestureRecognizers.Any(g => !(g is TapGestureRecognizer)):
+                    // A view that takes the finger (drag N x y).
+                    Add(indent + "touch area", layout);
+                    WalkChildren(element, depth, itemRoot, itemTap);
+                    break;
                 default:
+                    if (element is ScrollView scrolled && (scrolled.ScrollX != 0 || scrolled.ScrollY != 0))
+                    {
+                        Header.Add("scrolled to " + scrolled.ScrollX.ToString("0") + ", " + scrolled.ScrollY.ToString("0"));
+                    }
                     WalkChildren(element, depth, itemRoot, itemTap);
                     break;
             }

@@ -1,3 +1,4 @@
+extern alias server;
 using System.IO;
 using Xunit;
 
@@ -122,6 +123,25 @@ namespace Talreren.Tests
             var form = After(output, "tap 1");
             Assert.Contains("FormPage]", form);
             Assert.Contains("entry: Alan Turing", form);
+        }
+
+        [Fact]
+        public void DraggingTheMiniMapScrollsATallMindMap()
+        {
+            using var app = new AppRun();
+            for (var i = 0; i < 10; i++)
+            {
+                // Each contact with a task, so that the contacts are drawn.
+                app.Store.Records.Add(new server::TalrerenServer.Record { Entity = "contact", Id = "9" + i, Parent = "client.6", Values = { ["name"] = "Contact " + i } });
+                app.Store.Records.Add(new server::TalrerenServer.Record { Entity = "task", Id = "8" + i, Parent = "contact.9" + i, Values = { ["title"] = "Task " + i } });
+            }
+
+            var output = app.Run("Nortara", AppRun.SignIn + "intent uid=client.6 message=Open\nanswer Yes\nwait 3\nshow\ndrag 54 60 10 60 70\nwait 1\n");
+
+            Assert.Contains("scrolled to 0, 1\n", After(output, "show"));
+            Assert.Contains("54 touch area", After(output, "show"));
+            // The finger near the mini-map's bottom takes the map down.
+            Assert.Contains("scrolled to 0, 439\n", After(output, "drag 54 60 10 60 70"));
         }
     }
 }
