@@ -51,7 +51,11 @@ namespace Talreren.Tests
         {
             using var app = new AppRun();
             var photo = Path.Combine(Path.GetTempPath(), "talreren-photo-" + Guid.NewGuid().ToString("N") + ".png");
-            File.WriteAllBytes(photo, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
+            using (var image = new SkiaSharp.SKBitmap(2000, 1200))
+            using (var file = File.Create(photo))
+            {
+                image.Encode(file, SkiaSharp.SKEncodedImageFormat.Png, 100);
+            }
 
             var output = app.Run("Nortara", ToAcme + "tap 42\nwait 2\nback\ntool 1\nwait 3\nshow\ntype 7 Lyon\ntap 35\nphoto " + photo + "\ntap 40\nanswer Choose a photo\nwait 2\n"
                 + "tap 30\nwait 1\ntap 7\ntap 9\nwait 1\nshow\ntool 1\nwait 4\ntap 1\nwait 3\n");
@@ -66,6 +70,9 @@ namespace Talreren.Tests
             var saved = output.Substring(output.LastIndexOf("> tap 1"));
             Assert.Contains("text: Lyon", saved);
             Assert.Contains("text: vip|partner|prospect", saved);
+            // At the default compression, 25% of 4000 pixels on the longest side.
+            var sent = SkiaSharp.SKBitmap.Decode(Convert.FromBase64String(app.Store.Find("client.1").Values.Values.First(v => v.StartsWith("/9j/"))));
+            Assert.Equal((1000, 600), (sent.Width, sent.Height));
         }
 
         [Fact]
