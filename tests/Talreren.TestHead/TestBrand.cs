@@ -6,14 +6,15 @@ using Android.Runtime;
 namespace Talreren.TestHead
 {
     /// <summary>
-    /// A brand for tests only, with the sign-in options no brand turns on: the ones named in
-    /// TALREREN_TEST_OPTIONS (registration, dalvarex, oauth).
+    /// A brand for tests only, with the sign-in options and the product no brand has: the ones
+    /// named in TALREREN_TEST_OPTIONS (registration, dalvarex, oauth; bln for that product's
+    /// mind-map document button and search countries).
     /// </summary>
     public class AppConfig : ITalrerenAppConfig
     {
         static bool On(string option) => (Environment.GetEnvironmentVariable("TALREREN_TEST_OPTIONS") ?? "").Contains(option);
 
-        public string ProductId => "N";
+        public string ProductId => On("bln") ? "BLN" : "N";
         public bool HasHomePage => true;
         public bool HasCartography => true;
         public OAuthConfig OAuthConfig => On("oauth") ? new OAuthConfig

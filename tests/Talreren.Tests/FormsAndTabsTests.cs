@@ -124,6 +124,19 @@ namespace Talreren.Tests
         }
 
         [Fact]
+        public void TheBlnProductsSearchKeepsToTheChosenCountries()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Test", AppRun.SignIn + "tab 5\nwait 2\ntype 1 trading\nenter 1\nwait 2\ntap 2\nwait 2\ntap 46\ntool 1\nwait 2\ntype 1 trading\nenter 1\nwait 3\n", "bln");
+
+            Assert.Contains("No results for \"trading\"", output.Substring(0, output.IndexOf("> tap 46")));
+            var both = output.Substring(output.LastIndexOf("> enter 1"));
+            Assert.Contains("button: 🇧🇪,🇫🇷", both);
+            Assert.Contains("text: Wayne Trading", both);
+        }
+
+        [Fact]
         public void TheMapClustersTheWorldLocatesTheUserSearchesTheAreaFilteredByTypeAndAPinOpensItsRecord()
         {
             using var app = new AppRun();

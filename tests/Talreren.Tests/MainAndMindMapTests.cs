@@ -80,7 +80,7 @@ namespace Talreren.Tests
         {
             using var app = new AppRun();
 
-            var output = app.Run("Nortara", AppRun.SignIn + OpenAcmeMap + "tool 2\nwait 2\nshow\ntap 20\nanswer Copy\ntap 17\nback\ntap 15\nwait 2\nback\ntap 7\nwait 2\n");
+            var output = app.Run("Nortara", AppRun.SignIn + OpenAcmeMap + "tool 2\nwait 3\nshow\ntap 20\nanswer Copy\ntap 17\nwait 2\nback\ntap 15\nwait 3\nback\ntap 7\nwait 3\n");
 
             var map = After(output, "show");
             Assert.Contains("text: ACME", map);
@@ -88,10 +88,11 @@ namespace Talreren.Tests
             Assert.Contains("18 text: Invoices\n 19 text: 🔒", map);
             Assert.Contains("alert: Archive: The archive service is unavailable. [Copy] [Close]", output);
             Assert.Contains("toast: Copied to the clipboard", After(output, "answer Copy"));
-            Assert.Contains("The payment was not made: the content stays locked.", After(output, "tap 17"));
-            Assert.Contains("== Tasks  [MainPage > CustomNavigationPage > EntityListPage]", After(output, "tap 15"));
-            Assert.Contains("text: Call back ACME", After(output, "tap 15"));
-            var record = After(output, "tap 7");
+            Assert.Contains("The payment was not made: the content stays locked.", output.Substring(output.IndexOf("> tap 17"), output.IndexOf("> tap 15") - output.IndexOf("> tap 17")));
+            var tasks = output.Substring(output.IndexOf("> tap 15"), output.IndexOf("> tap 7") - output.IndexOf("> tap 15"));
+            Assert.Contains("== Tasks  [MainPage > CustomNavigationPage > EntityListPage]", tasks);
+            Assert.Contains("text: Call back ACME", tasks);
+            var record = output.Substring(output.IndexOf("> tap 7"));
             Assert.Contains("EntityPage]", record);
             Assert.Contains("text: Buyer", record);
         }
@@ -142,6 +143,17 @@ namespace Talreren.Tests
             Assert.Contains("54 touch area", After(output, "show"));
             // The finger near the mini-map's bottom takes the map down.
             Assert.Contains("scrolled to 0, 439\n", After(output, "drag 54 60 10 60 70"));
+        }
+
+        [Fact]
+        public void TheBlnProductsMindMapOpensTheRootRecordsDocument()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Test", AppRun.SignIn + OpenAcmeMap + "tap 23\nwait 3\n", "bln");
+
+            Assert.Contains("23 button: [download_pdf.png]", After(output, "answer Yes"));
+            Assert.Contains("-> outside the app: a viewer opens", output.Substring(output.IndexOf("> tap 23")));
         }
     }
 }

@@ -19,6 +19,8 @@ namespace Talreren.App.Forms.Tabs
             ViewModel = (TabPageViewModelBase)Activator.CreateInstance(viewModelType);
             ViewModel.Page = this;
             BindingContext = ViewModel;
+            // A tab's page is built once: its view model gets its state then (the search its countries).
+            ViewModel.LoadState(new LoadStateEventArgs());
         }
 
         protected override void OnAppearing()
