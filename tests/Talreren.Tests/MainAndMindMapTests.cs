@@ -150,9 +150,9 @@ namespace Talreren.Tests
         {
             using var app = new AppRun();
 
-            var output = app.Run("Test", AppRun.SignIn + OpenAcmeMap + "tap 23\nwait 3\n", "bln");
+            var output = app.Run("Test", AppRun.SignIn + OpenAcmeMap + "wait 2\ntap 23\nwait 3\n", "bln");
 
-            Assert.Contains("23 button: [download_pdf.png]", After(output, "answer Yes"));
+            Assert.Contains("23 button: [download_pdf.png]", output.Substring(0, output.IndexOf("> tap 23")));
             Assert.Contains("-> outside the app: a viewer opens", output.Substring(output.IndexOf("> tap 23")));
         }
     }
