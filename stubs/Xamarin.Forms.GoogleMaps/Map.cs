@@ -121,13 +121,19 @@ namespace Xamarin.Forms.GoogleMaps
             var world = 256 * Math.Pow(2, CameraPosition.Zoom);
             var target = CameraPosition.Target;
             var lonSpan = Math.Min(360, Width / world * 360);
-            var sin = Math.Sin(target.Latitude * Math.PI / 180);
-            var y = 0.5 - Math.Log((1 + sin) / (1 - sin)) / (4 * Math.PI);
+            var y = MercatorY(target.Latitude);
             var north = LatitudeAt(y - Height / world / 2);
             var south = LatitudeAt(y + Height / world / 2);
             var west = target.Longitude - lonSpan / 2;
             var east = target.Longitude + lonSpan / 2;
             Region = new MapRegion(new Position(south, west), new Position(south, east), new Position(north, west), new Position(north, east));
+        }
+
+        // The latitude's place down the world, from 0 at the top to 1 at the bottom.
+        internal static double MercatorY(double latitude)
+        {
+            var sin = Math.Sin(latitude * Math.PI / 180);
+            return 0.5 - Math.Log((1 + sin) / (1 - sin)) / (4 * Math.PI);
         }
 
         private static double LatitudeAt(double y)

@@ -45,14 +45,8 @@ namespace Xamarin.Forms.GoogleMaps.Clustering
         {
             var dx = Math.Abs(a.Longitude - b.Longitude) % 360;
             dx = Math.Min(dx, 360 - dx) / 360 * world;
-            var dy = (Y(a.Latitude) - Y(b.Latitude)) * world;
+            var dy = (MercatorY(a.Latitude) - MercatorY(b.Latitude)) * world;
             return Math.Sqrt(dx * dx + dy * dy);
-        }
-
-        private static double Y(double latitude)
-        {
-            var sin = Math.Sin(latitude * Math.PI / 180);
-            return Math.Log((1 + sin) / (1 - sin)) / (4 * Math.PI);
         }
     }
 
