@@ -20,6 +20,14 @@ namespace Talreren.Tests
     {
         public const string SignIn = "wait\ntype 3 alice\ntype 5 alice123\ntap 6\nwait 3\n";
 
+        // What the host printed from the last occurrence of a command on.
+        public static string After(string output, string command)
+        {
+            var at = output.LastIndexOf("> " + command);
+            Assert.True(at >= 0, output);
+            return output.Substring(at);
+        }
+
         readonly WebApplication server;
 
         public AppRun()

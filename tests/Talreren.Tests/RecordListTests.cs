@@ -7,13 +7,6 @@ namespace Talreren.Tests
     /// </summary>
     public class RecordListTests
     {
-        static string After(string output, string command)
-        {
-            var at = output.LastIndexOf("> " + command);
-            Assert.True(at >= 0, output);
-            return output.Substring(at);
-        }
-
         [Fact]
         public void AShortcutListsItsRecordsAndTheFilterIgnoresAccents()
         {
@@ -22,8 +15,8 @@ namespace Talreren.Tests
             var output = app.Run("SolneVia", AppRun.SignIn + "tap 4\nwait 3\ntype 1 geneve\nwait 1\n");
 
             Assert.Contains("== All clients  [AppShell > EntityListPage]", output);
-            Assert.Contains("text: Stark Industries", After(output, "tap 4"));
-            var filtered = After(output, "type 1 geneve");
+            Assert.Contains("text: Stark Industries", AppRun.After(output, "tap 4"));
+            var filtered = AppRun.After(output, "type 1 geneve");
             Assert.Contains("text: Umbrella", filtered);
             Assert.DoesNotContain("ACME", filtered);
         }
@@ -35,8 +28,8 @@ namespace Talreren.Tests
 
             var output = app.Run("Nortara", AppRun.SignIn + "tap 10\nwait 3\ntap 8\nwait 1\n");
 
-            Assert.Contains("grid: # | Name | Role | E-mail | Mobile | Client", After(output, "tap 10"));
-            var list = After(output, "tap 8");
+            Assert.Contains("grid: # | Name | Role | E-mail | Mobile | Client", AppRun.After(output, "tap 10"));
+            var list = AppRun.After(output, "tap 8");
             Assert.DoesNotContain("grid:", list);
             Assert.Contains("text: Marie Curie", list);
         }
@@ -49,7 +42,7 @@ namespace Talreren.Tests
             var output = app.Run("SolneVia", AppRun.SignIn + "tap 10\nwait 3\ntap 5\nwait 2\n");
 
             Assert.Contains("row: 3 | Marie Curie | Research |  | +33600000013 | Globex", output);
-            Assert.Contains("MindMapPage]", After(output, "tap 5"));
+            Assert.Contains("MindMapPage]", AppRun.After(output, "tap 5"));
         }
 
         [Fact]
@@ -59,9 +52,9 @@ namespace Talreren.Tests
 
             var output = app.Run("Origin", AppRun.SignIn + "tap 20\nwait 3\ntap 6\ntap 9\nwait 2\n");
 
-            Assert.Contains("point: Globex = 4300", After(output, "tap 20"));
-            Assert.Contains("button: Globex", After(output, "tap 6"));
-            Assert.Contains("MindMapPage]", After(output, "tap 9"));
+            Assert.Contains("point: Globex = 4300", AppRun.After(output, "tap 20"));
+            Assert.Contains("button: Globex", AppRun.After(output, "tap 6"));
+            Assert.Contains("MindMapPage]", AppRun.After(output, "tap 9"));
         }
 
         [Fact]
@@ -71,10 +64,10 @@ namespace Talreren.Tests
 
             var output = app.Run("SolneVia", AppRun.SignIn + "tap 15\nwait 3\ntap 10\nwait 1\ntap 11\nwait 2\n");
 
-            Assert.Contains("text: Send the renewal offer", After(output, "tap 15"));
-            var alice = After(output, "tap 10");
+            Assert.Contains("text: Send the renewal offer", AppRun.After(output, "tap 15"));
+            var alice = AppRun.After(output, "tap 10");
             Assert.DoesNotContain("Send the renewal offer", alice.Substring(0, alice.IndexOf("> tap 11")));
-            Assert.Contains("MindMapPage]", After(output, "tap 11"));
+            Assert.Contains("MindMapPage]", AppRun.After(output, "tap 11"));
         }
 
         [Fact]
@@ -84,8 +77,8 @@ namespace Talreren.Tests
 
             var output = app.Run("Nortara", AppRun.SignIn + "tap 4\nwait 3\ntype 1 geneve\nwait 1\ntool 1\nwait 3\n");
 
-            Assert.Contains("toolbar: 1  [refresh.png]", After(output, "tap 4"));
-            var refreshed = After(output, "tool 1");
+            Assert.Contains("toolbar: 1  [refresh.png]", AppRun.After(output, "tap 4"));
+            var refreshed = AppRun.After(output, "tool 1");
             Assert.Contains("search \"Search in this list\": \n", refreshed);
             Assert.Contains("text: ACME", refreshed);
         }
@@ -99,9 +92,9 @@ namespace Talreren.Tests
                 + "tool 3\nanswer New contact\nwait 3\ntype 3 Ada Lovelace\ntype 7 Analyst\ntype 11 ada@acme.example\ntype 15 0600000000\ntool 1\nwait 3\n"
                 + "tab 1\nwait 1\ntool 1\nwait 4\ntap 10\nwait 3\nback\nwait 2\n");
 
-            Assert.Contains(" 10   text: 5\n 11   text: 1\n 12   text: Contacts", After(output, "tool 1"));
-            Assert.Contains("row: 5 N | Ada Lovelace", After(output, "tap 10"));
-            Assert.Contains("  9   text: 5\n 10   text: Contacts", After(output, "back"));
+            Assert.Contains(" 10   text: 5\n 11   text: 1\n 12   text: Contacts", AppRun.After(output, "tool 1"));
+            Assert.Contains("row: 5 N | Ada Lovelace", AppRun.After(output, "tap 10"));
+            Assert.Contains("  9   text: 5\n 10   text: Contacts", AppRun.After(output, "back"));
         }
     }
 }
