@@ -283,7 +283,7 @@ namespace TalrerenServer
 
         /// <summary>
         /// POST Formular: creation adds a record, edition changes its mapped fields, deletion
-        /// removes it (and its favourites). A creation or deletion sent again with the same body by
+        /// removes it (and its favourites) once its yes/no cell is sent set. A creation or deletion sent again with the same body by
         /// the same user (a replay of the app's queue) changes nothing and gets the first answer.
         /// </summary>
         public string SaveForm(User u, SaveFormContentRequest content, string body)
@@ -321,6 +321,11 @@ namespace TalrerenServer
             }
             if (type == "deletion")
             {
+                var unset = form.Elements("Item").FirstOrDefault(i => !(cells.TryGetValue((string)i.Attribute("id"), out var v) && v.SequenceEqual(new[] { "true" })));
+                if (unset != null)
+                {
+                    throw new ApiException(400, "DELETION_NOT_CONFIRMED", (string)unset.Attribute("label") + ": not set, nothing deleted.");
+                }
                 Records.Remove(record);
                 foreach (var list in Favorites.Values)
                 {

@@ -47,6 +47,25 @@ namespace Talreren.Tests
             Assert.EndsWith("EntityPage]", output.Substring(0, output.LastIndexOf("> quit")).Split('\n').Last(l => l.StartsWith("==")).Trim());
         }
         [Fact]
+        public void ADeletionIsSentOnceConfirmedAndDeletingTheMindMapsRootClearsIt()
+        {
+            using var app = new AppRun();
+
+            // John Smith from ACME's mind map: validated unset, then set; then ACME, the map's root.
+            var output = app.Run("Nortara", AppRun.SignIn + "tab 5\ntype 1 acme\nenter 1\nwait 2\ntap 10\nwait 3\ntap 12\nwait 3\n"
+                + "tool 2\nwait 2\ntool 1\nwait 2\ntool 2\nwait 2\ntap 4\ntool 1\nwait 3\nshow\ntap 1\nwait 3\ntool 2\nwait 2\ntap 4\ntool 1\nwait 3\n");
+
+            var unset = output.Substring(output.IndexOf("> tool 1"), output.IndexOf("> wait", output.IndexOf("> tool 1")) - output.IndexOf("> tool 1"));
+            Assert.Contains("== Contact  [", unset);
+            var map = AppRun.After(output.Substring(0, output.LastIndexOf("> tap 1")), "show");
+            Assert.Contains("text: Jane Doe", map);
+            Assert.DoesNotContain("John Smith", map);
+            Assert.Null(app.Store.Find("contact.12"));
+            Assert.Null(app.Store.Find("client.1"));
+            Assert.Contains("text: No mind map available.", AppRun.After(output, "tool 1"));
+        }
+
+        [Fact]
         public void AnEditFormOpensPrefilledAndItsEditorsChangeTheRecordWhoseImageOpensInTheViewer()
         {
             using var app = new AppRun();
