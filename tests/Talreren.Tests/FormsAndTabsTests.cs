@@ -47,6 +47,22 @@ namespace Talreren.Tests
             Assert.EndsWith("EntityPage]", output.Substring(0, output.LastIndexOf("> quit")).Split('\n').Last(l => l.StartsWith("==")).Trim());
         }
         [Fact]
+        public void AWaitingPostReopensFromThePendingEditsAsksBeforeItsChangesAreDiscardedAndIsSentOnceChanged()
+        {
+            using var app = new AppRun();
+
+            var output = app.Run("Nortara", ToAcme + "network off\n" + NewContact + "type 3 Grace Hopper\ntype 7 Admiral\ntype 11 grace@acme.example\ntype 15 0611111111\n"
+                + "tool 1\nwait 2\nanswer OK\nwait 2\ntap 23\nwait 2\ntap 1\nwait 3\ntype 7 Rear admiral\ntool 2\nwait 1\nanswer No\nwait 1\ntool 2\nwait 1\nanswer Yes\nwait 2\n"
+                + "tap 1\nwait 3\nshow\ntype 7 Commodore\ntool 1\nwait 2\nanswer OK\nwait 2\nnetwork on\nwait 5\n");
+
+            Assert.Contains("alert: Warning: Discard your changes? [Yes] [No]", output);
+            Assert.Contains("FormPage]", AppRun.After(output, "answer No").Split('\n')[1]);
+            Assert.Contains("entry: Admiral", AppRun.After(output, "show"));
+            var sent = Assert.Single(app.Store.Records, r => r.Get("name") == "Grace Hopper");
+            Assert.Equal("Commodore", sent.Get("role"));
+        }
+
+        [Fact]
         public void ADeletionIsSentOnceConfirmedAndDeletingTheMindMapsRootClearsIt()
         {
             using var app = new AppRun();

@@ -156,12 +156,13 @@ namespace Talreren.App.Core.Caching
         }
 
         /// <summary>
-        /// Keeps a post to send later, or a draft. A context's Key names the file, so saving a
-        /// draft again replaces it.
+        /// Keeps a post to send later, or a draft. A draft's context Key names the file, so saving
+        /// a draft again replaces it; a post gets a file of its own, as the form then removes the
+        /// item it was opened from.
         /// </summary>
         public static async Task<HttpPostRequestMetadata> CacheDataAsync(Uri url, SerializableHttpContent content, SaveFormRequestAppContext context, CancellationToken cancellation)
         {
-            var filename = string.IsNullOrWhiteSpace(context?.Key) ? Guid.NewGuid().ToString("N") : context.Key;
+            var filename = string.IsNullOrWhiteSpace(context?.Key) || context.IsDraft != true ? Guid.NewGuid().ToString("N") : context.Key;
             await AllServices.NetCache.WriteFileContentAsync(filename, content.Content).ConfigureAwait(false);
             var item = new HttpPostRequestMetadata
             {

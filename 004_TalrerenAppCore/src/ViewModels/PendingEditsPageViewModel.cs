@@ -8,8 +8,8 @@ using Xamarin.Forms;
 namespace Talreren.App.Core.ViewModels
 {
     /// <summary>
-    /// The forms kept on the device: posts waiting for the network and drafts, newest first. A
-    /// draft opens its form again.
+    /// The forms kept on the device: posts waiting for the network and drafts, newest first. Each
+    /// opens its form again.
     /// </summary>
     public class PendingEditsPageViewModel : TalrerenPageViewModelBase
     {
@@ -48,12 +48,12 @@ namespace Talreren.App.Core.ViewModels
 
         public ICommand OpenCommand => new Command<ReadOnlyFormViewModel>(async item =>
         {
-            var pending = item?.IsDraft == true ? await CacheDataService.GetPendingItem(item.Key) : null;
+            var pending = item == null ? null : await CacheDataService.GetPendingItem(item.Key);
             if (pending == null)
             {
                 return;
             }
-            await PushAsync<FormPageViewModel>(new LoadStateEventArgs(new
+            await PushModalAsync<FormPageViewModel>(new LoadStateEventArgs(new
             {
                 rootUid = pending.RootUid,
                 nIdx = pending.NodeIndex,
