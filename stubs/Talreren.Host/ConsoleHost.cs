@@ -336,7 +336,24 @@ namespace Talreren.Host
                         break;
                     case "drag":
                         // A finger put down on line N's view at the first point, moved through the others and lifted (device-independent pixels from the view's corner).
-                        var touched = (VisualElement)Line(parts).Element;
+                        var held = Line(parts);
+                        var touched = (VisualElement)held.Element;
+                        var list = held.ItemRoot as Syncfusion.ListView.XForms.SfListView;
+                        var rows = list == null ? new List<View>() : Screen.DragRows(list);
+                        var row = rows.FirstOrDefault(r => r == touched || r.Descendants().Contains(touched));
+                        if (row != null)
+                        {
+                            // A row of a list whose rows drag: from the row's top, it is dropped on the row under the last point.
+                            var y = row.Y + double.Parse(parts[2].Split(' ', StringSplitOptions.RemoveEmptyEntries).Last(), System.Globalization.CultureInfo.InvariantCulture);
+                            var under = rows.LastOrDefault(r => r.Y <= y) ?? rows[0];
+                            var items = (System.Collections.IList)list.ItemsSource;
+                            Touch(() =>
+                            {
+                                list.SendItemDragged(items.IndexOf(row.BindingContext), items.IndexOf(under.BindingContext));
+                                return null;
+                            });
+                            break;
+                        }
                         var handler = Exported(touched, typeof(IVisualElementRenderer));
                         var renderer = handler == null ? new Android.Views.View() : (Android.Views.View)Activator.CreateInstance(handler, (Context)activity);
                         (renderer as IVisualElementRenderer)?.SetElement(touched);
@@ -540,12 +557,14 @@ namespace Talreren.Host
                 shellRenderer = CreateShellRenderer(shell);
             }
             var now = Screen.ShownPages(app);
-            // The platform makes a native view for every page and view it shows.
+            var made = 0;
+            // The platform makes a native view for every page and view it shows (then lays them out, queued on the main thread).
             foreach (var page in now.Concat(app?.MainPage?.Navigation.ModalStack ?? new List<Page>()).ToList())
             {
                 foreach (var visual in new[] { page }.Concat(page.Descendants()).OfType<VisualElement>().Where(v => !v.IsPlatformEnabled))
                 {
                     visual.IsPlatformEnabled = true;
+                    made++;
                     if (visual is ScrollView scroll)
                     {
                         ((IScrollViewController)scroll).ScrollToRequested += OnScrollToRequested;
@@ -575,7 +594,7 @@ namespace Talreren.Host
             {
                 Report(e);
             }
-            return gone.Count + come.Count > 0;
+            return gone.Count + come.Count + made > 0;
         }
 
         // The renderer the app exports for its shell ([assembly: ExportRenderer]), else the plain one.

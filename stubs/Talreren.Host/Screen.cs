@@ -302,6 +302,14 @@ namespace Talreren.Host
                         line.ItemRoot = sfList;
                         line.ItemTap = () => sfList.SendItemTapped(item);
                     }
+                    foreach (var row in DragRows(sfList))
+                    {
+                        var first = Lines.Skip(start).FirstOrDefault(l => l.Element == row || row.Descendants().Contains(l.Element));
+                        if (first != null)
+                        {
+                            first.Text += "  (row, " + row.Height.ToString("0") + " high)";
+                        }
+                    }
                     break;
                 case Map map:
                     Add(indent + "map: " + map.Pins.Count + " pins" + (map.CameraPosition == null ? "" : " around " + map.CameraPosition.Target), map);
@@ -501,6 +509,13 @@ namespace Talreren.Host
             {
                 Add(new string(' ', depth * 2) + "item", view).ItemTap = tap;
             }
+        }
+
+        // The rows of a list whose rows drag (drag N x y), in their order on the screen; none for another list.
+        public static List<View> DragRows(SfListView list)
+        {
+            return list.DragStartMode == DragStartMode.None || !(list.ItemsSource is IList items) ? new List<View>()
+                : list.Descendants().OfType<View>().Where(v => v.Parent?.BindingContext != v.BindingContext && items.Contains(v.BindingContext)).ToList();
         }
 
         // A touch on a line: its own action, else the tap gestures of it and its parents up to its list item, else the item.

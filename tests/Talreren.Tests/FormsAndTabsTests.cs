@@ -146,6 +146,22 @@ namespace Talreren.Tests
         }
 
         [Fact]
+        public void FavouritesAndARecordTypesFieldsDraggedIntoANewOrderAreSavedInIt()
+        {
+            using var app = new AppRun();
+
+            // Initech's row (the third, 92 high) held by its handle and dropped on the first; ACME's dropped on itself.
+            var output = app.Run("Nortara", AppRun.SignIn + "tab 4\nwait 3\ntool 1\nwait 3\ndrag 39 10 40 10 -150\ndrag 1 10 10 10 20\ntool 1\nwait 3\ntab 1\ntab 4\nwait 3\nshow\n"
+                + "intent uid=client.1 message=Open\nanswer Yes\nwait 3\ntap 1\nwait 3\ntool 6\nwait 3\ndrag 18 10 10 10 -30\ntool 1\nwait 4\nshow\n");
+
+            Assert.Equal(new[] { "client.3", "client.1", "task.21" }, app.Store.Favorites["alice"]);
+            var favourites = output.Substring(output.IndexOf("> show"));
+            Assert.True(favourites.IndexOf("text: Initech") < favourites.IndexOf("text: ACME") && favourites.IndexOf("text: ACME") < favourites.IndexOf("Call back ACME"), favourites);
+            var page = AppRun.After(output, "show");
+            Assert.True(page.IndexOf("text: Status") < page.IndexOf("text: Country"), page);
+        }
+
+        [Fact]
         public void SearchFiltersByTypeAndSaysWhenNothingIsFound()
         {
             using var app = new AppRun();
