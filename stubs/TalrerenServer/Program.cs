@@ -1,4 +1,4 @@
-// Stand-in for the app's remote web API (not here): the V1 routes (text/xml) of server-api.md §2.2 on 127.0.0.1, answered from seed.xml and the state kept while it runs.
+// Stand-in for the app's remote web API (not here): the V1 routes (text/xml) of server-api.md §2.2 on 127.0.0.1, answered from seed.xml and the state kept while it runs (sessions kept in a state folder when one is given).
 using System;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -20,6 +20,12 @@ if (urls.Split(';').Any(u => !Uri.TryCreate(u.Trim(), UriKind.Absolute, out var 
 builder.WebHost.UseUrls(urls);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var app = builder.Build();
-Routes.Map(app, new Store(AppContext.BaseDirectory));
+var store = new Store(AppContext.BaseDirectory);
+// --state <folder>: the sessions handed out are kept there across restarts.
+if (!string.IsNullOrWhiteSpace(builder.Configuration["state"]))
+{
+    store.KeepSessionsIn(builder.Configuration["state"]);
+}
+Routes.Map(app, store);
 app.Run();
 return 0;

@@ -53,7 +53,7 @@ namespace TalrerenServer
                         throw new ApiException(401, "AUTH_INVALID", "Invalid login or password.");
                     }
                     var id = Guid.NewGuid().ToString("N");
-                    store.Sessions[id] = user;
+                    store.AddSession(id, user);
                     res = new LoginResponse { ContractID = id, UserID = user.Id, SessionExpiration = user.Expiration };
                 }
                 await Send(ctx, Writers.Dto(res));

@@ -80,6 +80,7 @@ namespace TalrerenServer
         readonly Dictionary<string, string> savedForms = new Dictionary<string, string>();
         readonly List<XElement> groups, shortcuts, splits;
         int nextId;
+        string sessionsFile;
 
         public Store(string folder)
         {
@@ -119,6 +120,34 @@ namespace TalrerenServer
                 Values = r.Elements("I").ToDictionary(i => (string)i.Attribute("id"), i => i.Value, StringComparer.OrdinalIgnoreCase)
             }).ToList();
             nextId = Records.Select(r => int.TryParse(r.Id, out var n) ? n : 0).DefaultIfEmpty().Max() + 1;
+        }
+
+        /// <summary>
+        /// Sessions outlive a restart when kept in a state folder: its sessions.txt (a session id
+        /// and its user id a line) is read here and written at each new session.
+        /// </summary>
+        public void KeepSessionsIn(string stateFolder)
+        {
+            Directory.CreateDirectory(stateFolder);
+            sessionsFile = Path.Combine(stateFolder, "sessions.txt");
+            foreach (var line in File.Exists(sessionsFile) ? File.ReadAllLines(sessionsFile) : new string[0])
+            {
+                var parts = line.Split('\t');
+                var user = Users.FirstOrDefault(x => parts.Length == 2 && x.Id == parts[1]);
+                if (user != null)
+                {
+                    Sessions[parts[0]] = user;
+                }
+            }
+        }
+
+        public void AddSession(string id, User user)
+        {
+            Sessions[id] = user;
+            if (sessionsFile != null)
+            {
+                File.WriteAllLines(sessionsFile, Sessions.Select(x => x.Key + "\t" + x.Value.Id));
+            }
         }
 
         public User Session(string id)
