@@ -312,8 +312,9 @@ namespace TalrerenServer
 
         /// <summary>
         /// POST Formular: creation adds a record, edition changes its mapped fields, deletion
-        /// removes it (and its favourites) once its yes/no cell is sent set. A creation or deletion sent again with the same body by
-        /// the same user (a replay of the app's queue) changes nothing and gets the first answer.
+        /// removes it (and its favourites) once its yes/no cell is sent set. A creation or deletion
+        /// sent again with the same body by the same user (a replay of the app's queue) changes
+        /// nothing and gets the first answer.
         /// </summary>
         public string SaveForm(User u, SaveFormContentRequest content, string body)
         {
