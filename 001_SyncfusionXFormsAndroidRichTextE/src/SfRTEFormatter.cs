@@ -210,14 +210,13 @@ namespace Syncfusion.XForms.Android.RichTextEditor
         [SecuritySafeCritical]
         public void Focus(object nativeObject)
         {
-            // Focus is requested before the keyboard is toggled so the soft input targets this
+            // Focus is requested before the keyboard is shown so the soft input targets this
             // view, and the script call comes last to move the caret once the view owns focus.
             var webview = nativeObject as WebView;
             webview.RequestFocus();
             var inputMethodManager = (webview.Context.GetSystemService("input_method") as InputMethodManager);
-            // ToggleSoftInput flips the keyboard state, so calling it while the keyboard is
-            // already shown hides it.
-            inputMethodManager.ToggleSoftInput(ShowFlags.Forced, HideSoftInputFlags.None);
+            // ShowSoftInput only shows the keyboard, so it stays up when it is already shown.
+            inputMethodManager.ShowSoftInput(webview, ShowFlags.Forced);
             webview.EvaluateJavascript("javascript: onFocus()", null);
         }
 
@@ -229,10 +228,10 @@ namespace Syncfusion.XForms.Android.RichTextEditor
         public void Unfocus(object nativeObject)
         {
             var webView = nativeObject as WebView;
-            // Unfocus uses the same toggle as Focus, so the keyboard is hidden only if it was
-            // showing when this runs.
+            // HideSoftInputFromWindow only hides the keyboard, so it stays down when it is
+            // already hidden.
             var inputMethodManager = webView.Context.GetSystemService("input_method") as InputMethodManager;
-            inputMethodManager.ToggleSoftInput(ShowFlags.Forced, HideSoftInputFlags.None);
+            inputMethodManager.HideSoftInputFromWindow(webView.WindowToken, HideSoftInputFlags.None);
             webView.EvaluateJavascript("javascript: unFocus()", null);
         }
 
@@ -719,7 +718,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
         /// </summary>
         /// <param name="value">Value to escape.</param>
         /// <returns>The escaped value.</returns>
-        private static string EscapeScriptString(string value)
+        internal static string EscapeScriptString(string value)
         {
             // Null and empty strings come back as they are, so a null argument is concatenated as
             // nothing and the script receives an empty string.

@@ -88,7 +88,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
 
             // GetManifestResourceStream returns null for an unknown name, so the resource name
             // must match the embedded resource exactly.
-            StreamReader reader = new StreamReader(OpenResource("Syncfusion.XForms.Android.RichTextEditor.Resources.richtexteditor.html"));
+            using StreamReader reader = new StreamReader(OpenResource("Syncfusion.XForms.Android.RichTextEditor.Resources.richtexteditor.html"));
             var htmlSource = reader.ReadToEnd();
             // The asset base URL lets relative links and resources in the page resolve against the
             // app's assets folder.
@@ -142,7 +142,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                 }
 
                 // The native web view is created only on the first attach. Later element changes
-                // reuse it and only reload the page below.
+                // reuse it, give it a client for the new editor and reload the page below.
                 if (this.Control == null)
                 {
                     this.webView = new WebViewExt(this.context, this);
@@ -152,14 +152,19 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     // The density is stored in the view so dp and pixel values can be converted.
                     this.FormWebView.DisplayDensity = this.Control.Resources.DisplayMetrics.Density;
                 }
+                else
+                {
+                    this.Control.SetWebViewClient(new JavascriptWebViewClient("javascript: "
+                                + JavascriptFunction, editor));
+                }
 
                 // This is always true here because a null NewElement already returned above. Each
-                // attach therefore reloads the page and adds another Touch handler.
+                // attach therefore reloads the page and replaces the Touch handler.
                 if (e.NewElement != null || e.OldElement != null)
                 {
                     this.FormWebView.NativeObject = this.Control;
 
-                    StreamReader reader = new StreamReader(OpenResource(this.FormWebView.Uri));
+                    using StreamReader reader = new StreamReader(OpenResource(this.FormWebView.Uri));
                     var htmlSource = reader.ReadToEnd();
                     this.Control.Settings.JavaScriptEnabled = true;
                     // The bridge holds the renderer weakly, so the Java side never keeps this
@@ -167,6 +172,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     this.Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
                     this.Control.LoadDataWithBaseURL("file:///android_asset/", htmlSource, "text/html", null, null);
                     this.Control.SetWebChromeClient(new WebClientExtenstion(this.FormWebView));
+                    this.Control.Touch -= this.ControlTouch;
                     this.Control.Touch += this.ControlTouch;
                 }
 
@@ -189,6 +195,11 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                 }
 
                 // The editor's height is pushed into the page each time its size changes.
+                if (e.OldElement != null)
+                {
+                    e.OldElement.SizeChanged -= this.FormWebView_SizeChanged;
+                }
+
                 this.FormWebView.SizeChanged += this.FormWebView_SizeChanged;
             }
 
@@ -223,6 +234,11 @@ namespace Syncfusion.XForms.Android.RichTextEditor
             // base.Dispose runs before the web view is released and before NativeObject is
             // cleared.
             base.Dispose(disposing);
+
+            if (this.FormWebView != null)
+            {
+                this.FormWebView.SizeChanged -= this.FormWebView_SizeChanged;
+            }
 
             if (this.webView != null)
             {
@@ -369,10 +385,15 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     if (keypadHeight > 0)
                     {
                         // The cap is only applied when it actually lowers the maximum. A smaller
-                        // existing maximum is left alone and not cached.
+                        // existing maximum is left alone and not cached, and a cap already cached
+                        // keeps the maximum from before the keyboard.
                         if (this.richTextEditor.MaximumHeightRequest > keypadHeight)
                         {
-                            this.CacheValue = this.richTextEditor.MaximumHeightRequest;
+                            if (this.CacheValue == 0.0)
+                            {
+                                this.CacheValue = this.richTextEditor.MaximumHeightRequest;
+                            }
+
                             this.richTextEditor.MaximumHeightRequest = keypadHeight;
                         }
                     }
@@ -593,8 +614,8 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     view.Reload();
                 }
 
-                // Returning false lets the web view continue with its own loading.
-                return false;
+                // Returning true stops the web view from loading the link itself.
+                return true;
             }
             else
             {
@@ -621,7 +642,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     view.Reload();
                 }
 
-                return false;
+                return true;
             }
             else
             {
@@ -683,7 +704,9 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                         sfToolbarStatus.fontname = RichTextEditorResourceManager.RobotoFont;
                     }
 
-                    rendererExt.FormWebView.SfRichTextEditor.ToolbarHelper.UpdateToolbar(sfToolbarStatus);
+                    // Java bridge methods run off the UI thread, so the toolbar is updated on the
+                    // main thread.
+                    Device.BeginInvokeOnMainThread(() => rendererExt.FormWebView.SfRichTextEditor.ToolbarHelper.UpdateToolbar(sfToolbarStatus));
                 }
             }
         }
@@ -699,10 +722,15 @@ namespace Syncfusion.XForms.Android.RichTextEditor
             SfRichTextEditorRendererExt rendererExt;
             if (this.hybridWebViewRenderer != null && this.hybridWebViewRenderer.TryGetTarget(out rendererExt))
             {
-                var editor = rendererExt.FormWebView.SfRichTextEditor;
-                editor.Text = editor.RawString = data;
-                var textChangedEventArgs = new Syncfusion.XForms.RichTextEditor.TextChangedEventArgs(data);
-                editor.OnTextChanged(textChangedEventArgs);
+                // Java bridge methods run off the UI thread, so the text is set and TextChanged
+                // raised on the main thread.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    var editor = rendererExt.FormWebView.SfRichTextEditor;
+                    editor.Text = editor.RawString = data;
+                    var textChangedEventArgs = new Syncfusion.XForms.RichTextEditor.TextChangedEventArgs(data);
+                    editor.OnTextChanged(textChangedEventArgs);
+                });
             }
         }
 
@@ -725,8 +753,8 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     rendererExt.Control.Post(rendererExt.Control.Runnable);
                     var editor = rendererExt.FormWebView.SfRichTextEditor;
                     // HtmlString, HtmlText and RawString all receive the same value. The runnable
-                    // is posted before they are set.
-                    editor.HtmlString = editor.HtmlText = editor.RawString = data;
+                    // is posted before they are set, and they are set on the main thread.
+                    Device.BeginInvokeOnMainThread(() => editor.HtmlString = editor.HtmlText = editor.RawString = data);
                 }
             }
         }

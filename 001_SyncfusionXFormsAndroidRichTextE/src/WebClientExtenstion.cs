@@ -95,7 +95,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                 isloaded = true;
 
                 view.EvaluateJavascript("javascript: setBackgroundColor('" + hexCode + "')", null);
-                view.EvaluateJavascript("javascript: placeHolder('" + formWebView.SfRichTextEditor.PlaceHolder + "')", null);
+                view.EvaluateJavascript("javascript: placeHolder('" + SfRTEFormatter.EscapeScriptString(formWebView.SfRichTextEditor.PlaceHolder) + "')", null);
                 view.EvaluateJavascript("javascript: setDefaultFontColor('" + fontHexcode + "')", null);
                 view.EvaluateJavascript("javascript: setDefaultFontSize('" + formWebView.SfRichTextEditor.DefaultFontSize.ToString() + "')", null);
                 view.EvaluateJavascript("javascript: setPlaceHolderfontColor('" + formWebView.SfRichTextEditor.GetHexString(formWebView.SfRichTextEditor.PlaceHolderFontColor) + "')", null);
@@ -106,7 +106,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                 // string first, then a ".ttf" file name, then a plain family name.
                 if (placeHolderBase64String != null)
                 {
-                    string placeholderfontName = formWebView.SfRichTextEditor.DefaultBase64FontName;
+                    string placeholderfontName = "PlaceHolderFont";
                     view.EvaluateJavascript("javascript: setFontFace('" + placeholderfontName + "','" + placeHolderBase64String + "')", null);
                     view.EvaluateJavascript("javascript: setPlaceHolderfontFamily('" + placeholderfontName + "')", null);
                 }
@@ -114,7 +114,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                 {
                     if (placeholderFontFamily.Contains(".ttf") || placeholderFontFamily.Contains(".TTF"))
                     {
-                        string placeholderfontName = formWebView.SfRichTextEditor.DefaultFontName;
+                        string placeholderfontName = "PlaceHolderFont";
                         view.EvaluateJavascript("javascript: setFontFace('" + placeholderfontName + "','" + formWebView.SfRichTextEditor.PlaceHolerFontString + "')", null);
                         view.EvaluateJavascript("javascript: setPlaceHolderfontFamily('" + placeholderfontName + "')", null);
                     }

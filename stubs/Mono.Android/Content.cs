@@ -85,7 +85,7 @@ namespace Android.Content
     {
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionCall = "android.intent.action.CALL";
+        public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionSendto = "android.intent.action.SENDTO";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";

@@ -24,7 +24,7 @@ namespace Talreren.Tests
             {
                 Assert.Contains(row, page);
             }
-            Assert.Contains("-> outside the app: android.intent.action.CALL tel:+33140000001", output);
+            Assert.Contains("-> outside the app: android.intent.action.DIAL tel:+33140000001", output);
             Assert.Contains("mailto:contact@acme.example", output);
             Assert.Contains("android.intent.action.VIEW https://acme.example/", output);
             Assert.Contains("[ImagePage] (popup)", AppRun.After(output, "tap 42"));

@@ -35,7 +35,7 @@ namespace Talreren.App.Forms.Droid.PlatformSpecific
 
         public async void ShowPhoneCallUI(string value)
         {
-            var intent = new Android.Content.Intent(Android.Content.Intent.ActionCall, Android.Net.Uri.Parse("tel:" + value));
+            var intent = new Android.Content.Intent(Android.Content.Intent.ActionDial, Android.Net.Uri.Parse("tel:" + value));
             intent.AddFlags(Android.Content.ActivityFlags.NewTask);
             if (!IsActivityIntentCanBeResolved(intent)) return;
             Android.App.Application.Context.StartActivity(intent);
