@@ -151,7 +151,7 @@ namespace Talreren.App.Forms
 
             // Args travel as escaped JSON in the "args" query value, e.g.
             // "//favorites?args=%7B...%7D".
-            ShellNavigationState state = new ShellNavigationState("//" + tab.ToString().ToLower() + "?args=" + Uri.EscapeUriString(JsonConvert.SerializeObject(args)));
+            ShellNavigationState state = new ShellNavigationState("//" + tab.ToString().ToLower() + "?args=" + Uri.EscapeDataString(JsonConvert.SerializeObject(args)));
 
             var left = myTabbar.CurrentItem;
             await GoToAsync(state, false);

@@ -123,6 +123,8 @@ namespace Talreren.App.Forms
                 return;
 
             ViewModel.Icon = iconName;
+            // Cleared, so that the same icon picked on a later opening raises this event again.
+            ((CollectionView)sender).SelectedItem = null;
 
             // This closes the topmost popup after the icon is stored, and is not awaited.
             PopupNavigation.PopAsync();

@@ -44,11 +44,10 @@ namespace Talreren.App.Forms
                 return;
             }
             control.UpdateItemsSource(items);
-            // Every incoming item starts unticked; ticks are only restored from SelectedItems when
-            // UpdateUi runs.
+            // Every incoming item is ticked as SelectedItems holds it, and unticked otherwise.
             foreach (EntityViewModel item in items)
             {
-                item.IsSelected = false;
+                item.IsSelected = control.WrappedSelectedItems?.Contains(item) == true;
             }
         }
         public static readonly BindableProperty SelectedItemsProperty =
@@ -186,11 +185,13 @@ namespace Talreren.App.Forms
                         filteringRequested = false;
                         // Matches when any field value or the name contains the search text,
                         // ignoring case and accents. The query is lazy, so it is evaluated when
-                        // the list reads it, against the text at that time.
+                        // the list reads it, against the text of this pass (a text emptied since
+                        // matches every item).
+                        var search = (popup.searchBox.Text ?? string.Empty).ToLower().RemoveDiacritics();
                         res = DynamicChoices
                             .Where(fvm => fvm.All.Any(@field => @field.Value.ToLower().RemoveDiacritics()
-                                .Contains(popup.searchBox.Text.ToLower().RemoveDiacritics())) ||
-                            fvm.DynamicName.ToLower().RemoveDiacritics().Contains(popup.searchBox.Text.ToLower().RemoveDiacritics()));
+                                .Contains(search)) ||
+                            fvm.DynamicName.ToLower().RemoveDiacritics().Contains(search));
 
                        
                         // The pause lets further keystrokes arrive so a burst of typing ends in
@@ -224,9 +225,9 @@ namespace Talreren.App.Forms
             // is selected.
             Text = WrappedSelectedItems?.Count() > 0 ? string.Join(" | ", WrappedSelectedItems.Select(x => x.DynamicName)) : "...";
 
-            // Throws if ItemsSource is null; this runs from OnSelectedItemsChanged and from every
-            // pop of the page.
-            foreach (var item in ItemsSource)
+            // A null ItemsSource has no ticks to set; this runs from OnSelectedItemsChanged and
+            // from every pop of the page.
+            foreach (var item in ItemsSource ?? Enumerable.Empty<EntityViewModel>())
                 item.IsSelected = WrappedSelectedItems?.Contains(item) == true;
 
         }

@@ -20,7 +20,7 @@ namespace Talreren.App.Forms
 			typeof(ViewType),
 			typeof(EntityListPage),
 			default(ViewType),
-			BindingMode.OneWay,
+			BindingMode.TwoWay,
 			propertyChanged: OnSelectedViewChanged);
 
 		public ViewType SelectedView

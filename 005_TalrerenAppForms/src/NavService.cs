@@ -31,7 +31,7 @@ namespace Talreren.App.Forms
 			{
 				// Under Shell the route is the type name, and args travel as escaped JSON in the
 				// query string.
-				return Shell.Current.GoToAsync($"{type.Name}?args={Uri.EscapeUriString(Newtonsoft.Json.JsonConvert.SerializeObject(args))}", true);
+				return Shell.Current.GoToAsync($"{type.Name}?args={Uri.EscapeDataString(Newtonsoft.Json.JsonConvert.SerializeObject(args))}", true);
 			}
 			else
 			{

@@ -41,10 +41,10 @@ namespace Talreren.App.Forms
                 return;
             }
 
-            // A null value stops here, so neither the text nor the inner picker is refreshed;
-            // after Clear the text is updated by the popup's Disappearing handler instead.
+            // A null value refreshes the text and stops here, so the inner picker is not touched.
             if (!(newValue is DateTime))
             {
+                view.UpdateText();
                 return;
             }
 
@@ -184,7 +184,7 @@ namespace Talreren.App.Forms
 
 
             // Every way of closing the popup, including Cancel and a tap outside, refreshes the
-            // text, which covers the null case the change handler skips.
+            // text.
             this.popup.Disappearing += (s, e) =>
             {
                 UpdateText();

@@ -37,10 +37,10 @@ namespace Talreren.App.Forms
                 return;
             }
 
-            // A null value returns before any picker is touched; the popup's Disappearing handler
-            // updates the text in that case.
+            // A null value refreshes the text and returns before any picker is touched.
             if (!(newValue is DateTime))
             {
+                view.UpdateText();
                 return;
             }
 

@@ -86,8 +86,8 @@ namespace Talreren.App.Forms
         }
 
         /// <summary>
-        /// Only a non-null TimeSpan goes on past this check, so clearing to null refreshes no text
-        /// here and leaves the picker's wheel as it was.
+        /// Only a non-null TimeSpan goes on past this check; clearing to null refreshes the text
+        /// and leaves the picker's wheel as it was.
         /// </summary>
         private static void OnNullableDateChanged(BindableObject bindable, object oldValue, object newValue)
         {
@@ -100,7 +100,10 @@ namespace Talreren.App.Forms
                 time = (TimeSpan)newValue;
             }
             else
+            {
+                picker?.UpdateText();
                 return;
+            }
 
             // The text is refreshed before the picker is synced, because a binding that sets the
             // time while the popup is closed raises no Disappearing event.
@@ -278,8 +281,8 @@ namespace Talreren.App.Forms
 
             frame.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.White,Color.Black);
 
-            // Confirm, clear and cancel all close the popup, so the text is refreshed here once,
-            // including after a clear that the change handler skips.
+            // Confirm, clear and cancel all close the popup, so the text is refreshed here once
+            // more.
             popup.Disappearing += (object s,EventArgs e) => {
                  UpdateText();
            };

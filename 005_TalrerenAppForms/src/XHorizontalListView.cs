@@ -64,11 +64,13 @@ namespace Talreren.App.Forms
 		private static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
 		{
 			XHorizontalListView self = bindable as XHorizontalListView;
-			if (self == null || !(
-			  newValue is IEnumerable<string> newSource))
+			if (self == null)
 				return;
 
+			// A source reset to null leaves no buttons.
 			self.listView.Children.Clear();
+			if (!(newValue is IEnumerable<string> newSource))
+				return;
 
 			foreach (string s in newSource)
 			{

@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using Xunit;
 
 namespace Talreren.Tests
@@ -11,6 +12,8 @@ namespace Talreren.Tests
         public void AShortcutListsItsRecordsAndTheFilterIgnoresAccents()
         {
             using var app = new AppRun();
+            // A shortcut id with characters that a query string reserves reaches the list whole.
+            app.Store.Structure.Element("Portfolio").Element("PEntity").SetAttributeValue("uid", "pf-clients&co#1");
 
             var output = app.Run("SolneVia", AppRun.SignIn + "tap 4\nwait 3\ntype 1 geneve\nwait 1\n");
 

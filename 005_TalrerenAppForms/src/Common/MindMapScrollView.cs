@@ -67,8 +67,8 @@ namespace Talreren.App.Forms.Common
             {
                 currentScale += (AskedScale) * startScale;
 
-                // Zoom never drops below 1.
-                currentScale = Math.Max(1, currentScale);
+                // Zoom never drops below 1 nor goes past MaxZoomFactor.
+                currentScale = Math.Min(MaxZoomFactor, Math.Max(1, currentScale));
 
                 if (Device.RuntimePlatform == Device.Android)
                 {

@@ -52,12 +52,11 @@ namespace Talreren.App.Forms.CustomViews
                 oldCollection.CollectionChanged -= time.ItemsSourceCollectionChanged;
             }
 
-            // An observable source is only subscribed here and not built; it is drawn on its next
-            // change notification, not when it is assigned.
+            // An observable source is subscribed, so each later change redraws it, and drawn now
+            // with the items it already holds.
             if (newValue is INotifyCollectionChanged collection)
             {
                 collection.CollectionChanged += time.ItemsSourceCollectionChanged;
-                return;
             }
 
             time.SetItemsSource(oldValue, newValue);
@@ -73,6 +72,11 @@ namespace Talreren.App.Forms.CustomViews
             if (this.ItemsSource != null)
             {
                 BuildFirstLevelMap(ItemsSource);
+            }
+            else
+            {
+                // A source reset to null empties the map and its mini map.
+                BuildFirstLevelMap(Enumerable.Empty<object>());
             }
         }
         public bool IsCascadeMode

@@ -93,8 +93,12 @@ namespace Talreren.App.Forms.CustomViews
 
 
             // Publishes Center only if CenterRequest has not moved on by more than about 0.0001
-            // degrees during the animation; otherwise this target is stale. Assumes CenterRequest
-            // is still non-null.
+            // degrees during the animation; otherwise this target is stale. A CenterRequest cleared
+            // meanwhile publishes nothing.
+            if (!CenterRequest.HasValue)
+            {
+                return;
+            }
             double rate = 0.0001;
             var distanceLat = Math.Abs(CenterRequest.Value.Latitude - center.Value.Latitude);
             var distanceLon = Math.Abs(CenterRequest.Value.Longitude - center.Value.Longitude);

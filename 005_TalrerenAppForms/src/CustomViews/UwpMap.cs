@@ -69,7 +69,7 @@ namespace Talreren.App.Forms.CustomViews
      
         private void SetItemsSource(object oldValue, object newValue)
         {
-            clustering.SetEntities(ItemsSource);
+            clustering.SetEntities(ItemsSource ?? new List<IGeoItem>());
         }
 
         public Position? Center
@@ -126,9 +126,10 @@ namespace Talreren.App.Forms.CustomViews
             double threshold = 0.0001;
 
             // Reports the centre only if the bound request still matches the one just reached,
-            // within 0.0001 degrees on each axis; a request changed during the move is not echoed
-            // back as reached.
-            if (System.Math.Abs(CenterRequest.Value.Latitude - center.Value.Latitude) < threshold
+            // within 0.0001 degrees on each axis; a request changed or cleared during the move is
+            // not echoed back as reached.
+            if (CenterRequest.HasValue
+                && System.Math.Abs(CenterRequest.Value.Latitude - center.Value.Latitude) < threshold
                 && System.Math.Abs(CenterRequest.Value.Longitude - center.Value.Longitude) < threshold)
             {
                 Center = center;

@@ -20,12 +20,12 @@ public class DataGrid2 : StackLayout {
 
 	private static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue) {
 		if (bindable is DataGrid2 control == false) return;
-		if (newValue is IEnumerable == false) return;
 
 		// The old collection is unsubscribed so that changes to it no longer redraw this view.
 		if (oldValue is INotifyCollectionChanged oldObservable) {
 			oldObservable.CollectionChanged -= control.ItemsSourceCollectionChanged;
 		}
+		if (newValue is IEnumerable == false) return;
 
 		if (newValue is INotifyCollectionChanged newObservable) {
 			control.UpdateSource((IEnumerable)newValue);

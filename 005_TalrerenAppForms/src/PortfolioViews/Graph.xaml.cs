@@ -80,11 +80,11 @@ namespace Talreren.App.Forms.PortfolioViews
 
         private void Chart_SelectionChanged(object sender, ChartSelectionEventArgs args)
         {
-            // Runs only when the selected series has points. The selection is reset below either
-            // way, so the same point can be tapped again.
+            // Runs only when the selected series has points, and opens the selected one. The
+            // selection is reset below either way, so the same point can be tapped again.
             if (args.SelectedSeries?.GetChartDataPoints().Any() == true)
             {
-                var dataPoint = args.SelectedSeries.GetChartDataPoints().FirstOrDefault();
+                var dataPoint = args.SelectedSeries.GetChartDataPoints().ElementAtOrDefault(args.SelectedDataPointIndex);
                 if (dataPoint != null)
                 {
                     // Matches the view model by both category and value, so the first item sharing

@@ -80,9 +80,9 @@ namespace Talreren.App.Forms.Tabs
 
             button_is_busy = true;
 
-            // Subscribed on every tap while not busy; a second subscription by the same subscriber
-            // is ignored, and nothing shown unsubscribes, so the country list reloads whenever
-            // CountryListPage sends EditCountryList.
+            // Subscribed again on every tap while not busy, the previous subscription removed first,
+            // so the country list reloads once whenever CountryListPage sends EditCountryList.
+            MessagingCenter.Unsubscribe<CountryListPage>(this, "EditCountryList");
             MessagingCenter.Subscribe<CountryListPage>(this, "EditCountryList", obj =>
             {
                 (this.ViewModel as SearchPageViewModel).LoadCountries();

@@ -15,12 +15,12 @@ namespace Talreren.App.Forms.Common.Gestures
         /// </summary>
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command),
             typeof(ICommand),
-            typeof(PressedGestureRecognizer),
+            typeof(ReleasedGestureRecognizer),
             defaultBindingMode: BindingMode.TwoWay);
 
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter),
             typeof(object),
-            typeof(PressedGestureRecognizer),
+            typeof(ReleasedGestureRecognizer),
             defaultBindingMode: BindingMode.OneWay);
 
         public ICommand Command
