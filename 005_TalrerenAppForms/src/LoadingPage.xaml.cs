@@ -69,7 +69,7 @@ namespace Talreren.App.Forms
                 // Either parse may give null, and then no prompt is shown.
                 var currentInstalledVersion = ProductVersion.Parse(CrossLatestVersion.Current.InstalledVersionNumber);
                 var latestVersion = ProductVersion.Parse(LocalSettings.LatestVersionNumber);
-                if (currentInstalledVersion is not null && latestVersion is not null && latestVersion.IsNewer(currentInstalledVersion))
+                if (currentInstalledVersion is not null && latestVersion is not null && currentInstalledVersion.IsNewer(latestVersion))
                 {
                     string choice = await DisplayActionSheet(string.Format(AppResources.ThereIsAnUpdate, LocalSettings.LatestVersionNumber), null, null, AppResources.Update, AppResources.RemindMeLater, AppResources.SkipThisVersion);
                     if (choice == AppResources.Update)

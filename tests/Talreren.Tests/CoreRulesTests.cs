@@ -48,6 +48,7 @@ namespace Talreren.Tests
 
             Assert.Equal("Oui !", AppResources.Yes);
             Assert.Equal("No", AppResources.No);
+            Assert.Contains("Oui !", System.Text.Encoding.UTF8.GetString(await AllServices.LocalizationCache.ReadFileContentAsBytesAsync("fr.xml")));
             AppResources.SetIso("en");
             Assert.Equal("No", AppResources.No);
         }
@@ -76,6 +77,16 @@ namespace Talreren.Tests
             }
             Assert.Empty(await CacheDataService.GetNotDraftItems());
             Assert.Equal("Lille", app.Store.Find("client.1").Get("city"));
+        }
+
+        [Fact]
+        public void QueryNamesKeepTheirUnderscoresAndOneRowSeenLeavesTheOthersNew()
+        {
+            Assert.Equal("http://h/Form?entity_id=client&offline=true", UriUtils.BuildUrl("http://h/", "Form", new { entity_id = "client", offline = true }).OriginalString);
+
+            var info = new CacheDataInfo { Items = { new CacheDataRowInfo { Uid = "a" }, new CacheDataRowInfo { Uid = "b" } } };
+            info.SyncRow("a");
+            Assert.Equal(1, info.NewRowsCount);
         }
 
         [Fact]
@@ -118,6 +129,11 @@ namespace Talreren.Tests
                 Assert.True((await service.AddToFavorites(uid)).IsSuccess);
             }
             Assert.False((await service.AddToFavorites("contact.12")).IsSuccess);
+            // A removal offline fails, and leaves the favourite.
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            Assert.False((await service.RemoveFromFavorites("client.2")).IsSuccess);
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            Assert.True(service.IsFavorite("client.2"));
             Assert.True((await service.RemoveFromFavorites("client.2")).IsSuccess);
             Assert.True((await service.AddToFavorites("contact.12")).IsSuccess);
             Assert.Equal(8, app.Store.Favorites["alice"].Count);

@@ -32,6 +32,7 @@ namespace Talreren.Tests
   <Formulars>
     <Formular id=""client"" name=""create"" label=""New client"" type=""creation"">
       <Item id=""name"" type=""textbox"" label=""Name"" nullable=""false""/>
+      <Item id=""kind"" type=""picklist"" label=""Kind""><Choices><Choice id=""p"">Prospect</Choice><Choice id=""o""/></Choices></Item>
     </Formular>
   </Formulars>
   <Portfolio><PEntity uid=""pf-clients"" category=""sales"" name=""Client"" plr=""Clients"" id=""client"" offline=""true""/></Portfolio>
@@ -61,6 +62,21 @@ namespace Talreren.Tests
             Assert.Equal("Sales", meta.CategoryShortcuts.Single().Title);
             Assert.Equal(5, meta.MaximumFavoriteCount);
             Assert.Equal("Old structure", result.ServerError.Errors.Single().Value);
+            Assert.Equal(new[] { "Prospect", "" }, meta.MetaForms.Single().Items.Single(x => x.Id == "kind").Choices.Select(x => x.Value));
+            meta.UpdateReferences2();
+            Assert.Same(client, meta.GetMetaEntityById("CLIENT"));
+            Assert.Equal("status", client.GetField("STATUS").Id);
+
+            // A layout given again takes its new splits.
+            var repository = new TalrerenLayoutRepository();
+            repository.AddLayout("client").AddSplit("A", "green", "picto_act");
+            repository.AddLayout("client").AddSplit("A", "red", "picto_fac");
+            Assert.Equal("red", repository.Layouts.Single().GetColorAsString("A"));
+
+            // A structure without settings or forms has none.
+            var bare = (await GenericDeserializer.Deserialize<MetadataContainer>("<Root><Entities/></Root>", null, "text/xml")).Result;
+            Assert.Empty(bare.Layouts);
+            Assert.Empty(bare.MetaForms);
         }
 
         [Fact]
@@ -83,6 +99,7 @@ namespace Talreren.Tests
             var container = result.Result;
             Assert.Equal("client.17", container.RootUid);
             var acme = container.GetEntityByUid("client.17");
+            Assert.Same(acme, container.GetEntityByUid("CLIENT.17"));
             Assert.Equal("A", acme.SplitId);
             Assert.True(acme.Document.IsDisabled);
             Assert.Equal(52344, acme.Document.FileSize);

@@ -108,9 +108,9 @@ namespace Talreren.App.Core.Model
 
         public void UpdateReferences2()
         {
-            // This rebuilds the uid lookup from Entities with case-sensitive keys. Duplicate uids
-            // throw here.
-            this.dicoEntitiesByUid = this.Entities.ToDictionary(x => x.Uid, x => x);
+            // This rebuilds the uid lookup from Entities, ignoring case as AddEntity does. Duplicate
+            // uids throw here.
+            this.dicoEntitiesByUid = this.Entities.ToDictionary(x => x.Uid, x => x, StringComparer.OrdinalIgnoreCase);
 
             if (RootNode == null)
             {

@@ -84,9 +84,9 @@ namespace Talreren.App.Core.Model
 
         public void UpdateReferences2()
         {
-            // Rebuilds the lookup from Fields. The new dictionary is case-sensitive and throws on
-            // duplicate Ids, so GetField then becomes case-sensitive.
-            dicoFields = Fields.ToDictionary(x => x.Id, x => x);
+            // Rebuilds the lookup from Fields. The new dictionary ignores case, as AddField does, and
+            // throws on duplicate Ids.
+            dicoFields = Fields.ToDictionary(x => x.Id, x => x, StringComparer.OrdinalIgnoreCase);
         }
     }
 }

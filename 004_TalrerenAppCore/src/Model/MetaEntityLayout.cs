@@ -77,6 +77,7 @@ namespace Talreren.App.Core.Model
         public void Reset()
         {
             ResetFieldsAndLabels();
+            SplitLayouts?.Clear();
             Color = "";
             Icon = "";
             NeedsUpdate = true;

@@ -93,9 +93,9 @@ namespace Talreren.App.Core.Model
 
         public void UpdateReferences2()
         {
-            // ToDictionary uses the default, case-sensitive comparer and throws on duplicate Ids,
-            // unlike the case-insensitive map used by AddMetaEntity.
-            dicoMetaEntities = MetaEntities.ToDictionary(x => x.Id, x => x);
+            // The rebuilt map ignores case, as the one used by AddMetaEntity does, and throws on
+            // duplicate Ids.
+            dicoMetaEntities = MetaEntities.ToDictionary(x => x.Id, x => x, StringComparer.OrdinalIgnoreCase);
             MetaEntities.ForEach(x =>
             {
                 x.UpdateReferences2();

@@ -70,7 +70,7 @@ namespace Talreren.App.Core.Model
             var v1 = new Version(productVersion.VersionNumber, productVersion.FeatureNumber, productVersion.PatchNumber);
             var v0 = new Version(VersionNumber, FeatureNumber, PatchNumber);
 
-            return v1.CompareTo(v0);
+            return v0.CompareTo(v1);
         }
 
         /// <summary>

@@ -59,11 +59,11 @@ namespace Talreren.App.Core.Network
         }
 
         /// <summary>
-        /// Sets every row to seen and unmodified, so NewRowsCount becomes 0.
+        /// Sets the row of this uid to seen and unmodified; the other rows keep their flags.
         /// </summary>
         public void SyncRow(string uid)
         {
-            foreach (CacheDataRowInfo row in Items)
+            foreach (CacheDataRowInfo row in Items.Where(x => x.Uid == uid))
             {
                 row.IsSeen = true;
                 row.IsModified = false;

@@ -36,6 +36,7 @@ namespace Talreren.App.Core.Network
     protected string sessionId = string.Empty;
     protected string customerId = string.Empty;
     protected string sessionLogin = string.Empty;
+    protected string sessionPassword = string.Empty;
     protected IStringProtection stringProtector = Xamarin.Forms.DependencyService.Get<IStringProtection>();
 
     #endregion
@@ -88,6 +89,10 @@ namespace Talreren.App.Core.Network
       }
 
       sessionLogin = LocalSettings.SessionLogin;
+      if (!string.IsNullOrEmpty(LocalSettings.SessionPassword))
+      {
+        sessionPassword = await stringProtector.UnprotectAsync(LocalSettings.SessionPassword).ConfigureAwait(false);
+      }
 
       UpdateDefaultRequestHeaders();
 
@@ -116,6 +121,7 @@ namespace Talreren.App.Core.Network
     {
       sessionId = string.Empty;
       sessionLogin = string.Empty;
+      sessionPassword = string.Empty;
       UpdateDefaultRequestHeaders();
 
       LocalSettings.SessionId = null;
@@ -166,14 +172,14 @@ namespace Talreren.App.Core.Network
 
         if (TalrerenInfo.SendCredentials)
         {
-          // An anonymous login uses the device ID as the user name, and the password still comes
-          // from settings. For example, "dev1:pw" is Base64-encoded into the Basic header.
+          // An anonymous login uses the device ID as the user name, and the password is still the
+          // one kept at sign-in. For example, "dev1:pw" is Base64-encoded into the Basic header.
           var login = TalrerenInfo.AnonymousLogin ? CustomDeviceInfo.DeviceId : LocalSettings.SessionLogin;
           httpClient.DefaultRequestHeaders.Authorization =
             new AuthenticationHeaderValue("Basic",
               Convert.ToBase64String(
                 Encoding.ASCII.GetBytes(login + ":" +
-                                        LocalSettings.SessionPassword)));
+                                        sessionPassword)));
         }
       }
     }
@@ -192,6 +198,8 @@ namespace Talreren.App.Core.Network
       }
       sending = true;
 
+      try
+      {
       AllServices.Logger.Info("sending pending data");
 
       var pendingItems = await CacheDataService.GetNotDraftItems().ConfigureAwait(false);
@@ -211,7 +219,15 @@ namespace Talreren.App.Core.Network
           AllServices.Logger.Info<EmptyResponse>("pending post result: {0}", res);
         }
       }
-      sending = false;
+      }
+      catch (Exception exception)
+      {
+        AllServices.Logger.Error("Failed to send pending data", exception);
+      }
+      finally
+      {
+        sending = false;
+      }
     }
 
 
@@ -223,7 +239,7 @@ namespace Talreren.App.Core.Network
       if (!CustomDeviceInfo.IsConnected)
       {
         AllServices.Logger.Error("No internet access");
-        return new TalrerenResult<T>();
+        return new TalrerenResult<T> { ErrorType = ErrorType.WEB };
       }
 
       HttpResponseMessage response;
@@ -232,9 +248,10 @@ namespace Talreren.App.Core.Network
         // The ID is appended to the URL after a slash.
         response = await httpClient.DeleteAsync(url?.ToString() + "/" + id).ConfigureAwait(false);
       }
-      catch
+      catch (Exception exception)
       {
-        return new TalrerenResult<T>();
+        AllServices.Logger.Warn("Web error " + exception.Message);
+        return new TalrerenResult<T> { ErrorType = ErrorType.UNKNOWN, Exception = exception };
       }
 
       return await GetResult<T>(response, CacheStrategy.ForceRefreshOnline, cancellation).ConfigureAwait(false);
@@ -282,7 +299,7 @@ namespace Talreren.App.Core.Network
         return new TalrerenResult<T> { ErrorType = ErrorType.WEB };
       }
 
-      var cts = new CancellationTokenSource();
+      var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellation);
       HttpResponseMessage response;
       try
       {
@@ -290,8 +307,13 @@ namespace Talreren.App.Core.Network
       }
       catch (Exception exception)
       {
-        // When postponeIfNoAccess is true, any send exception queues the post and reports success.
-        // The TIMEOUT and SERVER results below therefore only occur when it is false.
+        if (cancellation.IsCancellationRequested)
+        {
+          return new TalrerenResult<T> { ErrorType = ErrorType.CANCELED };
+        }
+        // When postponeIfNoAccess is true, any send exception other than the caller's cancellation
+        // queues the post and reports success. The TIMEOUT and SERVER results below therefore only
+        // occur when it is false.
         if (postponeIfNoAccess)
         {
           await CacheDataService.CacheDataAsync(url, serializableContent, context, cancellation).ConfigureAwait(false);
@@ -299,7 +321,7 @@ namespace Talreren.App.Core.Network
         }
 
         var timeoutReached = exception is TaskCanceledException &&
-                             ((TaskCanceledException)exception).CancellationToken == cts.Token;
+                             !cts.IsCancellationRequested;
 
         if (timeoutReached)
         {
@@ -338,7 +360,7 @@ namespace Talreren.App.Core.Network
       catch (Exception exception)
       {
         var timeoutReached = exception is TaskCanceledException &&
-                             ((TaskCanceledException)exception).CancellationToken == cts.Token;
+                             !cts.IsCancellationRequested;
 
         if (timeoutReached)
         {
@@ -424,7 +446,7 @@ namespace Talreren.App.Core.Network
         }
 
         var timeoutReached = exception is TaskCanceledException &&
-                             ((TaskCanceledException)exception).CancellationToken == cts.Token;
+                             !cts.IsCancellationRequested;
 
         if (timeoutReached)
         {

@@ -50,9 +50,9 @@ namespace Talreren.App.Core.Network
 				return Enumerable.Empty<KeyValuePair<string,string>>();
 			}
 
-			// Underscores in property names become "?" before encoding.
+			// Property names are sent as they are, underscores included.
 			return parameters.GetType().GetTypeInfo().DeclaredProperties
-			          .Select(p => new {p, propName=p.Name.Replace("_", "?") })
+			          .Select(p => new {p, propName=p.Name })
 			          .Select(c => new {c, value=c.p.GetValue(parameters)})
 			          .Where(c => c.value != null)
 			          .Select(c => new KeyValuePair<string,string>(c.c.propName, ValueToString(c.value)));

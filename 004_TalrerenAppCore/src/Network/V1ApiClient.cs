@@ -65,9 +65,13 @@ namespace Talreren.App.Core.Network
                     // Only the protected session id goes to settings, never the raw one.
                     LocalSettings.SessionId = stringToCrypt;
                     LocalSettings.SessionLogin = sessionLogin;
-                    // The password is stored only when SendCredentials is on.
+                    // The password is stored, protected as the session id is, only when SendCredentials
+                    // is on.
                     if (TalrerenInfo.SendCredentials)
-                        LocalSettings.SessionPassword = password;
+                    {
+                        sessionPassword = password;
+                        LocalSettings.SessionPassword = await stringProtector.ProtectAsync(password).ConfigureAwait(false);
+                    }
 
 
                     // Adds the login to the list of users known on this device, using the value

@@ -54,9 +54,13 @@ namespace Talreren.App.Core.Network
 
                     LocalSettings.SessionId = stringToCrypt;
                     LocalSettings.SessionLogin = sessionLogin;
-                    // The password is kept on the device only when SendCredentials is on.
+                    // The password is kept on the device, protected as the session id is, only when
+                    // SendCredentials is on.
                     if (TalrerenInfo.SendCredentials)
-                        LocalSettings.SessionPassword = password;
+                    {
+                        sessionPassword = password;
+                        LocalSettings.SessionPassword = await stringProtector.ProtectAsync(password).ConfigureAwait(false);
+                    }
 
 
                     LocalSettings.AddUser(LocalSettings.SessionLogin);

@@ -93,7 +93,7 @@ namespace Talreren.App.Core.PlatformSpecific
         {
             try
             {
-                using var stream = await AllServices.NetCache.OpenForReadAsync(filename).ConfigureAwait(false);
+                using var stream = await OpenForReadAsync(filename).ConfigureAwait(false);
                 if (stream != null)
                 {
                     using var memoryStream = new MemoryStream();
@@ -125,11 +125,12 @@ namespace Talreren.App.Core.PlatformSpecific
 
         public async Task CreateFileAsync(string filename)
         {
+            var lockId = Guid.NewGuid();
             try
             {
                 var attempts = 0;
 
-                while (!sLockedFiles.TryAdd(filename, Guid.NewGuid()) && attempts < 10)
+                while (!sLockedFiles.TryAdd(filename, lockId) && attempts < 10)
                 {
                     await Task.Delay(100).ConfigureAwait(false);
                     attempts++;
@@ -140,16 +141,17 @@ namespace Talreren.App.Core.PlatformSpecific
             catch
             { }
 
-            sLockedFiles.TryRemove(filename, out _);
+            sLockedFiles.TryRemove(new System.Collections.Generic.KeyValuePair<string, Guid>(filename, lockId));
         }
 
         public async Task WriteFileContentAsync(string filename, string data)
         {
+            var lockId = Guid.NewGuid();
             try
             {
                 var attempts = 0;
 
-                while (!sLockedFiles.TryAdd(filename, Guid.NewGuid()) && attempts < 10)
+                while (!sLockedFiles.TryAdd(filename, lockId) && attempts < 10)
                 {
                     await Task.Delay(100).ConfigureAwait(false);
                     attempts++;
@@ -161,28 +163,29 @@ namespace Talreren.App.Core.PlatformSpecific
             catch
             { }
 
-            sLockedFiles.TryRemove(filename, out _);
+            sLockedFiles.TryRemove(new System.Collections.Generic.KeyValuePair<string, Guid>(filename, lockId));
         }
 
         public async Task WriteFileContentAsync(string filename, byte[] data)
         {
+            var lockId = Guid.NewGuid();
             try
             {
                 var attempts = 0;
 
-                while (!sLockedFiles.TryAdd(filename, Guid.NewGuid()) && attempts < 10)
+                while (!sLockedFiles.TryAdd(filename, lockId) && attempts < 10)
                 {
                     await Task.Delay(100).ConfigureAwait(false);
                     attempts++;
                 }
 
-                await CreateFileAsync(filename).ConfigureAwait(false);
+                await userCacheFolder.CreateFileAsync(filename, CreationCollisionOption.ReplaceExisting).ConfigureAwait(false);
                 await SaveData(filename, data).ConfigureAwait(false);
             }
             catch
             { }
 
-            sLockedFiles.TryRemove(filename, out _);
+            sLockedFiles.TryRemove(new System.Collections.Generic.KeyValuePair<string, Guid>(filename, lockId));
         }
 
         public async Task<bool> FileExistsAsync(string filename)

@@ -15,6 +15,9 @@ namespace Talreren.App.Core.PlatformSpecific
             set { AppSettings.AddOrUpdateValue(nameof(SessionLogin), value); }
         }
 
+        /// <summary>
+        /// Holds the password only in the form IStringProtection gives, as SessionId does.
+        /// </summary>
         public static string SessionPassword
         {
             get { return AppSettings.GetValueOrDefault(nameof(SessionPassword), string.Empty); }

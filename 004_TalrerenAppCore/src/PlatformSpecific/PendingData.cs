@@ -122,7 +122,7 @@ namespace Talreren.App.Core.PlatformSpecific
                 if (Items.Contains(item))
                 {
                     Items.Remove(item);
-                    SaveAsync();
+                    Task.Run(async () => await SaveAsync()).Wait();
                 }
             }
         }

@@ -106,17 +106,18 @@ namespace Talreren.App.Core.Serialization
 		public void OnParsingEnded()
     	{
 	        // Both repositories are created only when Settings and Formulars start. A document
-	        // without either section leaves a repository null here.
-	        MetadataContainer.Layouts = mTalrerenLayoutRepo.Layouts.ToList();
-			MetadataContainer.MetaForms = mTalrerenFormRepo.MetaForms.ToList();
+	        // without either section gets an empty list for it.
+	        MetadataContainer.Layouts = mTalrerenLayoutRepo?.Layouts.ToList() ?? new List<MetaEntityLayout>();
+			MetadataContainer.MetaForms = mTalrerenFormRepo?.MetaForms.ToList() ?? new List<MetaForm>();
     	}
 
 		public void OnElementStart (String startName, AttributeCollection attributes)
     	{
-			// Every element start discards the buffer. Element text is read from value, which
-			// OnCharacters overwrites with the last chunk reported, so end handlers see only that
-			// chunk.
+			// Every element start discards the buffer and the text. Element text is read from value,
+			// which OnCharacters builds from every chunk reported since, so an empty element reads
+			// an empty text.
 			mBuffer = new StringBuilder();
+			value = string.Empty;
 			if (FirstState == FirstLevel.PARSING_ENTITIES)
 			{
 				if (SecondState == SecondLevel.PARSING_ENTITY)
@@ -608,7 +609,8 @@ namespace Talreren.App.Core.Serialization
     	
     	public void OnCharacters (String value)
     	{
-    		this.value = value;
+    		mBuffer.Append(value);
+    		this.value = mBuffer.ToString();
     	}
     	
     	public void OnElementEnd (String endName)
@@ -705,8 +707,8 @@ namespace Talreren.App.Core.Serialization
     		else if (this.FirstState == FirstLevel.PARSING_ERRORS)
     		{
 				if(endName.Equals("Error")) {
-					// Each Error and Warning adds its element text. An empty element adds whatever
-					// value held last.
+					// Each Error and Warning adds its element text. An empty element adds an empty
+					// text.
 					this.Errors.Add(this.value);
 				} else if(endName.Equals("Errors")) {
 					FirstState = FirstLevel.NONE;
