@@ -116,6 +116,46 @@ namespace Talreren.Tests
         }
 
         [Fact]
+        public async Task AClosedRecordPageNoLongerReloadsOnALayoutChange()
+        {
+            using var app = new AppRun();
+            await TestDevice.SignInAsync(app.Address);
+            var root = new Xamarin.Forms.NavigationPage(new Talreren.App.Forms.Common.BaseContentPage());
+            var page = new Talreren.App.Forms.Common.BaseContentPage();
+            await root.PushAsync(page);
+            var record = new EntityPageViewModel { Page = page };
+            record.LoadState(new LoadStateEventArgs(new { rootUid = "client.1", nIdx = 0 }));
+            await record.OnShow();
+            var shown = record.Entity;
+
+            await root.PopAsync();
+            AllServices.MainService.OnLayoutChanged();
+            await Task.Delay(1000);
+
+            Assert.Same(shown, record.Entity);
+        }
+
+        [Fact]
+        public async Task AFieldDroppedBackInPlaceKeepsAnEarlierMoveToSave()
+        {
+            using var app = new AppRun();
+            await TestDevice.SignInAsync(app.Address);
+            var reorder = new FieldReorderPageViewModel { Page = new Talreren.App.Forms.Common.BaseContentPage() };
+            reorder.LoadState(new LoadStateEventArgs(new { rootUid = "client.1", nIdx = 0 }));
+            await reorder.OnShow();
+
+            // Status moved to the top of the labels, then Country dragged and dropped where it was.
+            var status = reorder.FieldsAndHeaders[5];
+            reorder.FieldsAndHeaders.RemoveAt(5);
+            reorder.FieldsAndHeaders.Insert(1, status);
+            var country = reorder.FieldsAndHeaders[5];
+            reorder.FieldsAndHeaders.RemoveAt(5);
+            reorder.FieldsAndHeaders.Insert(5, country);
+
+            Assert.True(reorder.Modified);
+        }
+
+        [Fact]
         public async Task FavouritesStopAtTheStructuresMaximumUntilOneIsRemoved()
         {
             using var app = new AppRun();

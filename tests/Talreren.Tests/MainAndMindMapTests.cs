@@ -76,6 +76,21 @@ namespace Talreren.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ADiscardedShortcutIsFreedWithItsTick()
+        {
+            var shortcut = Discarded();
+            await System.Threading.Tasks.Task.Delay(1500);
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            System.GC.Collect();
+
+            Assert.False(shortcut.IsAlive);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static System.WeakReference Discarded() => new System.WeakReference(new Talreren.App.Core.ViewModels.ShortcutViewModel(new Talreren.App.Core.Model.Shortcut { Uid = "pf-clients" }, null, null));
+
+        [Fact]
         public void MindMapBubblesOpenTheirRecordListErrorOrPurchaseAndRefreshKeepsTheMap()
         {
             using var app = new AppRun();

@@ -74,6 +74,29 @@ namespace Talreren.Tests
         }
 
         [Fact]
+        public void ATaskWithoutAnOwnerIsListedWithTheOwnersOnes()
+        {
+            using var app = new AppRun();
+            app.Store.Find("task.22").Values.Remove("owner");
+
+            var output = app.Run("SolneVia", AppRun.SignIn + "tap 15\nwait 3\n");
+
+            Assert.Contains("text: Send the renewal offer", AppRun.After(output, "tap 15"));
+        }
+
+        [Fact]
+        public void AGroupsTaskListReloadsWhenTheLayoutOfOneOfItsTasksIsSaved()
+        {
+            using var app = new AppRun();
+
+            // ACME's tasks from its mind map, as a list; the second task's reminder excluded.
+            var output = app.Run("SolneVia", AppRun.SignIn + "tap 4\nwait 3\ntap 3\nwait 2\ntap 15\nwait 3\ntap 16\nwait 1\ntap 13\nwait 3\ntool 5\nwait 3\ntap 17\nwait 1\ntool 1\nwait 4\nback\nwait 2\n");
+
+            Assert.DoesNotContain("\n! ", output);
+            Assert.Contains("text: Send the renewal offer", AppRun.After(output, "back"));
+        }
+
+        [Fact]
         public void RefreshingAShortcutListReloadsItUnfiltered()
         {
             using var app = new AppRun();

@@ -32,8 +32,8 @@ namespace Talreren.App.Core.ViewModels
         }
 
         /// <summary>
-        /// Unlike the other members, this reads document with no null check.
+        /// False without a document, as the other members give null.
         /// </summary>
-        public bool IsDlDisabled => document.IsDisabled;
+        public bool IsDlDisabled => document?.IsDisabled ?? false;
     }
 }

@@ -78,7 +78,7 @@ namespace Talreren.App.Core.ViewModels
                 // Calendar items are built only when the entity is scheduled and take the resource
                 // list just computed, so this must follow the ReplaceRange above.
                 if (DisplaySchedule)
-                    allCalendarItems = allEntities.Select(x => new CalendarItemViewModel(x, ScheduledEntity, CalendarResourceItems.Cast<CalendarResourceItemViewModel>().ToArray())).ToArray();
+                    allCalendarItems = allEntities?.Select(x => new CalendarItemViewModel(x, ScheduledEntity, CalendarResourceItems.Cast<CalendarResourceItemViewModel>().ToArray())).ToArray();
 
                 // The handler is detached while the selection is reset to all resources, so
                 // loading data does not trigger a filter pass and full property refresh for this
@@ -119,6 +119,12 @@ namespace Talreren.App.Core.ViewModels
         }
         private void MainService_DataChanged(object sender, SyncCompletedEventArgs e)
         {
+            // A page taken off its stack stops listening.
+            if (((Xamarin.Forms.Page)Page).Parent == null)
+            {
+                AllServices.MainService.DataChanged -= MainService_DataChanged;
+                return;
+            }
             // Sync completion may be raised off the UI thread; the bound ProgressColor is changed
             // on the main thread.
             Device.BeginInvokeOnMainThread(() =>
@@ -132,10 +138,15 @@ namespace Talreren.App.Core.ViewModels
         }
         /// <summary>
         /// A layout change reloads metadata first, then rebuilds the whole page from the same
-        /// navigation arguments.
+        /// navigation arguments. A page taken off its stack stops listening instead.
         /// </summary>
         async void MainService_LayoutChanged(object sender, EventArgs e)
         {
+            if (((Xamarin.Forms.Page)Page).Parent == null)
+            {
+                AllServices.MainService.LayoutChanged -= MainService_LayoutChanged;
+                return;
+            }
             await InitMetadata();
             await OnCreate();
         }
@@ -428,11 +439,12 @@ namespace Talreren.App.Core.ViewModels
                 if (HasResources)
                 {
                     // Resource filtering compares each entity's value of ScheduledEntity.Filter
-                    // with the selected ids; an entity whose value is not among them is hidden
-                    // from list, grid, chart and calendar alike.
-                    res = res.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter)));
+                    // (empty when it has none, as its resource id) with the selected ids; an
+                    // entity whose value is not among them is hidden from list, grid, chart and
+                    // calendar alike.
+                    res = res.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
                     if (res2 != null)
-                        res2 = res2.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter)));
+                        res2 = res2.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
                 }
             }
             else
@@ -448,9 +460,9 @@ namespace Talreren.App.Core.ViewModels
 
                     if (HasResources)
                     {
-                        res = res.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter)));
+                        res = res.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
                         if (res2 != null)
-                            res2 = res2.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter)));
+                            res2 = res2.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
                     }
 
                     // The 30 ms pause lets keystrokes arriving meanwhile set filteringRequested

@@ -61,10 +61,15 @@ namespace Talreren.App.Core.ViewModels
 
         /// <summary>
         /// Metadata is reloaded before OnCreate because OnCreate reads it to build the entity view
-        /// model and the forms.
+        /// model and the forms. A page taken off its stack stops listening instead.
         /// </summary>
         private async void MainService_LayoutChanged(object sender, EventArgs e)
         {
+            if (((Xamarin.Forms.Page)Page).Parent == null)
+            {
+                AllServices.MainService.LayoutChanged -= MainService_LayoutChanged;
+                return;
+            }
             await InitMetadata();
             await OnCreate();
         }
@@ -118,7 +123,7 @@ namespace Talreren.App.Core.ViewModels
             GroupedFields.Add(new Grouping<string, object>("", Entity.Fields));
             foreach (var integratedGroupNode in gNode?.GroupNodes.Where(x => x.IsIntegrated))
             {
-                var integratedEntities = integratedGroupNode.DirectAndIndirectEntityNodes.Select(n => new EntityViewModel(n.Entity, metadata, data, n, rootUid, this));
+                var integratedEntities = integratedGroupNode.DirectAndIndirectEntityNodes.Select(n => new EntityViewModel(n.Entity, metadata, data, n, rootUid, this)).ToArray();
                 var dynamicVM = new EntityListPageViewModel()
                 {
                     metadata = this.metadata,
@@ -133,7 +138,7 @@ namespace Talreren.App.Core.ViewModels
                 if (dynamicVM.DisplayGrid)
                 {
                     // RowId is 1-based: the third entity in the list gets RowId 3.
-                    dynamicVM.GridItems.ReplaceRange(integratedEntities.Select(x => new DynamicModel(x) { RowId = integratedEntities.IndexOf(x) + 1 }));
+                    dynamicVM.GridItems.ReplaceRange(integratedEntities.Select((x, i) => new DynamicModel(x) { RowId = i + 1 }));
                     GroupedFields.Add(new Grouping<string, object>("", new[] { dynamicVM }));
                 }
                 else if (integratedEntities.Any())

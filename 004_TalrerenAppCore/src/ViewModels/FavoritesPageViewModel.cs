@@ -118,7 +118,7 @@ namespace Talreren.App.Core.ViewModels
                         {
                             // Each successful update raises Progress, so the value climbs as items
                             // arrive.
-                            entities.FirstOrDefault(x => x.Uid == uid).Update(entity, metadata, mindmapResult.Result);
+                            entities.FirstOrDefault(x => x.Uid == uid)?.Update(entity, metadata, mindmapResult.Result);
                             RaisePropertyChanged(nameof(Progress));
                         }
                     }

@@ -66,6 +66,7 @@ namespace Talreren.App.Core.ViewModels
                     if (entity != null)
                     {
                         x.Update(entity, metadata, result.Result);
+                        RaisePropertyChanged(nameof(Progress));
                     }
                 }
             })).ConfigureAwait(false);

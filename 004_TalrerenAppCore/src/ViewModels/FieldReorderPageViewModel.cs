@@ -113,9 +113,9 @@ namespace Talreren.App.Core.ViewModels
                     field.CategoryName = FindCategorgy(e.NewStartingIndex);
                 }
 
-                // Dropping an item back at its original index leaves Modified false. A move that
-                // ends elsewhere sets it true.
-                Modified = e.NewStartingIndex != draggedIndex;
+                // Dropping an item back at its original index leaves Modified as it was. A move
+                // that ends elsewhere sets it true.
+                Modified = Modified || e.NewStartingIndex != draggedIndex;
             }
         }
 

@@ -35,13 +35,12 @@ namespace Talreren.App.Core.ViewModels
             entity = Model.Node.Entity;
             RootUid = rootUid;
 
-            // ApplyLabel runs before ApplyColor, so the layout field is still null when labels are
-            // built; the label lookup gets no layout.
+            // ApplyColor runs before ApplyLabel, so the layout field is set when labels are built.
             ApplyType();
 
-            ApplyLabel();
-
             ApplyColor();
+
+            ApplyLabel();
 
             // Children are built depth-first in the constructor, sharing the same page, metadata
             // and root uid.
@@ -135,9 +134,9 @@ namespace Talreren.App.Core.ViewModels
             if (layout == null)
                 return;
 
-            // For a group, the split id comes from its first non-group child; the child's Entity
-            // is read without a null check.
-            var groupId = Model.Node.IsGroup ? Model.Node.Children.Where(x => !x.IsGroup).FirstOrDefault()?.Entity.SplitId : entity.SplitId;
+            // For a group, the split id comes from its first non-group child; a node without an
+            // entity has no split id.
+            var groupId = Model.Node.IsGroup ? Model.Node.Children.Where(x => !x.IsGroup).FirstOrDefault()?.Entity?.SplitId : entity?.SplitId;
             var splitColor = layout?.SplitLayouts?.FirstOrDefault(l => l.Id == groupId)?.Color;
             // A non-empty split colour wins over the layout colour; either is resolved to hex,
             // falling back to silver.

@@ -73,7 +73,7 @@ namespace Talreren.App.Core.ViewModels
                 {
                     // Same lazy build as SelectedChoices, but keeps the entity objects themselves;
                     // unmatched identifiers are removed just below.
-                    _SelectedDynamicChoices = new ObservableRangeCollection<EntityViewModel>(this.value?.Split('|').Select(s => DynamicChoices?.FirstOrDefault(c => c.DynamicIdentifier == s.Trim())));
+                    _SelectedDynamicChoices = new ObservableRangeCollection<EntityViewModel>(this.value?.Split('|').Select(s => DynamicChoices?.FirstOrDefault(c => c.DynamicIdentifier == s.Trim())) ?? Enumerable.Empty<EntityViewModel>());
                     foreach (var v in _SelectedDynamicChoices.ToList()) { if (v == null) { _SelectedDynamicChoices.Remove(v); } }
                     _SelectedDynamicChoices.CollectionChanged += _SelectedDynamicChoices_CollectionChanged;
                 }

@@ -36,16 +36,19 @@ namespace Talreren.App.Core.ViewModels
             Title = model.Title;
             Category = model.Category;
             // Not awaited; it ticks every second for the object's lifetime, so the relative sync
-            // label stays current.
-            InfiniteLoopAsync();
+            // label stays current. It holds the object weakly, so a discarded one is freed and
+            // its loop ends.
+            InfiniteLoopAsync(new WeakReference<ShortcutViewModel>(this));
         }
 
-        private async Task InfiniteLoopAsync()
+        private static async Task InfiniteLoopAsync(WeakReference<ShortcutViewModel> owner)
         {
             while (true)
             {
                 await Task.Delay(1000);
-                RaisePropertyChanged(() => SyncDateLabel);
+                if (!owner.TryGetTarget(out var shortcut))
+                    return;
+                shortcut.RaisePropertyChanged(nameof(SyncDateLabel));
             }
         }
 
@@ -183,8 +186,8 @@ namespace Talreren.App.Core.ViewModels
 
         public ICommand ShowCommand => new Command(async () =>
         {
-            // Subscribes again on every tap, so repeated taps add more handlers keyed to this
-            // instance.
+            // The handler of an earlier tap is removed first, so this instance keeps one.
+            MessagingCenter.Unsubscribe<EntityListPageViewModel, string>(this, "Refresh");
             MessagingCenter.Subscribe<EntityListPageViewModel, string>(this,
                 "Refresh",
                 async (_viewModel, _item) =>
