@@ -200,25 +200,25 @@ namespace Talreren.App.Core.Network
 
       try
       {
-      AllServices.Logger.Info("sending pending data");
+        AllServices.Logger.Info("sending pending data");
 
-      var pendingItems = await CacheDataService.GetNotDraftItems().ConfigureAwait(false);
-      foreach (var pendingItem in pendingItems)
-      {
-        var jsonStr = await CacheDataService.GetSaveFormRequestAsString(pendingItem.Filename).ConfigureAwait(false);
-        if (jsonStr != null)
+        var pendingItems = await CacheDataService.GetNotDraftItems().ConfigureAwait(false);
+        foreach (var pendingItem in pendingItems)
         {
-          // The resend passes postponeIfNoAccess as false, so a failed resend is not queued a
-          // second time. The item stays in the cache and is retried on the next run, because it is
-          // removed only on success.
-          var res = await PostAsync<EmptyResponse>(new Uri(pendingItem.Url), pendingItem.GetSerializableHttpContent(jsonStr), null, false).ConfigureAwait(false);
-          if (res.IsSuccess)
+          var jsonStr = await CacheDataService.GetSaveFormRequestAsString(pendingItem.Filename).ConfigureAwait(false);
+          if (jsonStr != null)
           {
-            await CacheDataService.RemoveItem(pendingItem.Filename).ConfigureAwait(false);
+            // The resend passes postponeIfNoAccess as false, so a failed resend is not queued a
+            // second time. The item stays in the cache and is retried on the next run, because it is
+            // removed only on success.
+            var res = await PostAsync<EmptyResponse>(new Uri(pendingItem.Url), pendingItem.GetSerializableHttpContent(jsonStr), null, false).ConfigureAwait(false);
+            if (res.IsSuccess)
+            {
+              await CacheDataService.RemoveItem(pendingItem.Filename).ConfigureAwait(false);
+            }
+            AllServices.Logger.Info<EmptyResponse>("pending post result: {0}", res);
           }
-          AllServices.Logger.Info<EmptyResponse>("pending post result: {0}", res);
         }
-      }
       }
       catch (Exception exception)
       {
