@@ -51,7 +51,7 @@ namespace Talreren.App.Forms.Droid.Lib
 
             // At launch only the uid is forwarded, and the message is always null.
             app.SetUid(Intent?.GetStringExtra("uid"), null);
-            myReceiver = new MReceiver(app);
+            uidReceiver = new UidReceiver(app);
         }
 
         public override void OnUserInteraction()
@@ -88,28 +88,25 @@ namespace Talreren.App.Forms.Droid.Lib
             AuthenticationContinuationHelper.SetAuthenticationContinuationEventArgs(requestCode, resultCode, data);
         }
 
-        // Context.RECEIVER_NOT_EXPORTED (API 33): only broadcasts sent from this app are delivered.
-        const ReceiverFlags ReceiverNotExported = (ReceiverFlags)4;
-
-        MReceiver myReceiver;
+        UidReceiver uidReceiver;
         protected override void OnResume()
         {
             base.OnResume();
             // The receiver is only registered while resumed, so broadcasts sent while paused never
-            // reach it.
-            RegisterReceiver(myReceiver, new IntentFilter("FBR-IMAGE"), ReceiverNotExported);
+            // reach it; not exported (API 33): only broadcasts sent from this app are delivered.
+            RegisterReceiver(uidReceiver, new IntentFilter("FBR-IMAGE"), ReceiverFlags.NotExported);
         }
 
         protected override void OnPause()
         {
             base.OnPause();
-            UnregisterReceiver(myReceiver);
+            UnregisterReceiver(uidReceiver);
         }
 
-        public class MReceiver : BroadcastReceiver
+        public class UidReceiver : BroadcastReceiver
         {
             readonly App app;
-            public MReceiver(App app)
+            public UidReceiver(App app)
             {
                 this.app = app;
             }

@@ -49,10 +49,10 @@ namespace Talreren.App.Forms.Droid.PlatformSpecific
             Android.App.Application.Context.StartActivity(intent);
         }
 
-        public async Task LaunchEmailAsync(string recpient)
+        public async Task LaunchEmailAsync(string recipient)
         {
             var emailIntent = new Android.Content.Intent(Android.Content.Intent.ActionSendto,
-                                        Android.Net.Uri.Parse("mailto:" + recpient));
+                                        Android.Net.Uri.Parse("mailto:" + recipient));
             emailIntent.AddFlags(Android.Content.ActivityFlags.NewTask);
             if (!IsActivityIntentCanBeResolved(emailIntent)) return;
             Android.App.Application.Context.StartActivity(emailIntent);

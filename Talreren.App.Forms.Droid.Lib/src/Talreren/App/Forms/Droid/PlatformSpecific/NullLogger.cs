@@ -2,25 +2,25 @@ using System;
 using Talreren.App.Core.Network;
 using Talreren.App.Core.PlatformSpecific;
 
-[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.PlatformSpecific.WindowsLoggerFactory))]
+[assembly: Xamarin.Forms.Dependency(typeof(Talreren.App.Forms.Droid.PlatformSpecific.NullLoggerFactory))]
 namespace Talreren.App.Forms.Droid.PlatformSpecific
 {
-    public class WindowsLoggerFactory : ICrossPlatformLoggerFactory
+    public class NullLoggerFactory : ICrossPlatformLoggerFactory
     {
         /// <summary>
         /// Loggers are named by the type's short name, without its namespace.
         /// </summary>
         public ICrossPlatformLogger GetLogger<T>()
         {
-            return new WindowsLogger(typeof(T).Name);
+            return new NullLogger(typeof(T).Name);
         }
     }
 
-    public class WindowsLogger : ICrossPlatformLogger
+    public class NullLogger : ICrossPlatformLogger
     {
         private readonly string name;
 
-        public WindowsLogger(string name)
+        public NullLogger(string name)
         {
             this.name = name;
         }
@@ -29,25 +29,25 @@ namespace Talreren.App.Forms.Droid.PlatformSpecific
         /// </summary>
         public bool IsDebugEnabled => true;
 
-        public void Debug(string v)
+        public void Debug(string message)
         {
         }
-        public void Error(string v, Exception ex)
+        public void Error(string message, Exception exception)
         {
         }
-        public void Error(string v)
+        public void Error(string message)
         {
         }
 
         #region info
 
-        public void Info(string originalString)
+        public void Info(string message)
         {
         }
-        public void Info<T>(string v, TalrerenResult<T> res)
+        public void Info<T>(string message, TalrerenResult<T> result)
         {
         }
-        public void Warn(string v)
+        public void Warn(string message)
         {
         }
 
