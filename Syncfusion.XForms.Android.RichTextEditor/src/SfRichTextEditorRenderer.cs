@@ -70,9 +70,9 @@ namespace Syncfusion.XForms.Android.RichTextEditor
     internal class PostRunnable : Java.Lang.Object, Java.Lang.IRunnable
     {
         private SfRichTextEditorRendererExt richTextRender;
-        internal PostRunnable(SfRichTextEditorRendererExt richTextReader)
+        internal PostRunnable(SfRichTextEditorRendererExt richTextRender)
         {
-            this.richTextRender = richTextReader;
+            this.richTextRender = richTextRender;
         }
 
         /// <summary>

@@ -9,17 +9,17 @@ using System.Security;
 namespace Syncfusion.XForms.Android.RichTextEditor
 {
     [SecuritySafeCritical]
-    internal class WebClientExtenstion : WebChromeClient
+    internal class WebClientExtension : WebChromeClient
     {
         private SfRichTextEditorView formWebView;
         private bool isloaded = false;
 
-        public WebClientExtenstion(SfRichTextEditorView formWebView)
+        public WebClientExtension(SfRichTextEditorView formWebView)
         {
             this.formWebView = formWebView;
         }
 
-        internal WebClientExtenstion()
+        internal WebClientExtension()
         {
         }
 

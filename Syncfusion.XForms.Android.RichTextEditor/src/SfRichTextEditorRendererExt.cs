@@ -93,7 +93,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
             // The asset base URL lets relative links and resources in the page resolve against the
             // app's assets folder.
             webView.LoadDataWithBaseURL("file:///android_asset/", htmlSource, "text/html", null, null);
-            webView.SetWebChromeClient(new WebClientExtenstion());
+            webView.SetWebChromeClient(new WebClientExtension());
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     // renderer alive.
                     this.Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
                     this.Control.LoadDataWithBaseURL("file:///android_asset/", htmlSource, "text/html", null, null);
-                    this.Control.SetWebChromeClient(new WebClientExtenstion(this.FormWebView));
+                    this.Control.SetWebChromeClient(new WebClientExtension(this.FormWebView));
                     this.Control.Touch -= this.ControlTouch;
                     this.Control.Touch += this.ControlTouch;
                 }
@@ -284,7 +284,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                     // For vertical scrolling, the parent is told not to intercept from touch-down
                     // on, so the web view gets the drag. Other orientations leave the parent free
                     // to take it.
-                    var isRequestAllowed = this.FormWebView.SfRichTextEditor.ScrollOrientation == Syncfusion.XForms.RichTextEditor.ScrollOrientation.Vertical ? true : false;
+                    var isRequestAllowed = this.FormWebView.SfRichTextEditor.ScrollOrientation == Syncfusion.XForms.RichTextEditor.ScrollOrientation.Vertical;
                     this.Control.Parent.RequestDisallowInterceptTouchEvent(isRequestAllowed);
                     break;
                 case MotionEventActions.Up:
@@ -464,7 +464,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                 this.focusColor = this.richTextEditor.ToolbarSettings.ColorButtonSelectionColor.ToAndroid();
                 // API 21 and above tint the background through BackgroundTintList. Older versions
                 // tint the existing background drawable with a SrcAtop color filter instead.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 {
                     this.Control.BackgroundTintList = global::Android.Content.Res.ColorStateList.ValueOf(this.defaultColor);
                 }
@@ -497,7 +497,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
             // The unfocused state uses the toolbar text color captured at attach time.
             if (this.customEntry != null && this.richTextEditor != null && this.richTextEditor.IsThemeApplied)
             {
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 {
                     this.Control.BackgroundTintList = global::Android.Content.Res.ColorStateList.ValueOf(this.defaultColor);
                 }
@@ -519,7 +519,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
             // The focused state uses the color button selection color captured at attach time.
             if (this.customEntry != null && this.richTextEditor != null && this.richTextEditor.IsThemeApplied)
             {
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 {
                     this.Control.BackgroundTintList = global::Android.Content.Res.ColorStateList.ValueOf(this.focusColor);
                 }
@@ -740,7 +740,7 @@ namespace Syncfusion.XForms.Android.RichTextEditor
         /// <param name="data">data</param>
         [JavascriptInterface]
         [Export("invokeHtmlText")]
-        public void InvokeHmtlText(string data)
+        public void InvokeHtmlText(string data)
         {
             SfRichTextEditorRendererExt rendererExt;
             if (this.hybridWebViewRenderer != null && this.hybridWebViewRenderer.TryGetTarget(out rendererExt))
@@ -856,8 +856,8 @@ namespace Syncfusion.XForms.Android.RichTextEditor
                 {
                     if (rte != null && !string.IsNullOrEmpty(rte.URLString))
                     {
-                        var hyperlinkEventeArgs = new HyperlinkSelectedEventArgs(rte.URLString, rte.TitleText);
-                        rte.OnHyperlinkSelected(hyperlinkEventeArgs);
+                        var hyperlinkEventArgs = new HyperlinkSelectedEventArgs(rte.URLString, rte.TitleText);
+                        rte.OnHyperlinkSelected(hyperlinkEventArgs);
                     }
                 });
             }
