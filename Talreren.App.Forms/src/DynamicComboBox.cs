@@ -93,8 +93,7 @@ namespace Talreren.App.Forms
             // collection twice.
             get
             {
-                var selectedItems = SelectedItems;
-                return selectedItems?.Where(x => x is object);
+                return SelectedItems?.Where(x => x is object);
             }
         }
 
@@ -287,10 +286,9 @@ namespace Talreren.App.Forms
         /// </summary>
         private void Checked_Clicked(object sender, EventArgs e)
         {
-            var allSelectedItems = SelectedItems;
             // Only a SelectedItems that implements IList can be updated in place; otherwise the
             // page stays open and nothing changes.
-            if (!(allSelectedItems is IList allSelectedList))
+            if (!(SelectedItems is IList allSelectedList))
             {
                 return;
             }
@@ -326,8 +324,7 @@ namespace Talreren.App.Forms
             var model = (EntityViewModel)e.Item;
 
             // Hide the default highlight color.
-            var lv = (ListView)sender;
-            lv.SelectedItem = null;
+            ((ListView)sender).SelectedItem = null;
 
             // If single selection, clear all selections first.
             if (!AllowMultipleSelection)

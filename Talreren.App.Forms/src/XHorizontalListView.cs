@@ -56,8 +56,6 @@ namespace Talreren.App.Forms
 				return;
 			}
 
-			int newIndex = (int)newValue;
-
 			self.UpdateButtons();
 		}
 
