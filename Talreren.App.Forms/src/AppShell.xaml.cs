@@ -121,7 +121,7 @@ namespace Talreren.App.Forms
 
             // Registers, under its class name, each concrete type whose direct base is
             // BaseContentPage<>. Subclasses further down are not registered.
-            foreach (var type in typeof(NavService).Assembly.GetTypes().Select(x => new { a = x, b = x.BaseType }).Where(a => !a.a.IsAbstract && !a.a.IsInterface && a.b != default(Type) && a.b.IsGenericType && a.b.GetGenericTypeDefinition() == typeof(BaseContentPage<>)).Select(a => a.a))
+            foreach (var type in typeof(NavService).Assembly.GetTypes().Select(x => new { Type = x, BaseType = x.BaseType }).Where(t => !t.Type.IsAbstract && !t.Type.IsInterface && t.BaseType != default(Type) && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(BaseContentPage<>)).Select(t => t.Type))
             {
                 Routing.RegisterRoute(type.Name, type);
             }

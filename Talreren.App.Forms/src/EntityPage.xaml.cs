@@ -21,9 +21,9 @@ namespace Talreren.App.Forms
             // links, grids and so on) forms its own group, separated by the one-pixel header.
             MySfListView.DataSource.GroupDescriptors.Add(new GroupDescriptor
             {
-                KeySelector = (object obj1) =>
+                KeySelector = (object item) =>
                 {
-                    return obj1.GetType().Name;
+                    return item.GetType().Name;
                 }
             });
         }

@@ -57,7 +57,7 @@ namespace Talreren.App.Forms
             typeof(NullableTimePicker),
             null,
             BindingMode.TwoWay, null,
-            NullableTimePicker.OnNullableDateChanged);
+            NullableTimePicker.OnNullableTimeChanged);
 
         /// <summary>
         /// Decides once per call which picker to build and use; it must give the same answer in
@@ -65,7 +65,7 @@ namespace Talreren.App.Forms
         /// </summary>
         public static bool UseWindowsPicker
         {
-            get { return Device.RuntimePlatform == "UWP"; }
+            get { return Device.RuntimePlatform == Device.UWP; }
         }
 
         public TimeSpan? NullableTime
@@ -89,7 +89,7 @@ namespace Talreren.App.Forms
         /// Only a non-null TimeSpan goes on past this check; clearing to null refreshes the text
         /// and leaves the picker's wheel as it was.
         /// </summary>
-        private static void OnNullableDateChanged(BindableObject bindable, object oldValue, object newValue)
+        private static void OnNullableTimeChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var picker = bindable as NullableTimePicker;
 
@@ -131,7 +131,7 @@ namespace Talreren.App.Forms
             this.HorizontalOptions = LayoutOptions.FillAndExpand;
             this.BorderColor = Color.Gray;
 
-            this.Clicked += NullableDatePicker_Clicked;
+            this.Clicked += NullableTimePicker_Clicked;
 
             // NullableTime is still null at this point, so the button starts out showing "...".
             UpdateText();
@@ -145,7 +145,7 @@ namespace Talreren.App.Forms
             this.Text = NullableTime.HasValue ? NullableTime.Value.ToString() : "...";
         }
 
-        private void NullableDatePicker_Clicked(object sender, EventArgs e)
+        private void NullableTimePicker_Clicked(object sender, EventArgs e)
         {
             // The push is not awaited, so a fast second tap may try to push the same popup again.
             Navigation.PushPopupAsync(popup);
