@@ -35,7 +35,7 @@ namespace Talreren.App.Forms
 
         public void SetCurrentCultureInfo()
         {
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 try
                 {

@@ -65,7 +65,7 @@ namespace Talreren.App.Forms
 
 				// On Android the selection is kept for 100 ms before clearing, so the tapped row
 				// stays highlighted for a moment.
-				if (Device.RuntimePlatform == "Android")
+				if (Device.RuntimePlatform == Device.Android)
 					await Task.Delay(100);
 
 				((ListView)sender).SelectedItem = null;

@@ -25,7 +25,7 @@ namespace Talreren.App.Forms.Tabs
             // On UWP the XAML creates only myUwpMap, so the other field is null; this picks the
             // instance that exists so the shared handlers attach to it.
             mySwitchMap =
-                Device.RuntimePlatform == "UWP" ?
+                Device.RuntimePlatform == Device.UWP ?
                     myUwpMap as Map :
                     myMap as Map;
 
@@ -35,7 +35,7 @@ namespace Talreren.App.Forms.Tabs
 
             // Cluster taps are wired only off UWP; on UWP, cluster pins come through PinClicked
             // with a ClusterViewModel context instead.
-            if (Device.RuntimePlatform != "UWP")
+            if (Device.RuntimePlatform != Device.UWP)
                 myMap.ClusterClicked += MapOnClusterClicked;
 
             GeolocationViewModel.RequestCurrentZone += (s, e) => GetZone(e);
@@ -74,7 +74,7 @@ namespace Talreren.App.Forms.Tabs
 
         void MyMap_MapClicked(object sender, MapClickedEventArgs e)
         {
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
                 foreach (var pin in mySwitchMap.Pins)
                     DependencyService.Get<IInfoWindowDisabler>().HideTheFuckingInfoWindow(pin.NativeObject);
         }
@@ -91,15 +91,15 @@ namespace Talreren.App.Forms.Tabs
             {
                 switch (Device.RuntimePlatform)
                 {
-                    case "Android":
+                    case Device.Android:
                         // Clearing the label keeps the bubble from opening over a cluster before
                         // the list page is pushed.
                         e.Pin.Label = null;
                         break;
-                    case "iOS":
+                    case Device.iOS:
                         e.Pin.Label = null;
                         break;
-                    case "UWP":
+                    case Device.UWP:
                         DependencyService.Get<IInfoWindowDisabler>().HideTheFuckingInfoWindow(e.Pin.NativeObject);
                         break;
                 }
@@ -116,7 +116,7 @@ namespace Talreren.App.Forms.Tabs
             }
             else if (e.Pin.BindingContext is EntityViewModel)
             {
-                if (Device.RuntimePlatform == "UWP")
+                if (Device.RuntimePlatform == Device.UWP)
                     foreach (var item in mySwitchMap.Pins.Where(x => x != e.Pin))
                         DependencyService.Get<IInfoWindowDisabler>().HideTheFuckingInfoWindow(item.NativeObject);
             }
@@ -128,7 +128,7 @@ namespace Talreren.App.Forms.Tabs
             // is re-applied below.
             await GeolocationViewModel.SetLocationPrivate(false);
 
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
                 myUwpMap.OnCenterRequestChanged(GeolocationViewModel.CenterRequest);
             else myMap.OnCenterRequestChanged(GeolocationViewModel.CenterRequest);
         }

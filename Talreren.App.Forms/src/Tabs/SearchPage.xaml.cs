@@ -82,8 +82,8 @@ namespace Talreren.App.Forms.Tabs
 
             // Subscribed again on every tap while not busy, the previous subscription removed first,
             // so the country list reloads once whenever CountryListPage sends EditCountryList.
-            MessagingCenter.Unsubscribe<CountryListPage>(this, "EditCountryList");
-            MessagingCenter.Subscribe<CountryListPage>(this, "EditCountryList", obj =>
+            MessagingCenter.Unsubscribe<CountryListPage>(this, CountryListPage.EditCountryListMessage);
+            MessagingCenter.Subscribe<CountryListPage>(this, CountryListPage.EditCountryListMessage, obj =>
             {
                 (this.ViewModel as SearchPageViewModel).LoadCountries();
             });
