@@ -27,7 +27,7 @@ namespace Talreren.App.Forms.PortfolioViews
                 column.Width = LimitedColumnWidth;
             }
 
-            column.CellTemplate = new DataTemplate((Func<object>)(() =>
+            column.CellTemplate = new DataTemplate(() =>
             {
                 var label = new Label()
                 {
@@ -44,7 +44,7 @@ namespace Talreren.App.Forms.PortfolioViews
                     label.Text = FormatValue(field, value);
                 };
                 return label;
-            }));
+            });
             return column;
         }
 

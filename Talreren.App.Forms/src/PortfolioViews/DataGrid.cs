@@ -53,14 +53,14 @@ namespace Talreren.App.Forms.PortfolioViews
             {
                 // Walks up the Parent chain and returns the first Page it finds. Returns null when
                 // the grid is not yet attached under a Page.
-                Element obj = this.Parent;
-                while (obj != null)
+                Element parent = this.Parent;
+                while (parent != null)
                 {
-                    if (obj is Page)
-                        return obj as Page;
-                    obj = obj.Parent;
+                    if (parent is Page)
+                        return parent as Page;
+                    parent = parent.Parent;
                 }
-                return obj as Page;
+                return parent as Page;
             }
         }
         private void DataGrid_ItemsSourceChanged(object sender, GridItemsSourceChangedEventArgs e)
@@ -75,14 +75,14 @@ namespace Talreren.App.Forms.PortfolioViews
             col_rowid.MappingName = nameof(DynamicModel.RowId);
             col_rowid.Width = 50;
 
-            col_rowid.CellTemplate = new DataTemplate((Func<object>)(() =>
+            col_rowid.CellTemplate = new DataTemplate(() =>
             {
-                var stackLayout = new Grid()
+                var cell = new Grid()
                 {
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                 };
-                stackLayout.Children.Add(
+                cell.Children.Add(
                     new Label()
                     { 
                         VerticalOptions = LayoutOptions.Center, 
@@ -94,7 +94,7 @@ namespace Talreren.App.Forms.PortfolioViews
 
                 // The "N" and "M" badges share the top-left corner of one Grid cell. If IsNew and
                 // IsModified are both true, the later "M" label draws over "N".
-                stackLayout.Children.Add(
+                cell.Children.Add(
                     new Label() 
                     { 
                         Text = "N", 
@@ -109,7 +109,7 @@ namespace Talreren.App.Forms.PortfolioViews
                     }.Bind(Label.IsVisibleProperty, nameof(DynamicModel.IsNew))
                 );
 
-                stackLayout.Children.Add(
+                cell.Children.Add(
                     new Label() 
                     { 
                         Text = "M", 
@@ -123,8 +123,8 @@ namespace Talreren.App.Forms.PortfolioViews
                     }.Bind(Label.IsVisibleProperty, nameof(DynamicModel.IsModified))
                 );
 
-                return stackLayout;
-            }));
+                return cell;
+            });
             columns.Add(col_rowid);
 
             // Metadata columns come after the fixed "#" column and keep the order GetColumns

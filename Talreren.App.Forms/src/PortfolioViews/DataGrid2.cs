@@ -91,17 +91,17 @@ public class DataGrid2 : StackLayout {
         UpdateSource(sender as IEnumerable);
     }
 
-	public void UpdateSource(IEnumerable source1)
+	public void UpdateSource(IEnumerable source)
 	{
-		titleLabel.Text = ((EntityListPageViewModel)ViewModel).Subtitle;
+		titleLabel.Text = ViewModel.Subtitle;
         // Every item must be a DynamicModel, or Cast throws while the list is built.
-        List<DynamicModel> model = source1.Cast<DynamicModel>().ToList();
+        List<DynamicModel> rows = source.Cast<DynamicModel>().ToList();
         // The total is taken before the cut to ten, so the note can count the hidden records; for
         // example, 25 records show 10 and the note counts 15.
-        int realcount = model.Count;
+        int realcount = rows.Count;
 
-        model = model.Take(LIMIT).ToList();
-        List<MetaField> fields = ((EntityListPageViewModel)ViewModel).metadata.GetColumns(((EntityListPageViewModel)ViewModel).meta_entity.Id).ToList();
+        rows = rows.Take(LIMIT).ToList();
+        List<MetaField> fields = ViewModel.metadata.GetColumns(ViewModel.meta_entity.Id).ToList();
 
 		// The table is rebuilt from scratch on every call, including the removal of any old note
 		// below the grid.
@@ -113,7 +113,7 @@ public class DataGrid2 : StackLayout {
 		grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 		// Row 0 holds the headers and column 0 holds the row numbers, so data cell (i, j) sits at
 		// [i+1, j+1].
-		Label[,] cells = new Label[model.Count+1, fields.Count+1];
+		Label[,] cells = new Label[rows.Count+1, fields.Count+1];
 		cells[0, 0] = new Label {
 			Text = "#",
 			LineBreakMode = LineBreakMode.TailTruncation,
@@ -131,8 +131,8 @@ public class DataGrid2 : StackLayout {
             };
 		}
         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-        for (int i = 0; i < model.Count; i++) {
-			var dado = model[i];
+        for (int i = 0; i < rows.Count; i++) {
+			var row = rows[i];
 			grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 			cells[i+1, 0] = new Label {
 				Text = (i + 1).ToString(),
@@ -141,25 +141,25 @@ public class DataGrid2 : StackLayout {
 			};
             for (int j = 0; j < fields.Count; j++) {
 				var field = fields[j];
-				var val = dado.Values[field.Id];
-				String val1 = val?.ToString(); 
+				var val = row.Values[field.Id];
+				String text = val?.ToString(); 
 				// Type names match in any case. A date format applies only when the value really
 				// is a DateTime, and a double uses the field's own format string.
 				if(field.Type.ToLower() == "datetime" && val is DateTime) {
 					var d = (DateTime)val;
-					val1 = d.ToString("f");
+					text = d.ToString("f");
 				} else if(field.Type.ToLower() == "date" && val is DateTime) {
 					var d = (DateTime)val;
-					val1 = d.ToString("D");
+					text = d.ToString("D");
 				} else if(field.Type.ToLower() == "time" && val is DateTime) {
 					var d = (DateTime)val;
-					val1 = d.ToString("t");
+					text = d.ToString("t");
 				} else if(val is double) {
 					var d = (double)val;
-					val1 = d.ToString(field.Format);
+					text = d.ToString(field.Format);
 				}
 				cells[i + 1, j + 1] = new Label {
-					Text = val1,
+					Text = text,
 					LineBreakMode = LineBreakMode.TailTruncation,
 					HorizontalTextAlignment = TextAlignment.Start,
 				};
@@ -186,9 +186,9 @@ public class DataGrid2 : StackLayout {
 			}
 		}
         
-        if(model.Count < realcount) { 
+        if(rows.Count < realcount) { 
 			var label = new Label {
-				Text = string.Format(AppResources.AndMoreElements, (realcount-model.Count)),
+				Text = string.Format(AppResources.AndMoreElements, (realcount-rows.Count)),
 				TextColor = Color.Blue,
 				BackgroundColor = Color.White,
 				HorizontalTextAlignment = TextAlignment.Center,
