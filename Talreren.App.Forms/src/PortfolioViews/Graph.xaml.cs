@@ -37,11 +37,11 @@ namespace Talreren.App.Forms.PortfolioViews
             // Values that are not a SubViewType, such as null, do not change the view.
             if (bindable is Graph graph && newValue is SubViewType subViewType)
             {
-                graph.ToggleSlectedSubView();
+                graph.ToggleSelectedSubView();
             }
         }
 
-        void ToggleSlectedSubView()
+        void ToggleSelectedSubView()
         {
             ToggleScheduleView(SelectedSubView);
         }
@@ -60,11 +60,11 @@ namespace Talreren.App.Forms.PortfolioViews
                 // Selection is turned on only for UWP and WPF. On other platforms a tap opens a
                 // group only through the tooltip button's ShowCommand.
                 chart.EnableSeriesSelection = true;
-                chart3.EnableSeriesSelection = true;
+                lineChart.EnableSeriesSelection = true;
                 pieChart.EnableSeriesSelection = true;
 
                 chart.SelectionChanged += Chart_SelectionChanged;
-                chart3.SelectionChanged += Chart_SelectionChanged;
+                lineChart.SelectionChanged += Chart_SelectionChanged;
                 pieChart.SelectionChanged += Chart_SelectionChanged;
             }
             #endregion
@@ -127,7 +127,7 @@ namespace Talreren.App.Forms.PortfolioViews
             {
                 chart.IsVisible = true;
                 pieChart.IsVisible = false;
-                chart3.IsVisible = false;
+                lineChart.IsVisible = false;
 
                 button_toggle_bar.BorderColor = DisabledColor;
                 button_toggle_curve.BorderColor = EnabledColor;
@@ -137,7 +137,7 @@ namespace Talreren.App.Forms.PortfolioViews
             {
                 chart.IsVisible = false;
                 pieChart.IsVisible = false;
-                chart3.IsVisible = true;
+                lineChart.IsVisible = true;
 
                 button_toggle_bar.BorderColor = EnabledColor;
                 button_toggle_curve.BorderColor = DisabledColor;
@@ -147,7 +147,7 @@ namespace Talreren.App.Forms.PortfolioViews
             {
                 chart.IsVisible = false;
                 pieChart.IsVisible = true;
-                chart3.IsVisible = false;
+                lineChart.IsVisible = false;
 
                 button_toggle_bar.BorderColor = EnabledColor;
                 button_toggle_curve.BorderColor = EnabledColor;
