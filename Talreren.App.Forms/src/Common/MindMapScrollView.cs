@@ -80,15 +80,15 @@ namespace Talreren.App.Forms.Common
                     absoluteLayout.HeightRequest = originHeight * currentScale;
 
                     // E.g. top padding 10 at scale 2 gives 50 + 20 = 70.
-                    var forIpad = 50 + (originPadding.Top * currentScale);
+                    var scaledPadding = 50 + (originPadding.Top * currentScale);
 
-                    absoluteLayout.Padding = currentScale > 1 ? new Thickness(originPadding.Left, originPadding.Top, forIpad, forIpad) : (Thickness)originPadding;
+                    absoluteLayout.Padding = currentScale > 1 ? new Thickness(originPadding.Left, originPadding.Top, scaledPadding, scaledPadding) : originPadding;
                 }
                 else
                 {
                     // E.g. width 1000 at scale 2 gives 200 + 200 = 400 margin.
-                    var newSpaceUsage1 = (originWidth * currentScale * 0.2) + (currentScale * 100);
-                    absoluteLayout.Margin = currentScale > 1 ? new Thickness(newSpaceUsage1) : (Thickness)(new Thickness(0));
+                    var scaledMargin = (originWidth * currentScale * 0.2) + (currentScale * 100);
+                    absoluteLayout.Margin = currentScale > 1 ? new Thickness(scaledMargin) : new Thickness(0);
                 }
 
                 absoluteLayout.Scale = currentScale;
