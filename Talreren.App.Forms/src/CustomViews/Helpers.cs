@@ -10,20 +10,17 @@ namespace Talreren.App.Forms.CustomViews
         /// Web Mercator projection to a 0-1 square: longitude 0 gives X 0.5, the equator gives Y
         /// 0.5.
         /// </summary>
-        public static Point GetMapCoordinates(this Position Location)
+        public static Point GetMapCoordinates(this Position position)
         {
-            var max = Location;
-
             // Latitude is clamped to ±85.05112878°, where Mercator Y reaches 0 and 1; nearer the
             // poles the log would grow without bound.
-            var sinLatitude = Math.Sin(Math.Max(Math.Min(max.Latitude, 85.05112878), -85.05112878) * Math.PI / 180);
+            var sinLatitude = Math.Sin(Math.Max(Math.Min(position.Latitude, 85.05112878), -85.05112878) * Math.PI / 180);
 
-            var result = new Point
+            return new Point
             {
-                X = (max.Longitude + 180) / 360,
+                X = (position.Longitude + 180) / 360,
                 Y = 0.5 - Math.Log((1 + sinLatitude) / (1 - sinLatitude)) / (4 * Math.PI)
             };
-            return result;
         }
     }
 }

@@ -39,8 +39,7 @@ namespace Talreren.App.Forms.CustomViews
         }
         private static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            // The cast name is used for the layout instance throughout this handler.
-            if (bindable is not MindMapLayout time)
+            if (bindable is not MindMapLayout layout)
             {
                 return;
             }
@@ -49,17 +48,17 @@ namespace Talreren.App.Forms.CustomViews
             // layout.
             if (oldValue is INotifyCollectionChanged oldCollection)
             {
-                oldCollection.CollectionChanged -= time.ItemsSourceCollectionChanged;
+                oldCollection.CollectionChanged -= layout.ItemsSourceCollectionChanged;
             }
 
             // An observable source is subscribed, so each later change redraws it, and drawn now
             // with the items it already holds.
             if (newValue is INotifyCollectionChanged collection)
             {
-                collection.CollectionChanged += time.ItemsSourceCollectionChanged;
+                collection.CollectionChanged += layout.ItemsSourceCollectionChanged;
             }
 
-            time.SetItemsSource(oldValue, newValue);
+            layout.SetItemsSource(oldValue, newValue);
         }
         private void ItemsSourceCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
@@ -173,8 +172,7 @@ namespace Talreren.App.Forms.CustomViews
         }
         public async Task CenterOnRoot(Point point)
         {
-            Element parent = Parent;
-            MindMapScrollView scroll = parent as MindMapScrollView;
+            MindMapScrollView scroll = Parent as MindMapScrollView;
 
             if (scroll == null)
             {
@@ -206,34 +204,34 @@ namespace Talreren.App.Forms.CustomViews
             // must bind the same view-model property names.
             if (Device.RuntimePlatform == "WPF")
             {
-                var s = new SfBubbleLayout();
-                s.SetBinding(SfBorder.BackgroundColorProperty, new Binding("Color"));
-                s.SetBinding(SfBubbleLayout.PointProperty, new Binding("Point"));
-                s.SetBinding(SfBubbleLayout.FromPointProperty, new Binding("FromPoint"));
-                s.SetBinding(SfBubbleLayout.IconProperty, new Binding("Icon"));
-                s.SetBinding(SfBubbleLayout.Label1Property, new Binding("Label"));
-                s.SetBinding(SfBubbleLayout.Label2Property, new Binding("Label2"));
-                s.SetBinding(SfBubbleLayout.IsFavoriteProperty, new Binding("IsFavorite"));
-                s.SetBinding(SfBubbleLayout.HasErrorProperty, new Binding("HasError"));
-                s.SetBinding(SfBubbleLayout.IsDisabledProperty, new Binding("IsDisabled"));
-                s.SetBinding(SfBubbleLayout.CommandProperty, new Binding("SelectCommand"));
-                bubble = s;
+                var sfBubble = new SfBubbleLayout();
+                sfBubble.SetBinding(SfBorder.BackgroundColorProperty, new Binding("Color"));
+                sfBubble.SetBinding(SfBubbleLayout.PointProperty, new Binding("Point"));
+                sfBubble.SetBinding(SfBubbleLayout.FromPointProperty, new Binding("FromPoint"));
+                sfBubble.SetBinding(SfBubbleLayout.IconProperty, new Binding("Icon"));
+                sfBubble.SetBinding(SfBubbleLayout.Label1Property, new Binding("Label"));
+                sfBubble.SetBinding(SfBubbleLayout.Label2Property, new Binding("Label2"));
+                sfBubble.SetBinding(SfBubbleLayout.IsFavoriteProperty, new Binding("IsFavorite"));
+                sfBubble.SetBinding(SfBubbleLayout.HasErrorProperty, new Binding("HasError"));
+                sfBubble.SetBinding(SfBubbleLayout.IsDisabledProperty, new Binding("IsDisabled"));
+                sfBubble.SetBinding(SfBubbleLayout.CommandProperty, new Binding("SelectCommand"));
+                bubble = sfBubble;
 
             }
             else
             {
-                var s = new BubbleLayout();
-                s.SetBinding(BackgroundColorProperty, new Binding("Color"));
-                s.SetBinding(BubbleLayout.PointProperty, new Binding("Point"));
-                s.SetBinding(BubbleLayout.FromPointProperty, new Binding("FromPoint"));
-                s.SetBinding(ImageButton.SourceProperty, new Binding("Icon"));
-                s.SetBinding(BubbleLayout.Label1Property, new Binding("Label"));
-                s.SetBinding(BubbleLayout.Label2Property, new Binding("Label2"));
-                s.SetBinding(BubbleLayout.IsFavoriteProperty, new Binding("IsFavorite"));
-                s.SetBinding(BubbleLayout.HasErrorProperty, new Binding("HasError"));
-                s.SetBinding(BubbleLayout.IsDisabledProperty, new Binding("IsDisabled"));
-                s.SetBinding(ImageButton.CommandProperty, new Binding("SelectCommand"));
-                bubble = s;
+                var buttonBubble = new BubbleLayout();
+                buttonBubble.SetBinding(BackgroundColorProperty, new Binding("Color"));
+                buttonBubble.SetBinding(BubbleLayout.PointProperty, new Binding("Point"));
+                buttonBubble.SetBinding(BubbleLayout.FromPointProperty, new Binding("FromPoint"));
+                buttonBubble.SetBinding(ImageButton.SourceProperty, new Binding("Icon"));
+                buttonBubble.SetBinding(BubbleLayout.Label1Property, new Binding("Label"));
+                buttonBubble.SetBinding(BubbleLayout.Label2Property, new Binding("Label2"));
+                buttonBubble.SetBinding(BubbleLayout.IsFavoriteProperty, new Binding("IsFavorite"));
+                buttonBubble.SetBinding(BubbleLayout.HasErrorProperty, new Binding("HasError"));
+                buttonBubble.SetBinding(BubbleLayout.IsDisabledProperty, new Binding("IsDisabled"));
+                buttonBubble.SetBinding(ImageButton.CommandProperty, new Binding("SelectCommand"));
+                bubble = buttonBubble;
             }
 
 
@@ -250,20 +248,20 @@ namespace Talreren.App.Forms.CustomViews
             // or IsDisabled do not add or remove their icons.
             if (bubble.IsFavorite)
             {
-                var favButtonTuple = bubble.CreateFavIcon();
-                Children.Add(favButtonTuple.Item1, favButtonTuple.Item2);
+                var favIconTuple = bubble.CreateFavIcon();
+                Children.Add(favIconTuple.Item1, favIconTuple.Item2);
             }
 
             if (bubble.HasError)
             {
-                var favButtonTuple = bubble.CreateErrorIcon();
-                Children.Add(favButtonTuple.Item1, favButtonTuple.Item2);
+                var errorIconTuple = bubble.CreateErrorIcon();
+                Children.Add(errorIconTuple.Item1, errorIconTuple.Item2);
             }
 
             if (bubble.IsDisabled)
             {
-                var favButtonTuple = bubble.CreateIsDisabledIcon();
-                Children.Add(favButtonTuple.Item1, favButtonTuple.Item2);
+                var disabledIconTuple = bubble.CreateIsDisabledIcon();
+                Children.Add(disabledIconTuple.Item1, disabledIconTuple.Item2);
             }
 
             if (bubble.FromPoint != null)

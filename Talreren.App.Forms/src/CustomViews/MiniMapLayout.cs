@@ -31,12 +31,12 @@ namespace Talreren.App.Forms.CustomViews
         }
         private static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is not MiniMapLayout time)
+            if (bindable is not MiniMapLayout layout)
             {
                 return;
             }
 
-            time.SetItemsSource(oldValue, newValue);
+            layout.SetItemsSource(oldValue, newValue);
         }
         private void SetItemsSource(object oldValue, object newValue)
         {
@@ -100,21 +100,21 @@ namespace Talreren.App.Forms.CustomViews
             var vecX = x1 - x2;
             var vecY = y1 - y2;
             var distance = Math.Sqrt(vecX * vecX + vecY * vecY);
-            var x3 = x2 + vecX / 2;
-            var y3 = y2 + vecY / 2;
-            var x4 = x3 - distance / 2;
+            var midX = x2 + vecX / 2;
+            var midY = y2 + vecY / 2;
+            var left = midX - distance / 2;
             // Acos gives only 0 to 180 degrees, so upward vectors are mirrored to 360 minus that
             // angle. Zero length divides by zero and yields NaN.
-            var teta = Math.Acos(vecX / distance) * 180 / Math.PI;
+            var angle = Math.Acos(vecX / distance) * 180 / Math.PI;
             var line = new BoxView()
             {
                 BackgroundColor = color,
                 WidthRequest = distance,
                 HeightRequest = width ?? 5,
-                Rotation = vecY < 0 ? 360 - teta : teta
+                Rotation = vecY < 0 ? 360 - angle : angle
             };
 
-            return new(line, new Point(x4, y3));
+            return new(line, new Point(left, midY));
         }
     }
 }

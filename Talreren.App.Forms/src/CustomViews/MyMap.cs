@@ -99,11 +99,11 @@ namespace Talreren.App.Forms.CustomViews
             {
                 return;
             }
-            double rate = 0.0001;
+            double threshold = 0.0001;
             var distanceLat = Math.Abs(CenterRequest.Value.Latitude - center.Value.Latitude);
             var distanceLon = Math.Abs(CenterRequest.Value.Longitude - center.Value.Longitude);
 
-            if (distanceLat < rate && distanceLon < rate)
+            if (distanceLat < threshold && distanceLon < threshold)
             {
                 Center = center;
             }

@@ -12,7 +12,7 @@ namespace Talreren.App.Forms.CustomViews
     {
         public static double clusterRadius = 40;
 
-        public static bool enable_custering = true;
+        public static bool enable_clustering = true;
         private const int _maxZoomLevel = 30;
         /// <summary>
         /// Indexed directly by zoom level 1..30; slot 0 stays null, so a current zoom of 0 or below
@@ -46,7 +46,7 @@ namespace Talreren.App.Forms.CustomViews
             {
                 // Only single-item pins have an IGeoItem as their binding context; cluster pins
                 // are skipped by the null filter.
-                foreach (var d in _map.Pins.Select(fe => fe.BindingContext as IGeoItem).Where(d => d != null))
+                foreach (var d in _map.Pins.Select(pin => pin.BindingContext as IGeoItem).Where(d => d != null))
                     d.IsOpen = false;
             };
         }
@@ -96,11 +96,11 @@ namespace Talreren.App.Forms.CustomViews
 
             // World width in pixels at this zoom (256 * 2^zoom); at zoom 10 that is 262144, so a
             // radius of 40 becomes about 0.00015 in 0-1 map units.
-            var zoomLevel = Math.Pow(2, zoom + 8);
-            var scaledclusterRadius = clusterRadius / zoomLevel;
+            var worldWidth = Math.Pow(2, zoom + 8);
+            var scaledclusterRadius = clusterRadius / worldWidth;
 
             foreach (var item in _entities)
-                if (enable_custering)
+                if (enable_clustering)
                 {
                     // Greedy: an item joins the first cluster whose seed item, not its centre,
                     // lies within the radius, so results depend on item order.
@@ -220,19 +220,19 @@ namespace Talreren.App.Forms.CustomViews
 
                 // A cluster pin sits at the midpoint of its items' bounding box, while a single
                 // pin uses Center.
-                var alat = cluster.Items.Select(x => x.Lat).Max();
-                var slat = cluster.Items.Select(x => x.Lat).Min();
-                var xlat = new[] { alat, slat }.Average();
+                var maxLat = cluster.Items.Select(x => x.Lat).Max();
+                var minLat = cluster.Items.Select(x => x.Lat).Min();
+                var midLat = new[] { maxLat, minLat }.Average();
 
-                var alon = cluster.Items.Select(x => x.Lon).Max();
-                var slon = cluster.Items.Select(x => x.Lon).Min();
-                var xlon = new[] { alon, slon }.Average();
+                var maxLon = cluster.Items.Select(x => x.Lon).Max();
+                var minLon = cluster.Items.Select(x => x.Lon).Min();
+                var midLon = new[] { maxLon, minLon }.Average();
 
                 p = new Pin
                 {
                     Type = PinType.Place,
                     Label = cluster.Items.Count.ToString(),
-                    Position = new Position(xlat, xlon),
+                    Position = new Position(midLat, midLon),
                     BindingContext = cluster,
                     Icon = BitmapDescriptorFactory.FromBundle(icon + ".png")
                 };
