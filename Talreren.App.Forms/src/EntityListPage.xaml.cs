@@ -41,7 +41,7 @@ namespace Talreren.App.Forms
 				return;
 			}
 
-			control.ToggleSlectedView();
+			control.ToggleSelectedView();
 		}
 
 		public static readonly BindableProperty DisplayScheduleProperty = BindableProperty.Create("DisplaySchedule",
@@ -158,7 +158,7 @@ namespace Talreren.App.Forms
 		/// The active view's button gets the accent border and the others get light gray. Views
 		/// that are still null, such as a calendar not yet added, are skipped.
 		/// </summary>
-		private void ToggleSlectedView()
+		private void ToggleSelectedView()
 		{
 			foreach (var button in Buttons)
 			{
