@@ -27,7 +27,7 @@ namespace Talreren.App.Core.ViewModels
         Dictionary<string, object> Read()
         {
             var fields = EntityViewModel.Metadata?.GetEntityFieldDefinitions(EntityViewModel.Model, false) ?? Enumerable.Empty<System.Tuple<Model.MetaField, Model.FieldValue>>();
-            return fields.ToDictionary(x => x.Item1.Id, x => x.Item2.Value == null ? null : x.GetTypedValue2(), System.StringComparer.OrdinalIgnoreCase);
+            return fields.ToDictionary(x => x.Item1.Id, x => x.Item2.Value == null ? null : x.GetTypedValueByFieldType(), System.StringComparer.OrdinalIgnoreCase);
         }
     }
 }

@@ -15,9 +15,9 @@ namespace Talreren.App.Core.ViewModels
         /// Field-type checks run only when a value exists; the form cell checks below still run on
         /// a null value and can return null.
         /// </summary>
-        public static string GetLabel(this MetadataContainer metadata, DataContainer data, string entity_id, MetaField def, FieldValue i, bool removeValueLineReturn = false)
+        public static string GetLabel(this MetadataContainer metadata, DataContainer data, string entity_id, MetaField def, FieldValue fieldValue, bool removeValueLineReturn = false)
         {
-            if (i != null)
+            if (fieldValue != null)
             {
                 // Image fields never produce a label.
                 if(def?.Type.ToLower() == "image")
@@ -28,21 +28,21 @@ namespace Talreren.App.Core.ViewModels
                 {
                     // DateTimeOffset.TryParse uses the current culture, so a value that fails to
                     // parse falls through to the raw text.
-                    if(DateTimeOffset.TryParse(i?.Value, out var d))
+                    if(DateTimeOffset.TryParse(fieldValue?.Value, out var d))
                     {
                         return d.ToString("D");
                     }
                 }
                 if (def?.Type.ToLower() == "time")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var t))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var t))
                     {
                         return t.ToString("t");
                     }
                 }
                 if (def?.Type.ToLower() == "datetime")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var dt))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var dt))
                     {
                         return dt.ToString("f");
                     }
@@ -51,13 +51,13 @@ namespace Talreren.App.Core.ViewModels
                 {
                     // FirstOrDefault over key/value pairs yields a default pair whose Value is
                     // null, so an unknown key shows the raw value.
-                    return def?.Enumerations?.FirstOrDefault(e => e.Key == i?.Value).Value ?? i?.Value;
+                    return def?.Enumerations?.FirstOrDefault(e => e.Key == fieldValue?.Value).Value ?? fieldValue?.Value;
                 }
                 if (def?.Type.ToLower() == "url")
                 {
                     // Relative or unparsable links fall through to the raw text; only absolute
                     // ones are shortened to their host.
-                    if (Uri.TryCreate(i?.Value ?? string.Empty, UriKind.RelativeOrAbsolute, out var uriResult)
+                    if (Uri.TryCreate(fieldValue?.Value ?? string.Empty, UriKind.RelativeOrAbsolute, out var uriResult)
                         && uriResult.IsAbsoluteUri)
                     {
                         return uriResult.Host;
@@ -65,7 +65,7 @@ namespace Talreren.App.Core.ViewModels
                 }
                 // The stored number is read with invariant culture but formatted with the current
                 // culture.
-                if (def?.Type.ToLower() == "number" && def?.Format != null && double.TryParse(i?.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var num))
+                if (def?.Type.ToLower() == "number" && def?.Format != null && double.TryParse(fieldValue?.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var num))
                 {
                     try
                     {
@@ -85,16 +85,16 @@ namespace Talreren.App.Core.ViewModels
                 // Builds a view model for every record of the referenced entity, so cost grows
                 // with that entity's record count.
                 var dynamics = data?.Entities.Where(e => e.MetaEntityId == formCell.Dyn_entity).Select(f => EntityViewModel.CreateDynamic(f, metadata, data, formCell.Dyn_name, formCell.Dyn_identifier)).ToArray();
-                return dynamics?.FirstOrDefault(d => d.DynamicIdentifier == i?.Value)?.DynamicName ?? i?.Value;
+                return dynamics?.FirstOrDefault(d => d.DynamicIdentifier == fieldValue?.Value)?.DynamicName ?? fieldValue?.Value;
             }
             if (formCell?.Type?.ToLower() == "rating")
             {
                 // A rating of 3 on a cell of size 5 shows as "3/5"; a null value shows as "/5".
-                return i?.Value + "/" + formCell?.Size.ToString();
+                return fieldValue?.Value + "/" + formCell?.Size.ToString();
             }
             if (formCell?.Type?.ToLower() == "boolean")
             {
-                if(bool.TryParse(i?.Value, out var b))
+                if(bool.TryParse(fieldValue?.Value, out var b))
                 {
                     return b ? Resx.AppResources.Yes : Resx.AppResources.No;
                 }
@@ -105,11 +105,11 @@ namespace Talreren.App.Core.ViewModels
                 {
                     // An unmatched choice shows the raw value without leading or trailing pipes
                     // and spaces.
-                    return formCell.Choices.FirstOrDefault(c => c.Id == i?.Value)?.Value ?? i?.Value?.Trim(new[] { '|', ' ' });
+                    return formCell.Choices.FirstOrDefault(c => c.Id == fieldValue?.Value)?.Value ?? fieldValue?.Value?.Trim(new[] { '|', ' ' });
                 }
             }
 
-            var value = i?.Value ?? string.Empty;
+            var value = fieldValue?.Value ?? string.Empty;
             return removeValueLineReturn ? value.Replace('\n', ' ') : value;
         }
 
@@ -117,13 +117,13 @@ namespace Talreren.App.Core.ViewModels
         /// Like GetLabel but returns doubles and DateTimes where the value parses, and truncates
         /// the fallback text.
         /// </summary>
-        public static object GetTypedValue(this MetadataContainer metadata, DataContainer data, string entity_id, MetaField def, FieldValue i, bool removeValueLineReturn = false)
+        public static object GetTypedValue(this MetadataContainer metadata, DataContainer data, string entity_id, MetaField def, FieldValue fieldValue, bool removeValueLineReturn = false)
         {
-            if (i != null)
+            if (fieldValue != null)
             {
                 if (def?.Type.ToLower() == "number")
                 {
-                    if (double.TryParse(i?.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var num))
+                    if (double.TryParse(fieldValue?.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var num))
                     {
                         return num;
                     }
@@ -134,7 +134,7 @@ namespace Talreren.App.Core.ViewModels
                 }
                 if (def?.Type.ToLower() == "date")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var d))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var d))
                     {
                         // Keeps only the calendar date and drops the offset.
                         return d.Date;
@@ -142,14 +142,14 @@ namespace Talreren.App.Core.ViewModels
                 }
                 if (def?.Type.ToLower() == "time")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var t))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var t))
                     {
                         return t.ToString("t");
                     }
                 }
                 if (def?.Type.ToLower() == "datetime")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var dt))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var dt))
                     {
                         // DateTime drops the offset and keeps the clock time as written.
                         return dt.DateTime;
@@ -157,11 +157,11 @@ namespace Talreren.App.Core.ViewModels
                 }
                 if (def?.Type.ToLower() == "enum")
                 {
-                    return def?.Enumerations?.FirstOrDefault(e => e.Key == i?.Value).Value ?? i?.Value;
+                    return def?.Enumerations?.FirstOrDefault(e => e.Key == fieldValue?.Value).Value ?? fieldValue?.Value;
                 }
                 if (def?.Type.ToLower() == "url")
                 {
-                    if (Uri.TryCreate(i?.Value ?? string.Empty, UriKind.RelativeOrAbsolute, out var uriResult)
+                    if (Uri.TryCreate(fieldValue?.Value ?? string.Empty, UriKind.RelativeOrAbsolute, out var uriResult)
                         && uriResult.IsAbsoluteUri)
                     {
                         return uriResult.Host;
@@ -173,17 +173,17 @@ namespace Talreren.App.Core.ViewModels
             if (formItem?.Type?.ToLower() == "dynamic")
             {
                 // Unlike GetLabel, a null data container throws here.
-                var entity = data.Entities.Where(e => e.MetaEntityId == formItem.Dyn_entity);
-                var entityViewModels = entity.Select(f => EntityViewModel.CreateDynamic(f, metadata, data, formItem.Dyn_name, formItem.Dyn_identifier)).ToArray();
-                return entityViewModels.FirstOrDefault(d => d.DynamicIdentifier == i?.Value)?.DynamicName ?? i?.Value;
+                var entities = data.Entities.Where(e => e.MetaEntityId == formItem.Dyn_entity);
+                var entityViewModels = entities.Select(f => EntityViewModel.CreateDynamic(f, metadata, data, formItem.Dyn_name, formItem.Dyn_identifier)).ToArray();
+                return entityViewModels.FirstOrDefault(d => d.DynamicIdentifier == fieldValue?.Value)?.DynamicName ?? fieldValue?.Value;
             }
             if (formItem?.Type?.ToLower() == "rating")
             {
-                return i?.Value + "/" + formItem?.Size.ToString();
+                return fieldValue?.Value + "/" + formItem?.Size.ToString();
             }
             if (formItem?.Type?.ToLower() == "boolean")
             {
-                if (bool.TryParse(i?.Value, out var b))
+                if (bool.TryParse(fieldValue?.Value, out var b))
                 {
                     return b ? Resx.AppResources.Yes : Resx.AppResources.No;
                 }
@@ -192,11 +192,11 @@ namespace Talreren.App.Core.ViewModels
             {
                 if (formItem?.Choices != null)
                 {
-                    return formItem.Choices.FirstOrDefault(c => c.Id == i?.Value)?.Value ?? i?.Value?.Trim(new[] { '|', ' ' });
+                    return formItem.Choices.FirstOrDefault(c => c.Id == fieldValue?.Value)?.Value ?? fieldValue?.Value?.Trim(new[] { '|', ' ' });
                 }
             }
 
-            var value = i?.Value ?? string.Empty;
+            var value = fieldValue?.Value ?? string.Empty;
             value = removeValueLineReturn ? value.Replace('\n', ' ') : value;
             // Only the plain text fallback is truncated, e.g. 200 characters become 140 followed
             // by " ...".
@@ -226,15 +226,15 @@ namespace Talreren.App.Core.ViewModels
         /// Applies only the field-type rules; form cell rules are never consulted, and the tuple
         /// itself must not be null.
         /// </summary>
-        public static object GetTypedValue2(this Tuple<MetaField, FieldValue> tup)
+        public static object GetTypedValueByFieldType(this Tuple<MetaField, FieldValue> fieldAndValue)
         {
-            var def = tup.Item1;
-            var i = tup.Item2;
-            if (i != null)
+            var def = fieldAndValue.Item1;
+            var fieldValue = fieldAndValue.Item2;
+            if (fieldValue != null)
             {
                 if (def?.Type.ToLower() == "number")
                 {
-                    if (double.TryParse(i?.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var num))
+                    if (double.TryParse(fieldValue?.Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var num))
                     {
                         return num;
                     }
@@ -245,32 +245,32 @@ namespace Talreren.App.Core.ViewModels
                 }
                 if (def?.Type.ToLower() == "date")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var d))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var d))
                     {
                         return d.Date;
                     }
                 }
                 if (def?.Type.ToLower() == "time")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var t))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var t))
                     {
                         return t.ToString("t");
                     }
                 }
                 if (def?.Type.ToLower() == "datetime")
                 {
-                    if (DateTimeOffset.TryParse(i?.Value, out var dt))
+                    if (DateTimeOffset.TryParse(fieldValue?.Value, out var dt))
                     {
                         return dt.DateTime;
                     }
                 }
                 if (def?.Type.ToLower() == "enum")
                 {
-                    return def?.Enumerations?.FirstOrDefault(e => e.Key == i?.Value).Value ?? i?.Value;
+                    return def?.Enumerations?.FirstOrDefault(e => e.Key == fieldValue?.Value).Value ?? fieldValue?.Value;
                 }
                 if (def?.Type.ToLower() == "url")
                 {
-                    if (Uri.TryCreate(i?.Value ?? string.Empty, UriKind.RelativeOrAbsolute, out var uriResult)
+                    if (Uri.TryCreate(fieldValue?.Value ?? string.Empty, UriKind.RelativeOrAbsolute, out var uriResult)
                         && uriResult.IsAbsoluteUri)
                     {
                         return uriResult.Host;
@@ -279,7 +279,7 @@ namespace Talreren.App.Core.ViewModels
             }
             // Date or datetime values that fail to parse come back as raw strings, so callers can
             // receive mixed types.
-            return i?.Value ?? string.Empty;
+            return fieldValue?.Value ?? string.Empty;
         }
     }
 }
