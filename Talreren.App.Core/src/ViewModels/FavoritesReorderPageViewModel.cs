@@ -21,7 +21,7 @@ namespace Talreren.App.Core.ViewModels
         /// Fraction of entities no longer loading, for example 3 loaded out of 4 gives 0.75. It is
         /// 0 when the list is empty, which avoids dividing by zero.
         /// </summary>
-        public float Progress => Entities.Any() ? (float)Entities.Where(x => !x.IsLoading).Count() / (float)Entities.Count() : 0;
+        public float Progress => Entities.Any() ? (float)Entities.Where(x => !x.IsLoading).Count() / Entities.Count() : 0;
         private bool _ListLoaderVisibility;
         public bool ListLoaderVisibility
         {
@@ -31,7 +31,7 @@ namespace Talreren.App.Core.ViewModels
                 RaisePropertyChanged(nameof(ListLoaderVisibility));
             }
         }
-        public List<EntityViewModel> deleted { get; private set; } = new List<EntityViewModel>();
+        public List<EntityViewModel> Deleted { get; private set; } = new List<EntityViewModel>();
         public ObservableCollection<EntityViewModel> Entities { get; private set; } = new ObservableCollection<EntityViewModel>();
         private string[] uids = Array.Empty<string>();
         public FavoritesReorderPageViewModel()
@@ -72,7 +72,7 @@ namespace Talreren.App.Core.ViewModels
             })).ConfigureAwait(false);
             ListLoaderVisibility = false;
         }
-        public ICommand ToogleActivationCommand => new Command<object>(Toggle);
+        public ICommand ToggleActivationCommand => new Command<object>(Toggle);
         /// <summary>
         /// Removal only. Once removed, an entity cannot be put back on this screen; it is only
         /// recorded for deletion on save.
@@ -82,7 +82,7 @@ namespace Talreren.App.Core.ViewModels
             if (obj is EntityViewModel e)
             {
                 Entities.Remove(e);
-                deleted.Add(e);
+                Deleted.Add(e);
             }
         }
 
@@ -123,7 +123,7 @@ namespace Talreren.App.Core.ViewModels
         {
 	        // Removals are awaited before the reorder is sent, and the reorder lists only the
 	        // remaining uids.
-	        await Task.WhenAll(deleted.Select(async (entity) => await AllServices.MainService.RemoveFromFavorites(entity.Uid)));
+	        await Task.WhenAll(Deleted.Select(async (entity) => await AllServices.MainService.RemoveFromFavorites(entity.Uid)));
 	        if (Entities.Any())
 	        {
 	            // Uids are sent in reverse of their display order.

@@ -110,7 +110,7 @@ namespace Talreren.App.Core.ViewModels
             {
                 foreach (var field in e.NewItems.OfType<FieldViewModel>())
                 {
-                    field.CategoryName = FindCategorgy(e.NewStartingIndex);
+                    field.CategoryName = FindCategory(e.NewStartingIndex);
                 }
 
                 // Dropping an item back at its original index leaves Modified as it was. A move
@@ -123,7 +123,7 @@ namespace Talreren.App.Core.ViewModels
         /// Headers are checked from the last one backwards, so an index belongs to the nearest
         /// header above it. An index at or before the labels header has no category and throws.
         /// </summary>
-        private string FindCategorgy(int newIndex)
+        private string FindCategory(int newIndex)
         {
             if (newIndex > IndexOfHeaderOthers)
             {
@@ -151,20 +151,20 @@ namespace Talreren.App.Core.ViewModels
             loading = true;
             FieldsAndHeaders.Clear();
 
-            var res0 = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetMindmapAsync(rootUid, false), () => LoaderVisibility);
-            if (res0.IsSuccess)
+            var mindmapResult = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetMindmapAsync(rootUid, false), () => LoaderVisibility);
+            if (mindmapResult.IsSuccess)
             {
-                data = res0.Result;
+                data = mindmapResult.Result;
                 var gNode = data.GetLogicNode(nIdx);
                 entity = gNode.Entity;
                 // Field definitions are read from the metadata held before the structure is
                 // refreshed on the next line.
                 var allFields = metadata.GetEntityFieldDefinitions(entity, true).ToArray();
-                var res01 = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetStructureAsync(false), () => LoaderVisibility);
+                var structureResult = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetStructureAsync(false), () => LoaderVisibility);
                 var entity_id = gNode.MetaEntityId;
-                if (res01.IsSuccess)
+                if (structureResult.IsSuccess)
                 {
-                    metadata = res01.Result;
+                    metadata = structureResult.Result;
                     meta_entity = metadata.GetMetaEntityById(entity_id);
                     layout = metadata.GetLayoutById(entity_id);
 
@@ -194,7 +194,7 @@ namespace Talreren.App.Core.ViewModels
                         var fieldsAndHeader = FieldsAndHeaders[i];
                         if (!fieldsAndHeader.IsHeader)
                         {
-                            fieldsAndHeader.CategoryName = FindCategorgy(i);
+                            fieldsAndHeader.CategoryName = FindCategory(i);
                         }
                     }
                 }
@@ -250,7 +250,7 @@ namespace Talreren.App.Core.ViewModels
             return settingsCopy;
         }
 
-        public ICommand ToogleActivationCommand => new Command<object>(Toggle);
+        public ICommand ToggleActivationCommand => new Command<object>(Toggle);
 
         /// <summary>
         /// Both branches move the field to just before the others header, making it the last entry
