@@ -75,8 +75,8 @@ namespace Talreren.App.Core.ViewModels
                 else if (item.RootUid != null && item.NodeIndex.HasValue && item.RootUid == rootUid && item.NodeIndex == nodeIndex)
                 {
                     form = metadata.GetMetaFormByUniqueId(item.Uid);
-                    var ds = form.IsEdition() ? AppResources.DeleteExistingDraft : AppResources.No;
-                    if (await DisplayAlert(AppResources.Warning, AppResources.DraftAlreadyExist, AppResources.UseExistingDraft, ds))
+                    var declineText = form.IsEdition() ? AppResources.DeleteExistingDraft : AppResources.No;
+                    if (await DisplayAlert(AppResources.Warning, AppResources.DraftAlreadyExist, AppResources.UseExistingDraft, declineText))
                     {
                         formKey = item.Filename;
                         await OnCreateExistingForm();
@@ -104,8 +104,8 @@ namespace Talreren.App.Core.ViewModels
                 return;
             }
 
-            SaveFormRequest wsFrom = await CacheDataService.GetSaveFormRequest(pendingItem.Filename);
-            if (wsFrom is null)
+            SaveFormRequest draftRequest = await CacheDataService.GetSaveFormRequest(pendingItem.Filename);
+            if (draftRequest is null)
             {
                 await OnCreateNewForm();
                 return;
@@ -121,12 +121,12 @@ namespace Talreren.App.Core.ViewModels
 
             if (rootUid != null && nodeIndex.HasValue)
             {
-                var r = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetMindmapAsync(rootUid, false), () => LoaderVisibility);
+                var mindmapResult = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetMindmapAsync(rootUid, false), () => LoaderVisibility);
                 // On load failure data, node and entity stay unset and cells are built without
                 // record data.
-                if (r.IsSuccess)
+                if (mindmapResult.IsSuccess)
                 {
-                    data = r.Result;
+                    data = mindmapResult.Result;
                     gNode = data.GetLogicNode(nodeIndex.Value);
                     entity = gNode.Entity;
                 }
@@ -143,7 +143,7 @@ namespace Talreren.App.Core.ViewModels
             }
 
             // pré-remplissage avec les données du brouillon
-            foreach (var cell in wsFrom.Content.Cells)
+            foreach (var cell in draftRequest.Content.Cells)
             {
                 // Single throws if a draft cell id has no matching form item or matches several.
                 var item = editionItems.Single(x => x.item.Id == cell.Id);
@@ -157,7 +157,7 @@ namespace Talreren.App.Core.ViewModels
                 item.Page = Page;
                 // Parent cells are linked after all cells exist, since a parent may come later in
                 // the list.
-                item.ParentCell = editionItems.FirstOrDefault(x => x.item.Id == item.item.ParentCell) ?? null;
+                item.ParentCell = editionItems.FirstOrDefault(x => x.item.Id == item.item.ParentCell);
 
                 if (item is PicklistCellViewModel pickList)
                 {
@@ -187,10 +187,10 @@ namespace Talreren.App.Core.ViewModels
 
             if (rootUid != null && nodeIndex.HasValue)
             {
-                var r = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetMindmapAsync(rootUid, false), () => LoaderVisibility);
-                if (r.IsSuccess)
+                var mindmapResult = await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.GetMindmapAsync(rootUid, false), () => LoaderVisibility);
+                if (mindmapResult.IsSuccess)
                 {
-                    data = r.Result;
+                    data = mindmapResult.Result;
                     gNode = data.GetLogicNode(nodeIndex.Value);
                     entity = gNode.Entity;
                 }
@@ -203,8 +203,8 @@ namespace Talreren.App.Core.ViewModels
             if (entity != null)
             {
                 // Images are loaded only when editing an existing entity.
-                var @capture = editionItems.Where(x => x is CaptureCellViewModel).Select(x => (CaptureCellViewModel)x);
-                foreach (CaptureCellViewModel item in @capture)
+                var captureCells = editionItems.Where(x => x is CaptureCellViewModel).Select(x => (CaptureCellViewModel)x);
+                foreach (CaptureCellViewModel item in captureCells)
                 {
                     await item.LoadImage(entity.Uid);
                 }
@@ -218,7 +218,7 @@ namespace Talreren.App.Core.ViewModels
             foreach (FormCellViewModel item in editionItems)
             {
                 item.Page = Page;
-                item.ParentCell = editionItems.FirstOrDefault(x => x.item.Id == item.item.ParentCell) ?? null;
+                item.ParentCell = editionItems.FirstOrDefault(x => x.item.Id == item.item.ParentCell);
 
                 if (item is PicklistCellViewModel pickList)
                 {
@@ -332,33 +332,33 @@ namespace Talreren.App.Core.ViewModels
             {
                 // Newly enabled cells are collected first and inserted afterwards, so removals
                 // finish before positions are computed.
-                var sorted = new System.Collections.Generic.List<FormCellViewModel>();
+                var cellsToAdd = new System.Collections.Generic.List<FormCellViewModel>();
 
                 // Gestion des cellules conditionnelles
-                foreach (var ci in editionItems.Where(x => x.ParentCell != null))
+                foreach (var cell in editionItems.Where(x => x.ParentCell != null))
                 {
                     // A supprimer
-                    if (!ci.IsEnabled && EditionItems.Contains(ci))
+                    if (!cell.IsEnabled && EditionItems.Contains(cell))
                     {
-                        EditionItems.Remove(ci);
+                        EditionItems.Remove(cell);
                     }
                     // A ajouter
-                    else if (ci.IsEnabled && !ci.Hidden && !EditionItems.Contains(ci))
+                    else if (cell.IsEnabled && !cell.Hidden && !EditionItems.Contains(cell))
                     {
-                        sorted.Add(ci);
+                        cellsToAdd.Add(cell);
                     }
                 }
                 // A ajouter à la fin, triés (pour éviter l'effet domino)
-                foreach (var ci in sorted)
+                foreach (var cell in cellsToAdd)
                 {
-                    var cil = EditionItems.ToList();
-                    cil.Add(ci);
+                    var cells = EditionItems.ToList();
+                    cells.Add(cell);
 
                     // Sorting the current list plus the new cell by Index gives the position it
                     // would hold in form order; inserting one by one keeps earlier insertions in
                     // place.
-                    int index = cil.OrderBy(x => x.Index).ToList().IndexOf(ci);
-                    EditionItems.Insert(index, ci);
+                    int index = cells.OrderBy(x => x.Index).ToList().IndexOf(cell);
+                    EditionItems.Insert(index, cell);
                 }
             });
         }
@@ -384,16 +384,16 @@ namespace Talreren.App.Core.ViewModels
             }
 
             // Ask user for draft selection
-            if ((pendingItem == null))
+            if (pendingItem == null)
             {
-                var ds = await DisplayActionSheet(AppResources.PromptUserForDraft, AppResources.Close, null, AppResources.SaveAsDraft, AppResources.QuitWithoutSavingDraft);
+                var choice = await DisplayActionSheet(AppResources.PromptUserForDraft, AppResources.Close, null, AppResources.SaveAsDraft, AppResources.QuitWithoutSavingDraft);
 
-                if (ds == AppResources.Close || ds is null)
+                if (choice == AppResources.Close || choice is null)
                 {
                     return;
                 }
 
-                if (ds == AppResources.SaveAsDraft)
+                if (choice == AppResources.SaveAsDraft)
                 {
                     await SaveAsync(true);
                 }
