@@ -15,12 +15,12 @@ namespace Talreren.App.Core.ViewModels
         public string X;
         public double Y;
         public string format;
-        public EntityViewModel formViewModel;
+        public EntityViewModel entityViewModel;
         public Color Color;
 
         public ChartItemViewModel(EntityViewModel entity, ChartEntity chart)
         {
-            formViewModel = entity;
+            entityViewModel = entity;
             X = entity.Model.GetFieldValue(chart.X) ?? string.Empty;
             double.TryParse(entity.Model.GetFieldValue(chart.Y), NumberStyles.Any, CultureInfo.InvariantCulture, out Y);
             format = entity.Metadata?.GetMetaEntityById(entity.Model.MetaEntityId)?.GetField(chart.Y)?.Format;
@@ -36,7 +36,7 @@ namespace Talreren.App.Core.ViewModels
         public string X { get; set; }
         public double Y { get; set; }
         public string Format { get; set; }
-        public EntityViewModel[] FormViewModel { get; set; }
+        public EntityViewModel[] EntityViewModels { get; set; }
         public Color Color { get; set; }
 
         public string Label => X;
@@ -48,12 +48,12 @@ namespace Talreren.App.Core.ViewModels
         /// </summary>
         public ICommand ShowCommand => new Command(async () =>
         {
-            var chosen = FormViewModel.FirstOrDefault();
-            if (FormViewModel.Length > 1)
+            var chosen = EntityViewModels.FirstOrDefault();
+            if (EntityViewModels.Length > 1)
             {
                 Page = Page ?? chosen.Page;
-                var title = await DisplayActionSheet(X, Resx.AppResources.Cancel, null, FormViewModel.Select(x => x.Title).ToArray());
-                chosen = FormViewModel.FirstOrDefault(x => x.Title == title);
+                var title = await DisplayActionSheet(X, Resx.AppResources.Cancel, null, EntityViewModels.Select(x => x.Title).ToArray());
+                chosen = EntityViewModels.FirstOrDefault(x => x.Title == title);
             }
             chosen?.ShowCommand.Execute(null);
         });

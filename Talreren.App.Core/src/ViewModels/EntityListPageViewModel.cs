@@ -62,9 +62,9 @@ namespace Talreren.App.Core.ViewModels
 
                 // Colors repeat once the palette runs out: with a palette of 8, the ninth resource
                 // gets the first color again.
-                for (int a = 0; a < calendarResourceItems.Count; a++)
+                for (int i = 0; i < calendarResourceItems.Count; i++)
                 {
-                    calendarResourceItems[a].Color = CalendarResourceItemViewModel.colorCollection[a % CalendarResourceItemViewModel.colorCollection.Count];
+                    calendarResourceItems[i].Color = CalendarResourceItemViewModel.colorCollection[i % CalendarResourceItemViewModel.colorCollection.Count];
                 }
 
                 // A single resource with a blank id means no entity carries a filter value, so the
@@ -113,7 +113,7 @@ namespace Talreren.App.Core.ViewModels
         {
             if (HasResources)
             {
-                ApplyfilterAsync();
+                ApplyFilterAsync();
                 RaiseAllPropertyChanged();
             }
         }
@@ -164,7 +164,7 @@ namespace Talreren.App.Core.ViewModels
                 else if (source == "shortcut")
                     await LoadShortcutAsync();
             }
-            ApplyfilterAsync();
+            ApplyFilterAsync();
 
             string defaultView = shortcut?.DefaultView;
             string defaultSubView = shortcut?.DefaultSubView;
@@ -319,7 +319,7 @@ namespace Talreren.App.Core.ViewModels
             ent.IsModified = item.IsModified;
         }
     }
-    ApplyfilterAsync();
+    ApplyFilterAsync();
     RaiseAllPropertyChanged();
     MessagingCenter.Send<EntityListPageViewModel, string>(this, "Refresh", shortcut.Uid);
 });
@@ -409,13 +409,13 @@ namespace Talreren.App.Core.ViewModels
             {
                 filterQuery = value;
                 RaiseAllPropertyChanged();
-                ApplyfilterAsync();
+                ApplyFilterAsync();
             }
         }
 
         bool filtering;
         bool filteringRequested;
-        private async void ApplyfilterAsync()
+        private async void ApplyFilterAsync()
         {
             if (AllEntities == null)
                 return;
@@ -427,24 +427,24 @@ namespace Talreren.App.Core.ViewModels
             }
             filtering = true;
 
-            IEnumerable<EntityViewModel> res = null;
-            IEnumerable<CalendarItemViewModel> res2 = null;
+            IEnumerable<EntityViewModel> shownEntities = null;
+            IEnumerable<CalendarItemViewModel> shownCalendarItems = null;
 
             // With an empty query there is no delay loop, so a request raised during this branch
             // is never re-run by it.
             if (string.IsNullOrEmpty(FilterQuery))
             {
-                res = AllEntities;
-                res2 = allCalendarItems;
+                shownEntities = AllEntities;
+                shownCalendarItems = allCalendarItems;
                 if (HasResources)
                 {
                     // Resource filtering compares each entity's value of ScheduledEntity.Filter
                     // (empty when it has none, as its resource id) with the selected ids; an
                     // entity whose value is not among them is hidden from list, grid, chart and
                     // calendar alike.
-                    res = res.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
-                    if (res2 != null)
-                        res2 = res2.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
+                    shownEntities = shownEntities.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
+                    if (shownCalendarItems != null)
+                        shownCalendarItems = shownCalendarItems.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
                 }
             }
             else
@@ -453,16 +453,16 @@ namespace Talreren.App.Core.ViewModels
                 {
                     filteringRequested = false;
 
-                    res = AllEntities.Where(Filter);
+                    shownEntities = AllEntities.Where(Filter);
 
                     if (allCalendarItems != null)
-                        res2 = allCalendarItems.Where(x => Filter(x.entityViewModel));
+                        shownCalendarItems = allCalendarItems.Where(x => Filter(x.entityViewModel));
 
                     if (HasResources)
                     {
-                        res = res.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
-                        if (res2 != null)
-                            res2 = res2.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
+                        shownEntities = shownEntities.Where(x => CalendarSelectedResourceId.Contains(x.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
+                        if (shownCalendarItems != null)
+                            shownCalendarItems = shownCalendarItems.Where(x => CalendarSelectedResourceId.Contains(x.entityViewModel.Model.GetFieldValue(ScheduledEntity.Filter) ?? string.Empty));
                     }
 
                     // The 30 ms pause lets keystrokes arriving meanwhile set filteringRequested
@@ -476,13 +476,13 @@ namespace Talreren.App.Core.ViewModels
 
             // Entities is replaced only after filtering has been reset, so Grid and Chart below
             // are always rebuilt from the same filtered set.
-            Entities.ReplaceRange(res);
+            Entities.ReplaceRange(shownEntities);
 
             if (DisplayGrid)
                 GridItems.ReplaceRange(Entities.Select(x=>new DynamicModel(x) { RowId = Entities.IndexOf(x) + 1}));
 
             if (DisplaySchedule)
-                CalendarItems.ReplaceRange(res2);
+                CalendarItems.ReplaceRange(shownCalendarItems);
 
             if (DisplayChart)
             {
@@ -495,7 +495,7 @@ namespace Talreren.App.Core.ViewModels
                         Y = g.Sum(s => s.Y),
                         X = g.First().X,
                         Format = g.First().format,
-                        FormViewModel = g.Select(x => x.formViewModel).ToArray(),
+                        EntityViewModels = g.Select(x => x.entityViewModel).ToArray(),
                         Color = g.First().Color,
                     }));
             }
@@ -504,7 +504,7 @@ namespace Talreren.App.Core.ViewModels
         /// Matching ignores case and diacritics on both sides, so a query typed without accents
         /// still matches accented titles or field values.
         /// </summary>
-        private bool Filter(EntityViewModel fvm) => fvm.Title.ToLower().RemoveDiacritics().Contains(filterQuery.ToLower().RemoveDiacritics())
-                                        || fvm.All.Any(field => field.Value.ToLower().RemoveDiacritics().Contains(FilterQuery.ToLower().RemoveDiacritics()));
+        private bool Filter(EntityViewModel entity) => entity.Title.ToLower().RemoveDiacritics().Contains(filterQuery.ToLower().RemoveDiacritics())
+                                        || entity.All.Any(field => field.Value.ToLower().RemoveDiacritics().Contains(FilterQuery.ToLower().RemoveDiacritics()));
     }
 }

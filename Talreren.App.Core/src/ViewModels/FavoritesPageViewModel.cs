@@ -90,7 +90,7 @@ namespace Talreren.App.Core.ViewModels
                 if (entities == null || !(entities.Select(x => x.Uid).SequenceEqual(entity_ids)))
                 {
                     entities = entity_ids.Select(f => new EntityViewModel(f)).ToList();
-                    ApplyfilterAsync();
+                    ApplyFilterAsync();
                 }
                 FillEntitiesAsync().ConfigureAwait(false);
             }
@@ -134,11 +134,11 @@ namespace Talreren.App.Core.ViewModels
             {
                 filterQuery = value;
                 RaiseAllPropertyChanged();
-                ApplyfilterAsync();
+                ApplyFilterAsync();
             }
         }
 
-        private async void ApplyfilterAsync()
+        private async void ApplyFilterAsync()
         {
             if (entities == null)
                 return;
@@ -151,15 +151,15 @@ namespace Talreren.App.Core.ViewModels
             {
                 filtering = true;
 
-                IEnumerable<EntityViewModel> res;
+                IEnumerable<EntityViewModel> shownEntities;
                 // An empty query shows every entity without delay.
                 if (string.IsNullOrEmpty(FilterQuery))
-                    res = entities;
+                    shownEntities = entities;
                 else
                     do
                     {
                         filteringRequested = false;
-                        res = entities.Where(Filter);
+                        shownEntities = entities.Where(Filter);
                         // This pause is what lets keystrokes coalesce. The query is lazy and is
                         // evaluated when ReplaceRange enumerates it, using the latest query.
                         await Task.Delay(30);
@@ -167,7 +167,7 @@ namespace Talreren.App.Core.ViewModels
                     while (filteringRequested);
 
                 filtering = false;
-                Entities.ReplaceRange(res);
+                Entities.ReplaceRange(shownEntities);
             }
         }
 
