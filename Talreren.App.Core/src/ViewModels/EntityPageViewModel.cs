@@ -40,7 +40,7 @@ namespace Talreren.App.Core.ViewModels
         public ObservableRangeCollection<Grouping<string, object>> GroupedFields { get; private set; } = new ObservableRangeCollection<Grouping<string, object>>();
         public List<object> SfGroupedFields => GroupedFields.SelectMany(x => x).ToList();
         public bool HasMindmap => Entity?.HasMindmap ?? false;
-        public string Title => Entity?.EntityTypeName ?? null;
+        public string Title => Entity?.EntityTypeName;
         public bool HasGroupNodeLinks => gNode?.GroupNodes.Any() == true;
         public IEnumerable<GroupNodeLinkViewModel> GroupNodeLinks
             => gNode?.GroupNodes.Where(x => !x.HasError).Select(gn => new GroupNodeLinkViewModel(Page, gn, metadata, data, rootUid));
@@ -124,7 +124,7 @@ namespace Talreren.App.Core.ViewModels
             foreach (var integratedGroupNode in gNode?.GroupNodes.Where(x => x.IsIntegrated))
             {
                 var integratedEntities = integratedGroupNode.DirectAndIndirectEntityNodes.Select(n => new EntityViewModel(n.Entity, metadata, data, n, rootUid, this)).ToArray();
-                var dynamicVM = new EntityListPageViewModel()
+                var listViewModel = new EntityListPageViewModel()
                 {
                     metadata = this.metadata,
                     meta_entity = metadata.GetMetaEntityById(integratedGroupNode.MetaEntityId),
@@ -135,11 +135,11 @@ namespace Talreren.App.Core.ViewModels
                 };
                 // In grid mode the whole list view model becomes a single row. Otherwise each
                 // entity is added inline, and an empty list adds no group.
-                if (dynamicVM.DisplayGrid)
+                if (listViewModel.DisplayGrid)
                 {
                     // RowId is 1-based: the third entity in the list gets RowId 3.
-                    dynamicVM.GridItems.ReplaceRange(integratedEntities.Select((x, i) => new DynamicModel(x) { RowId = i + 1 }));
-                    GroupedFields.Add(new Grouping<string, object>("", new[] { dynamicVM }));
+                    listViewModel.GridItems.ReplaceRange(integratedEntities.Select((x, i) => new DynamicModel(x) { RowId = i + 1 }));
+                    GroupedFields.Add(new Grouping<string, object>("", new[] { listViewModel }));
                 }
                 else if (integratedEntities.Any())
                 {
@@ -148,11 +148,11 @@ namespace Talreren.App.Core.ViewModels
             }
             // Only non-integrated nodes without errors become links. Integrated ones were already
             // shown inline above.
-            var gnsVMs = gNode?.GroupNodes.Where(x => !x.IsIntegrated && !x.HasError)
+            var links = gNode?.GroupNodes.Where(x => !x.IsIntegrated && !x.HasError)
                 .Select(gn => new GroupNodeLinkViewModel(Page, gn, metadata, data, rootUid));
-            if (gnsVMs.Any())
+            if (links.Any())
             {
-                GroupedFields.Add(new Grouping<string, object>("Go to ...", gnsVMs));
+                GroupedFields.Add(new Grouping<string, object>("Go to ...", links));
             }
             GroupedFields.Add(new Grouping<string, object>("", Enumerable.Empty<FieldViewModel>()));
             // Images are loaded only when some edition form has a "capture" item. The type is
@@ -168,8 +168,8 @@ namespace Talreren.App.Core.ViewModels
             // mindmap tab is reloaded with open set to true.
             if (Entity.Model.Document.IsDisabled)
             {
-                var product = await Purchase(rootUid);
-                if (product.IsSuccess)
+                var result = await Purchase(rootUid);
+                if (result.IsSuccess)
                 {
                     Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new { uid = rootUid, refresh = true }));
                 }

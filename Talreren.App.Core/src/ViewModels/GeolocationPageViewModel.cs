@@ -125,14 +125,14 @@ namespace Talreren.App.Core.ViewModels
             RaisePropertyChanged(nameof(Filters));
 
             // The first display shows the records around the user.
-            await SetLocationPrivate(true);
+            await SetLocationAsync(true);
         }
 
         /// <summary>
         /// Asks for the location permission and moves the map to the user's position; with
         /// search, the area is then searched. Without a position, the map stays where it is.
         /// </summary>
-        public async Task SetLocationPrivate(bool search)
+        public async Task SetLocationAsync(bool search)
         {
             MyLocationEnabled = await GeoService.RequestPermissionAsync() == PermissionStatus.Granted;
             var position = MyLocationEnabled ? await GeoService.GetCurrentPosition() : null;

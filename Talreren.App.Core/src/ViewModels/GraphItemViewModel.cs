@@ -153,10 +153,10 @@ namespace Talreren.App.Core.ViewModels
                 {
                     // The first label/field pair gives Label and the second gives Label2; a
                     // missing pair passes nulls to the helper.
-                    var tuple = metadata.GetEntityLabelsAndFields(entity, layout).FirstOrDefault();
-                    Label = GetFieldLabel(EntityId, tuple);
-                    var tuple2 = metadata.GetEntityLabelsAndFields(entity, layout).Skip(1).FirstOrDefault();
-                    Label2 = GetFieldLabel(EntityId, tuple2);
+                    var firstPair = metadata.GetEntityLabelsAndFields(entity, layout).FirstOrDefault();
+                    Label = GetFieldLabel(EntityId, firstPair);
+                    var secondPair = metadata.GetEntityLabelsAndFields(entity, layout).Skip(1).FirstOrDefault();
+                    Label2 = GetFieldLabel(EntityId, secondPair);
                 }
             }
             else

@@ -42,7 +42,7 @@ namespace Talreren.App.Core.ViewModels
         {
             // These handlers keep the pending-edit count current and reload the map when the
             // layout changes.
-            CacheDataService.ItemsChanged += PendingContainer_ItemsChanged;
+            CacheDataService.ItemsChanged += CacheDataService_ItemsChanged;
             AllServices.MainService.LayoutChanged += MainService_LayoutChanged;
         }
 
@@ -51,7 +51,7 @@ namespace Talreren.App.Core.ViewModels
             await OnCreate();
         }
 
-        private void PendingContainer_ItemsChanged(object sender, EventArgs e)
+        private void CacheDataService_ItemsChanged(object sender, EventArgs e)
         {
             RefreshPendingEdits();
         }
@@ -110,7 +110,7 @@ namespace Talreren.App.Core.ViewModels
             base.LoadState(args);
 
 
-            var uu = args.GetValueOrDefault<string>("uid") ?? LocalSettings.LastUid;
+            var requestedUid = args.GetValueOrDefault<string>("uid") ?? LocalSettings.LastUid;
             // A missing or false "refresh" argument leaves the cached copy acceptable.
             obsolete = args.GetValueAsNullable<bool>("refresh") == true;
             browseToUid = args.GetValueOrDefault<string>("browseToUid");
@@ -118,13 +118,13 @@ namespace Talreren.App.Core.ViewModels
 
             // Same record, no refresh request and no auto-browse means the loaded map is kept as
             // is, so returning to the tab does not rebuild it.
-            if (Uid == uu && !obsolete && !EnableAutoBrowse)
+            if (Uid == requestedUid && !obsolete && !EnableAutoBrowse)
                 return;
 
             Warning = null;
             this.RaisePropertyChanged(() => HasWarning);
 
-            Uid = uu;
+            Uid = requestedUid;
             this.RaisePropertyChanged(() => NoData);
             // Clearing the nodes makes OnTabResumed and OnCreate load the new record.
             Nodes.Clear();
@@ -176,7 +176,6 @@ namespace Talreren.App.Core.ViewModels
             this.RaisePropertyChanged(() => HasPdf);
             this.RaisePropertyChanged(() => IsPdfDisabled);
 
-            Page = Page;
             etag = null;
 
             TalrerenResult<DataContainer> result;
@@ -319,9 +318,9 @@ namespace Talreren.App.Core.ViewModels
             // reloads with refresh=true to fetch the unlocked document.
             if (Model.RootNode.Entity.Document.IsDisabled)
             {
-                var b = await Purchase(Model.RootNode.Entity.Uid);
+                var result = await Purchase(Model.RootNode.Entity.Uid);
 
-                if (b.IsSuccess)
+                if (result.IsSuccess)
                     Refresh(Page, TalrerenTab.Mindmap, new LoadStateEventArgs(new { uid = Model.RootNode.Entity.Uid, refresh = true }));
             }
             else

@@ -82,7 +82,6 @@ namespace Talreren.App.Core.ViewModels
             set
             {
                 _SelectedDynamicChoices = value;
-                return;
             }
         }
         private void _SelectedDynamicChoices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -11,11 +11,11 @@ namespace Talreren.App.Core.ViewModels
         const int DAY = 60 * 60 * 24;
         const int MONTH = 60 * 60 * 24 * 30;
 
-        public static string ToRelativeDate(DateTime yourDate)
+        public static string ToRelativeDate(DateTime date)
         {
             // Negative spans (future dates) use the absolute delta for bucketing, but the shown
             // parts keep their sign.
-            TimeSpan ts = new TimeSpan(DateTime.Now.Ticks - yourDate.Ticks);
+            TimeSpan ts = new TimeSpan(DateTime.Now.Ticks - date.Ticks);
             double delta = Math.Abs(ts.TotalSeconds);
 
             if (delta < 1 * MINUTE)

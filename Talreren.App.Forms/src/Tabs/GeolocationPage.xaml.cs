@@ -126,7 +126,7 @@ namespace Talreren.App.Forms.Tabs
         {
             // Location has to be refreshed first so CenterRequest holds the new position when it
             // is re-applied below.
-            await GeolocationViewModel.SetLocationPrivate(false);
+            await GeolocationViewModel.SetLocationAsync(false);
 
             if (Device.RuntimePlatform == Device.UWP)
                 myUwpMap.OnCenterRequestChanged(GeolocationViewModel.CenterRequest);
