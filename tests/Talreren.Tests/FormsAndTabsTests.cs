@@ -220,10 +220,10 @@ namespace Talreren.Tests
         [Fact]
         public void TheTextViewerShowsTheValueSetBeforeItLoads()
         {
-            WebPageViewModel._Value = "Terms";
+            WebPageViewModel.NextValue = "Terms";
             var viewer = new WebPageViewModel();
             viewer.LoadState(new LoadStateEventArgs());
-            WebPageViewModel._Value = "Later";
+            WebPageViewModel.NextValue = "Later";
 
             Assert.Equal("Terms", viewer.Value);
         }

@@ -10,13 +10,13 @@ namespace Talreren.App.Core.ViewModels
             LoaderVisibility = true;
             // The static value is copied when the page loads, so a later change to it only shows
             // the next time a page loads.
-            Value = _Value;
+            Value = NextValue;
 
             RaiseAllPropertyChanged();
         }
 
         public string Value { get; private set; }
-        public static string _Value { get; set; }
+        public static string NextValue { get; set; }
     }
 
 }
