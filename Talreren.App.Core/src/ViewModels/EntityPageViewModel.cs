@@ -273,10 +273,10 @@ namespace Talreren.App.Core.ViewModels
             // modeResult is the literal "pdf" or "docx" chosen on the sheet above.
             await LoadingAndDisplayPopupIfErrorAsync(AllServices.MainService.DownloadPdfAndShowAsync(template, Entity.Model.Uid, modeResult), () => LoaderVisibility);
         });
-        public ICommand OpenFormCommand => new Command<MetaForm>((l) =>
+        public ICommand OpenFormCommand => new Command<MetaForm>((form) =>
         {
             // Not awaited, so the command returns while the modal opens.
-            _ = PushModalAsync<FormPageViewModel>(new LoadStateEventArgs(new { rootUid, nIdx = nodeIndex, form = l.UniqueId }));
+            _ = PushModalAsync<FormPageViewModel>(new LoadStateEventArgs(new { rootUid, nIdx = nodeIndex, form = form.UniqueId }));
         });
         public ICommand LoadMindmapCommand => new Command(() =>
         {

@@ -200,9 +200,7 @@ namespace Talreren.App.Core.ViewModels
             value = removeValueLineReturn ? value.Replace('\n', ' ') : value;
             // Only the plain text fallback is truncated, e.g. 200 characters become 140 followed
             // by " ...".
-            value = Truncate(value, 140);
-
-            return value;
+            return Truncate(value, 140);
         }
 
         /// <summary>

@@ -23,10 +23,10 @@ namespace Talreren.App.Core.ViewModels
         private bool _WarningVisible;
 
 
-        public ShortcutViewModel(Shortcut entity, MetadataContainer structure, IPage page)
+        public ShortcutViewModel(Shortcut shortcut, MetadataContainer structure, IPage page)
         {
             Page = page;
-            model = entity;
+            model = shortcut;
             metadata = structure;
             var layout = metadata?.GetLayoutById(model.EntityId);
             // An explicit hex colour on the shortcut wins over the layout colour.
@@ -190,11 +190,10 @@ namespace Talreren.App.Core.ViewModels
             MessagingCenter.Unsubscribe<EntityListPageViewModel, string>(this, "Refresh");
             MessagingCenter.Subscribe<EntityListPageViewModel, string>(this,
                 "Refresh",
-                async (_viewModel, _item) =>
+                async (_viewModel, uid) =>
                 {
-                    if (_item == model.Uid)
+                    if (uid == model.Uid)
                         await RefreshAsync(false);
-                    return;
                 });
 
             await this.PushAsync<EntityListPageViewModel>(new LoadStateEventArgs(new
