@@ -109,7 +109,7 @@ namespace Talreren.App.Forms
             // another is needed.
             popup.searchBox.TextChanged += (s, e) => 
             {
-                ApplyfilterAsync();
+                ApplyFilterAsync();
             };
             popup.clear.Clicked += Clear_Clicked;
             popup.listView.ItemTapped += ListView_ItemTapped;
@@ -159,7 +159,7 @@ namespace Talreren.App.Forms
         /// <summary>
         /// Async void: exceptions from the filter are not observed by any caller.
         /// </summary>
-        private async void ApplyfilterAsync()
+        private async void ApplyFilterAsync()
         {
             if (DynamicChoices == null) return;
 
