@@ -44,14 +44,13 @@ namespace Talreren.App.Core.Model
         /// </summary>
         public MetaEntityLayout Copy()
         {
-            var uGroup = new MetaEntityLayout
+            return new MetaEntityLayout
             {
                 Color = Color,
                 Id = Id,
                 Icon = Icon,
                 SplitLayouts = SplitLayouts?.Select(s => s.Copy()).ToList()
             };
-            return uGroup;
         }
 
         /// <summary>

@@ -327,13 +327,7 @@ namespace Talreren.App.Core.Network
         {
             // Compares the whole URL, query included, ignoring case, so "?Page=1" and "?page=1"
             // find the same entry.
-            CacheDataInfo item =
-                Items.FirstOrDefault(i => string.Equals(i.Request, req.OriginalString, StringComparison.OrdinalIgnoreCase));
-
-            if (item == null)
-                return null;
-
-            return item;
+            return Items.FirstOrDefault(i => string.Equals(i.Request, req.OriginalString, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>

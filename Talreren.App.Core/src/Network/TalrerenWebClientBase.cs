@@ -84,8 +84,7 @@ namespace Talreren.App.Core.Network
         //The session ID does not have to be protected,
         //but the conversion from Base64 to string can take a while,
         //so we do it on a different thread to get a speed-up
-        var sessionIdTemp = await stringProtector.UnprotectAsync(LocalSettings.SessionId).ConfigureAwait(false);
-        sessionId = sessionIdTemp;
+        sessionId = await stringProtector.UnprotectAsync(LocalSettings.SessionId).ConfigureAwait(false);
       }
 
       sessionLogin = LocalSettings.SessionLogin;

@@ -79,7 +79,7 @@ namespace Talreren.App.Core.Network
         public override Task<TalrerenResult<EmptyResponse>> RegisterAsync(string email, string password, string civility, string lastName,
                                                             string firstName, string phoneNumber, string companyName)
         {
-            TalrerenPostRequest namePair = new TalrerenPostRequest(TalrerenRoutes.RegisterRoute, new RegisterRequest
+            return this.PostAsync<EmptyResponse>(new TalrerenPostRequest(TalrerenRoutes.RegisterRoute, new RegisterRequest
             {
                 Civility = civility,
                 CompanyName = companyName,
@@ -88,9 +88,7 @@ namespace Talreren.App.Core.Network
                 Number = phoneNumber,
                 Password = password,
                 Username = email
-            });
-
-            return this.PostAsync<EmptyResponse>(namePair);
+            }));
         }
 
         public override Task<TalrerenResult<EmptyResponse>> UpdateNotificationTokenAsync(string value, CancellationToken cancellation)

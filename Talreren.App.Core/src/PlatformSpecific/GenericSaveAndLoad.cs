@@ -39,22 +39,19 @@ namespace Talreren.App.Core.PlatformSpecific
 
         public async Task InitAsync()
         {
-            var folder = await FileSystem.Current.LocalStorage.CreateFolderAsync(cacheFolderName, CreationCollisionOption.OpenIfExists).ConfigureAwait(false);
-            rootCacheFolder = userCacheFolder = folder;
+            rootCacheFolder = userCacheFolder = await FileSystem.Current.LocalStorage.CreateFolderAsync(cacheFolderName, CreationCollisionOption.OpenIfExists).ConfigureAwait(false);
         }
 
         public async Task<bool> MoveToSubFolderAsync(string folderName)
         {
             if (await rootCacheFolder.CheckExistsAsync(folderName).ConfigureAwait(false) == ExistenceCheckResult.FolderExists)
             {
-                var folder = await rootCacheFolder.GetFolderAsync(folderName).ConfigureAwait(false);
-                userCacheFolder = folder;
+                userCacheFolder = await rootCacheFolder.GetFolderAsync(folderName).ConfigureAwait(false);
                 return true;
             }
             else
             {
-                var folder = await rootCacheFolder.CreateFolderAsync(folderName, CreationCollisionOption.OpenIfExists).ConfigureAwait(false);
-                userCacheFolder = folder;
+                userCacheFolder = await rootCacheFolder.CreateFolderAsync(folderName, CreationCollisionOption.OpenIfExists).ConfigureAwait(false);
                 return false;
             }
         }

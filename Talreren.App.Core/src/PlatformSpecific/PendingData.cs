@@ -92,8 +92,7 @@ namespace Talreren.App.Core.PlatformSpecific
 
         public static async Task<PendingData> LoadAsync()
         {
-            PendingData instance = await CreateInstance();
-            return instance;
+            return await CreateInstance();
         }
 
         /// <summary>
@@ -137,11 +136,7 @@ namespace Talreren.App.Core.PlatformSpecific
 
         private PendingDataItem InternalGetItem(string key)
         {
-            PendingDataItem item = Items.FirstOrDefault(i => i.Key == key);
-            if (item == null)
-                return null;
-
-            return item;
+            return Items.FirstOrDefault(i => i.Key == key);
         }
     }
 }
