@@ -277,18 +277,18 @@ namespace Talreren.App.Core.Model
         {
             // Falls back to a new, unstored layout with a blue colour and the picto_act icon, so
             // the result is never null.
-            var i = Layouts.FirstOrDefault(s => s.Id == id);
+            var layout = Layouts.FirstOrDefault(s => s.Id == id);
 
-            if (i == null)
+            if (layout == null)
             {
                 // If no layout is found, builds a default one
-                i = new MetaEntityLayout();
-                i.Color = "blue";
-                i.Id = id;
-                i.Icon = "picto_act";
+                layout = new MetaEntityLayout();
+                layout.Color = "blue";
+                layout.Id = id;
+                layout.Icon = "picto_act";
             }
 
-            return i;
+            return layout;
         }
 
         // Get add meta forms

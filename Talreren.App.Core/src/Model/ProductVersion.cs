@@ -7,22 +7,22 @@ namespace Talreren.App.Core.Model
     /// </summary>
     public class ProductVersion
     {
-        public ProductVersion(int v, int f, int m)
+        public ProductVersion(int versionNumber, int featureNumber, int patchNumber)
         {
-            VersionNumber = v;
-            FeatureNumber = f;
-            PatchNumber = m;
+            VersionNumber = versionNumber;
+            FeatureNumber = featureNumber;
+            PatchNumber = patchNumber;
         }
 
         public ProductVersion()
         {
         }
 
-        public static ProductVersion Parse(string userAgent)
+        public static ProductVersion Parse(string versionText)
         {
-            if (string.IsNullOrWhiteSpace(userAgent))
+            if (string.IsNullOrWhiteSpace(versionText))
                 return null;
-            var versionStrings = userAgent.Split('.');
+            var versionStrings = versionText.Split('.');
 
             var versionCount = versionStrings.Length;
             // A non-numeric or empty first part gives null rather than a version.

@@ -31,7 +31,7 @@ namespace Talreren.App.Core.Network
     public readonly string accept_header;
     private bool sending;
 
-    private static readonly object obj = new object();
+    private static readonly object headersLock = new object();
 
     protected string sessionId = string.Empty;
     protected string customerId = string.Empty;
@@ -136,7 +136,7 @@ namespace Talreren.App.Core.Network
     {
       // The static lock is shared by all instances, so header rebuilds never interleave. Before
       // InitAsync this method does nothing.
-      lock (obj)
+      lock (headersLock)
       {
         if (httpClient == null)
         {

@@ -58,12 +58,12 @@ namespace Talreren.App.Core.Network
 
                 // The protected form is computed on every success, but it is stored only when the
                 // session is kept.
-                string stringToCrypt = await stringProtector.ProtectAsync(sessionId).ConfigureAwait(false);
+                string protectedSessionId = await stringProtector.ProtectAsync(sessionId).ConfigureAwait(false);
                 if (LocalSettings.KeepConnected)
                 {
 
                     // Only the protected session id goes to settings, never the raw one.
-                    LocalSettings.SessionId = stringToCrypt;
+                    LocalSettings.SessionId = protectedSessionId;
                     LocalSettings.SessionLogin = sessionLogin;
                     // The password is stored, protected as the session id is, only when SendCredentials
                     // is on.

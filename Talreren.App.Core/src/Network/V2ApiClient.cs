@@ -48,11 +48,11 @@ namespace Talreren.App.Core.Network
 
                 // The session id is protected before it is stored. Only this protected value ever
                 // reaches settings.
-                string stringToCrypt = await stringProtector.ProtectAsync(sessionId).ConfigureAwait(false);
+                string protectedSessionId = await stringProtector.ProtectAsync(sessionId).ConfigureAwait(false);
                 if (LocalSettings.KeepConnected)
                 {
 
-                    LocalSettings.SessionId = stringToCrypt;
+                    LocalSettings.SessionId = protectedSessionId;
                     LocalSettings.SessionLogin = sessionLogin;
                     // The password is kept on the device, protected as the session id is, only when
                     // SendCredentials is on.

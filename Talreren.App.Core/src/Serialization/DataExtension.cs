@@ -16,14 +16,14 @@ namespace Talreren.App.Core.Serialization
         /// Only the exact string "text/xml" selects XML, and then only the entities are written;
         /// any other value, including null, gets JSON of the whole container.
         /// </summary>
-        public static string Serialize(this DataContainer concat, string accept_header)
+        public static string Serialize(this DataContainer container, string accept_header)
         {
             if (accept_header == "text/xml")
             {
-                return SerializeToXml(concat.Entities);
+                return SerializeToXml(container.Entities);
             }
 
-            return SerializeToJson(concat);
+            return SerializeToJson(container);
         }
         public static string SerializeToJson(this object items)
         {
@@ -133,10 +133,10 @@ namespace Talreren.App.Core.Serialization
             isFavorite.InnerText = item.IsFavorite.ToString();
             form.AppendChild(isFavorite);
 
-            XmlElement displaytFavorite = xmlDoc.CreateElement("DisplayFavorite");
+            XmlElement displayFavorite = xmlDoc.CreateElement("DisplayFavorite");
             // DisplayFavorite holds EnableOffline, not IsFavorite.
-            displaytFavorite.InnerText = item.EnableOffline.ToString();
-            form.AppendChild(displaytFavorite);
+            displayFavorite.InnerText = item.EnableOffline.ToString();
+            form.AppendChild(displayFavorite);
 
             if (item.Geolocation != null)
             {
