@@ -176,7 +176,7 @@ namespace Talreren.App.Core.Network
         /// The URL must be built the same way as when the response was cached, or no entry will
         /// match and nothing changes.
         /// </summary>
-        public void UpdateNewRowsCountAsync(string relativeUrl, string[] uidSet, object parameters = null)
+        public void UpdateNewRowsCount(string relativeUrl, string[] uidSet, object parameters = null)
         {
             Uri uri = UriUtils.BuildUrl(LocalSettings.WsServiceUriBase, relativeUrl, parameters);
             if (uri == null)
@@ -194,7 +194,7 @@ namespace Talreren.App.Core.Network
             }
         }
 
-        public void UpdateNewRowsCountAsync(string relativeUrl, Tuple<string, string>[] uidSet, object parameters = null)
+        public void UpdateNewRowsCount(string relativeUrl, Tuple<string, string>[] uidSet, object parameters = null)
         {
             Uri uri = UriUtils.BuildUrl(LocalSettings.WsServiceUriBase, relativeUrl, parameters);
             if (uri == null)
@@ -212,7 +212,7 @@ namespace Talreren.App.Core.Network
             }
         }
 
-        public void UpdateNewRowsCountAsync(string relativeUrl, string uid, object parameters = null)
+        public void UpdateNewRowsCount(string relativeUrl, string uid, object parameters = null)
         {
             Uri uri = UriUtils.BuildUrl(LocalSettings.WsServiceUriBase, relativeUrl, parameters);
             if (uri == null)

@@ -16,7 +16,7 @@ namespace Talreren.App.Core.PlatformSpecific
 
         public static GenericSaveAndLoad NetCache { get; } = new GenericSaveAndLoad(GenericSaveAndLoad.NetCacheFolderName);
 
-        public static GenericSaveAndLoad LocalizationCache { get; } = new GenericSaveAndLoad(GenericSaveAndLoad.LocalizationCacheeFolderName);
+        public static GenericSaveAndLoad LocalizationCache { get; } = new GenericSaveAndLoad(GenericSaveAndLoad.LocalizationCacheFolderName);
 
         public static ICrossPlatformLogger Logger => logger ?? (logger = DependencyService.Get<ICrossPlatformLoggerFactory>().GetLogger<MainService>());
 

@@ -9,7 +9,7 @@ namespace Talreren.App.Core.PlatformSpecific
     public class GenericSaveAndLoad
     {
         public const string NetCacheFolderName = "Net";
-        public const string LocalizationCacheeFolderName = "Localization";
+        public const string LocalizationCacheFolderName = "Localization";
         private static readonly ConcurrentDictionary<string, Guid> sLockedFiles;
         private IFolder rootCacheFolder;
         private IFolder userCacheFolder;
@@ -56,7 +56,7 @@ namespace Talreren.App.Core.PlatformSpecific
             }
         }
 
-        public void MoveToRootFolderAsync()
+        public void MoveToRootFolder()
         {
             userCacheFolder = rootCacheFolder;
         }

@@ -67,7 +67,7 @@ namespace Talreren.App.Core.Services
         /// </summary>
         public void Logout()
         {
-            ClearSessionAsync();
+            ClearSession();
             props.cachedStructure = null;
             props.LocalFavorites.Clear();
             props.lastSearch = props.lastGeoSearch = null;
@@ -119,7 +119,7 @@ namespace Talreren.App.Core.Services
             return GetPortfolioAsync(uid, true, isOffline);
         }
 
-        public Task<HttpGetRequestMetadata> GetPortfolioCachDataInfo(string shortcutUid)
+        public Task<HttpGetRequestMetadata> GetPortfolioCacheDataInfo(string shortcutUid)
         {
             return CacheDataService.GetShortcut(shortcutUid);
         }

@@ -306,7 +306,7 @@ namespace Talreren.App.Core.ViewModels
 
     AllEntities = data.Entities.Select(f => EntityViewModel.CreateRootLess(f, metadata, data)).ToArray();
 
-    var cacheDataRowInfo = await AllServices.MainService.GetPortfolioCachDataInfo(fId);
+    var cacheDataRowInfo = await AllServices.MainService.GetPortfolioCacheDataInfo(fId);
 
     // Cache read state marks entities never seen as new; cache rows without a matching entity are
     // ignored.
@@ -359,7 +359,7 @@ namespace Talreren.App.Core.ViewModels
 
             AllEntities.ForEach(x => x.Page = Page);
 
-            var cacheDataRowInfo = await AllServices.MainService.GetPortfolioCachDataInfo(fId);
+            var cacheDataRowInfo = await AllServices.MainService.GetPortfolioCacheDataInfo(fId);
 
             foreach (var item in cacheDataRowInfo.Items)
             {
