@@ -301,14 +301,14 @@ namespace Talreren.App.Core.Model
         // Get a MetaFormItem
         public IEnumerable<MetaFormCell> GetMetaFormCells(string meta_entity_id, string itemId)
         {
-            var r = MetaForms;
+            var forms = MetaForms;
 
-            if (r == null)
+            if (forms == null)
             {
                 return null;
             }
 
-            return r.Where(f => f.MetaEntityId == meta_entity_id)
+            return forms.Where(f => f.MetaEntityId == meta_entity_id)
                     .SelectMany(f => f.Items.Where(fi => fi.Field == itemId));
         }
 

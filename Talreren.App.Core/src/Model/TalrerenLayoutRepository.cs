@@ -17,23 +17,23 @@ namespace Talreren.App.Core.Model
         /// </summary>
         public MetaEntityLayout AddLayout(string _id)
         {
-            var m = new MetaEntityLayout();
+            var layout = new MetaEntityLayout();
             if (_id != null)
-                m.Id = _id;
+                layout.Id = _id;
 
             // An existing layout is reset and reused rather than replaced, keeping references held
             // elsewhere valid.
-            m_DicoLayouts.TryGetValue(m.Id, out MetaEntityLayout existingLayout);
+            m_DicoLayouts.TryGetValue(layout.Id, out MetaEntityLayout existingLayout);
             if (existingLayout == null)
             {
-                m_DicoLayouts.Add(m.Id, m);
+                m_DicoLayouts.Add(layout.Id, layout);
             }
             else
             {
                 existingLayout.Reset();
-                m = existingLayout;
+                layout = existingLayout;
             }
-            return m;
+            return layout;
         }
     }
 }

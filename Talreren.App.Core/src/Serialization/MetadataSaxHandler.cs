@@ -524,13 +524,13 @@ namespace Talreren.App.Core.Serialization
 						mMetaForm.Name = name;
 						mMetaForm.MetaEntityId = id;
 						mMetaForm.Label = label;
-						MetaFormType t;
+						MetaFormType formType;
 						// The form type is matched case-insensitively. A missing or unknown type
 						// becomes MetaFormType.None, while the raw text is still kept in Type.
-						if (!Enum.TryParse<MetaFormType> (type, true, out t)) {
-							t = MetaFormType.None;
+						if (!Enum.TryParse<MetaFormType> (type, true, out formType)) {
+							formType = MetaFormType.None;
 						}
-						mMetaForm.EType = t;
+						mMetaForm.EType = formType;
 						mMetaForm.Type = type;
 					}
 				}
