@@ -112,7 +112,7 @@ namespace Talreren.App.Forms
                         LocalSettings.SessionId = null;
                         // The client's own copy is cleared too, so later requests go out without
                         // the old session.
-                        AllServices.MainService.ClearSession();
+                        AllServices.MainService.ClearSessionAsync();
                     }
                 }
                 App.Current.SetMainPage();

@@ -116,7 +116,7 @@ namespace Talreren.App.Core.Network
     /// This clears the persisted session and credentials, then rebuilds headers so later requests
     /// carry an empty session. customerId is left as it is.
     /// </summary>
-    public void ClearSession()
+    public void ClearSessionAsync()
     {
       sessionId = string.Empty;
       sessionLogin = string.Empty;

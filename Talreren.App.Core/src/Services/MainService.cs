@@ -67,7 +67,7 @@ namespace Talreren.App.Core.Services
         /// </summary>
         public void Logout()
         {
-            ClearSession();
+            ClearSessionAsync();
             props.cachedStructure = null;
             props.LocalFavorites.Clear();
             props.lastSearch = props.lastGeoSearch = null;

@@ -70,7 +70,7 @@ namespace Talreren.App.Core.Services
             {
                 LocalSettings.SessionId = null;
 
-                AllServices.MainService.ClearSession();
+                AllServices.MainService.ClearSessionAsync();
                 Talreren.App.Forms.App.Current.SetMainPage(null);
             }
         }
